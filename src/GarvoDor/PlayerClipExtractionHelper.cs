@@ -1,0 +1,214 @@
+using ValriRen.NVR.UI.ProgressUI;
+using ValriRen.NVR.VideoDatabase;
+using ValriRen.NVR.VideoDatabase.Search;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows;
+
+namespace GarvoDor
+{
+    /// <summary>
+    /// Exports a bookmark's camera and time range as a clip inside an AsyncProgressDialog. The
+    /// export work runs in the dialog's callback.
+    /// </summary>
+    public class PlayerClipExtractionHelper
+    {
+        public class PlayerClipExtractionHelperParams
+        {
+            public Window OwnerWindow { get; set; }
+
+            public ValriRen.NVR.Database.DayTableCollection DaytableCollection { get; set; }
+
+            public Dictionary<long, ValriRen.NVR.Database.DayTable> DayTableRecords { get; set; }
+            public Dictionary<long, DataFileReference> DataFileReferences { get; set; }
+
+            public VideoBookmark Bookmark { get; set; }
+        }
+
+        public void ExtractClip(PlayerClipExtractionHelperParams extraction_params)
+        {
+            ValriRen.NVR.UI.ProgressUI.AsyncProgressDialog.ShowDialog(
+
+                new ProgressDialogInitArgs()
+                {
+                    SupportsCancellation = true,
+                    State = extraction_params,
+                    WindowSize = new Size(280, 280),
+                    Owner = extraction_params.OwnerWindow,
+                    DisplayFailureMessage = true,
+                    FailureMessage = "Failed To Process Folder",
+                    DisplaySuccessMessage = true,
+                    SuccessMessage = "Clip Created Successfully.",
+                    CancellationMessage = "Operation cancelled by user.",
+                    Callback = _AsyncExtractClip,
+                    DisplayCancellationMessage = true,
+
+                }
+            );
+
+        }
+
+        /// <summary>
+        /// Per-run state shared with event handlers. Each run overwrites it, so an instance handles
+        /// one export at a time.
+        /// </summary>
+        private ProgressUIUpdateCallbackDelegate _catalog_async_cb;
+        private AutoResetEvent _autoreset;
+
+        /// <summary>
+        /// Builds a catalog for the bookmark's camera and range first. Extraction runs only if that
+        /// succeeds.
+        /// </summary>
+        private bool _AsyncExtractClip(object state, ProgressUIUpdateCallbackDelegate async_cb)
+        {
+            _catalog_async_cb = async_cb;
+            PlayerClipExtractionHelperParams extionparams = (PlayerClipExtractionHelperParams)state;
+
+            string[] locations = new String[] { "na" };
+            CatalogBuilder AccessRecordCatalogBuilder = new CatalogBuilder(locations);
+            AccessRecordCatalogBuilder.CatalogProgress += cb_CatalogProgress;
+
+            Dictionary<long, CameraRecordCatalog> cameraCatalog;
+            bool success = AccessRecordCatalogBuilder.CreateCatalogIndex(extionparams.Bookmark.CameraID, extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate, out cameraCatalog, extionparams.DaytableCollection, extionparams.DayTableRecords, extionparams.DataFileReferences);
+
+
+            if (success)
+            {
+
+                // Created before Start so that a Completed event raised during Start can still
+                // signal it.
+                _autoreset = new AutoResetEvent(false);
+
+
+                // Modifies the caller's bookmark object.
+                extionparams.Bookmark.CreatedbyUsername = "ValriRen Player";
+                VideoSegmentExtractor vse = new VideoSegmentExtractor(cameraCatalog, extionparams.Bookmark);
+                vse.ExtractionProgress += vse_ExtractionProgress;
+                
+                success = vse.Start(extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate);
+
+                // Blocks the worker until the progress event reports Completed. The result
+                // returned is Start's, not the event's Success flag.
+                _autoreset.WaitOne();
+                
+            }
+
+            return success;
+        }
+
+        private void vse_ExtractionProgress(object sender, VideoSegmentExtractor.ExtractionProgressEventArgs e)
+        {
+            // A true return from the dialog callback means cancel, so extraction is asked to stop.
+            if (_catalog_async_cb.Invoke("Creating Clip... " + e.Percentage.ToString() + "%"))
+            {
+                ((VideoSegmentExtractor)sender).SignalStopExtraction(true);
+            }
+
+            if (e.Percentage == 100)
+            {
+                _catalog_async_cb.Invoke("Finished creating Clip." + e.Percentage.ToString() + "%");
+            }
+
+          
+            if (e.Completed)
+            {
+                // Signalled before the file move, so the worker may return while the output is
+                // still being renamed.
+                _autoreset.Set();
+
+                if (e.Success)
+                {
+                   
+                    VideoBookmark bookmark = ((VideoSegmentExtractor)sender).BookMark;
+                    if (!String.IsNullOrWhiteSpace(bookmark.OutputFilename))
+                    {
+
+                        // Replaces any existing target, then moves the extractor's output there.
+                        // IO errors are caught here and do not change the dialog's result.
+                        try
+                        {
+                            if (File.Exists(bookmark.OutputFilename))
+                            {
+                                File.Delete(bookmark.OutputFilename);
+                            }
+
+                            File.Move(((VideoSegmentExtractor)sender).VideoOutputFile, bookmark.OutputFilename);
+
+                            if (File.Exists(((VideoSegmentExtractor)sender).VideoOutputFile))
+                            {
+                                File.Delete(((VideoSegmentExtractor)sender).VideoOutputFile);
+                            }
+                        }
+                        catch(Exception ex)
+                        {
+
+                        }
+                    }
+                }
+            }
+        }
+
+        private void cb_CatalogProgress(object sender, ValriRen.NVR.VideoDatabase.VideoCatalogBuilder.CatalogProgressEventArgs e)
+        {
+            _catalog_async_cb.Invoke("Searching... " + e.Percentage.ToString() + "%");
+        }
+
+        /// <summary>
+        /// Same dialog as ExtractClip, but uses the fast extractor. Start's result is returned
+        /// without waiting on an event.
+        /// </summary>
+        public void ExtractClipFast(PlayerClipExtractionHelperParams extraction_params)
+        {
+            ValriRen.NVR.UI.ProgressUI.AsyncProgressDialog.ShowDialog(
+
+                new ProgressDialogInitArgs()
+                {
+                    SupportsCancellation = true,
+                    State = extraction_params,
+                    WindowSize = new Size(280, 280),
+                    Owner = extraction_params.OwnerWindow,
+                    DisplayFailureMessage = true,
+                    FailureMessage = "Failed To Process Folder",
+                    DisplaySuccessMessage = true,
+                    SuccessMessage = "Clip Created Successfully.",
+                    CancellationMessage = "Operation cancelled by user.",
+                    Callback = _AsyncExtractClipFast,
+                    DisplayCancellationMessage = true,
+
+                }
+            );
+        }
+
+        private bool _AsyncExtractClipFast(object state, ProgressUIUpdateCallbackDelegate async_cb)
+        {
+            _catalog_async_cb = async_cb;
+            PlayerClipExtractionHelperParams extionparams = (PlayerClipExtractionHelperParams)state;
+
+            string[] locations = new String[] { "na" };
+            CatalogBuilder AccessRecordCatalogBuilder = new CatalogBuilder(locations);
+            AccessRecordCatalogBuilder.CatalogProgress += cb_CatalogProgress;
+
+            Dictionary<long, CameraRecordCatalog> cameraCatalog;
+            bool success = AccessRecordCatalogBuilder.CreateCatalogIndex(extionparams.Bookmark.CameraID, extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate, out cameraCatalog, extionparams.DaytableCollection, extionparams.DayTableRecords, extionparams.DataFileReferences);
+            if (success == true)
+            {
+                extionparams.Bookmark.CreatedbyUsername = "ValriRen Player";
+                VideoDatabaseFastClipExtractor vse = new VideoDatabaseFastClipExtractor("player", null);
+                vse.VideoDatabaseFastClipExtractorProgress += vdfse_VideoDatabaseFastClipExtractorProgress;
+
+                success = vse.Start(extionparams.Bookmark, cameraCatalog);
+
+            }
+
+            return success;
+        }
+
+        private void vdfse_VideoDatabaseFastClipExtractorProgress(object sender, ValriRen.NVR.VideoDatabase.VideoDatabaseBackup.DatabaseBackupProgressEventArgs e)
+        {
+            // Progress is capped for display, so 104 shows as 100%.
+            _catalog_async_cb.Invoke(e.Message + " " + (e.Progress > 100 ? 100 : e.Progress) + "%");
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ValriRen.WCF.Utilities
+{
+    public class ServiceResult<U> : ServiceResult
+    {
+		public U ResultData { get; set; }
+    }
+}
