@@ -4,6 +4,8 @@ using System.IO;
 
 namespace ValriRen.Utilities.File
 {
+    using Math = System.Math;
+
     public class BinaryFile
     {
         #region Delegates
@@ -113,7 +115,7 @@ namespace ValriRen.Utilities.File
             try
             {
                 // Does the file exist?
-                if (File.Exists(_Name))
+                if (System.IO.File.Exists(_Name))
                 {
                     _filestream_read = new FileStream(_Name, FileMode.Open, FileAccess.Read);
                     _binary_reader = new BinaryReader(_filestream_read);

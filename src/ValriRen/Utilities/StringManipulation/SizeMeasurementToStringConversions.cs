@@ -2,7 +2,9 @@ using System;
 
 namespace ValriRen.Utilities.StringManipulation
 {
-    public class SizeMeasurementToStringConversions
+    using Math = System.Math;
+
+    public static class SizeMeasurementToStringConversions
     {
         #region Seconds 2 String
 
@@ -11,6 +13,11 @@ namespace ValriRen.Utilities.StringManipulation
         /// 3725 gives "1 Hours and 2 Minutes" and the 5 seconds are dropped. Negative input takes
         /// the seconds branch.
         /// </summary>
+        public static string SecondsToString(int seconds)
+        {
+            return SecondsToString(seconds, null);
+        }
+
         public static string SecondsToString(int seconds, string[] descriptors)
         {
             string result;
@@ -143,7 +150,7 @@ namespace ValriRen.Utilities.StringManipulation
             return result;
         }
 
-        public static string FileSizeToString(long fileSize)
+        public static string FileSizeToString(this long fileSize)
         {
             string result = _FileSizeToString(fileSize);
 

@@ -89,7 +89,7 @@ namespace ValriRen.Utilities.UI
             base.WndProc(ref m);
             if (m.Msg == WM_PAINT)
             {
-                Graphics g = Graphics.FromHwnd(base.Handle);
+                System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(base.Handle);
                 PaintEventArgs e = new PaintEventArgs(g, new Rectangle(0, 0, base.Width, base.Height));
                 OnPaint(e);
             }
@@ -99,7 +99,7 @@ namespace ValriRen.Utilities.UI
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
         {
             base.OnPaint(e);
-            Graphics g = e.Graphics;
+            System.Drawing.Graphics g = e.Graphics;
 
             // Recomputed on every paint because navigating months changes the displayed range.
             _range = base.GetDisplayRange(false);

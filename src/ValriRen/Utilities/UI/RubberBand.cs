@@ -4,6 +4,8 @@ using System.Windows.Forms;
 
 namespace ValriRen.Utilities.UI
 {
+    using Math = System.Math;
+
     public class RubberBandEventArgs : EventArgs
     {
         public Rectangle BandRectangle;

@@ -699,4 +699,12 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
         }
         #endregion Special Meaning Utilities
     }
+
+    public static class DataParsingExtensions
+    {
+        public static bool IsAlphaNumeric(this string text)
+        {
+            return DataParsing.IsAlphaNumeric(text);
+        }
+    }
 }
