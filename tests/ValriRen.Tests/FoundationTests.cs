@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ValriRen.Utilities;
+using ValriRen.Utilities.StringManipulation;
+using Xunit;
+
+namespace ValriRen.Tests
+{
+    public class FoundationTests
+    {
+        static string _TempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "fnd_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void ConfigurationStorage_SavesAndReloadsKeys_AndFallsBackToBackup()
+        {
+            string folder = _TempFolder();
+            ConfigurationStorage cs = new ConfigurationStorage { AllUsers = true, ApplicationName = "APP", Filename = "t.cfg", AutoSave = true, BackupOnSave = true };
+            cs.SetFolderName(folder);
+            Assert.True(cs.SetPrivateEx("dt", new Dictionary<int, int> { { 1, 2 } }));
+            cs.SetPrivate("System", "second");
+
+            ConfigurationStorage again = new ConfigurationStorage { ApplicationName = "APP", Filename = "t.cfg" };
+            again.SetFolderName(folder);
+            Assert.Equal(2, again.GetPrivate<Dictionary<int, int>>("dt", null)[1]);
+            Assert.Null(again.GetPrivate<string>("dt", null));
+
+            File.WriteAllText(Path.Combine(again.GetFolderName(), "t.cfg"), "broken");
+            again.SetFolderName(folder);
+            Assert.True(again.Exists("dt"));
+        }
+
+        [Fact]
+        public void BinaryFile_CopiesInChunksWithProgress()
+        {
+            string folder = _TempFolder();
+            string source = Path.Combine(folder, "a.bin"), target = Path.Combine(folder, "b.bin");
+            byte[] data = new byte[200000];
+            new Random(1).NextBytes(data);
+            File.WriteAllBytes(source, data);
+            List<int> percents = new List<int>();
+            ValriRen.Utilities.File.BinaryFile copier = new ValriRen.Utilities.File.BinaryFile();
+            copier.CopyProgress += (int percent, long size, long copied, byte[] buffer, ref bool cancel) => percents.Add(percent);
+
+            Assert.True(copier.CopyFile(source, target, true));
+            Assert.Equal(data, File.ReadAllBytes(target));
+            Assert.Equal(100, percents[percents.Count - 1]);
+            Assert.Equal("195 KB", ((long)data.Length).FileSizeToString());
+        }
+    }
+}
