@@ -38,6 +38,15 @@ namespace GarvoDor
 
         #endregion Properties 
 
+        #region Fields
+
+        private ObservableCollection<InFileBookmark> _bookmarks;
+        private string _last_filesfolder;
+        private string _last_folderfolder;
+        private int _last_filter;
+
+        #endregion Fields
+
         #region Constructors (1) 
 
         /// <summary>

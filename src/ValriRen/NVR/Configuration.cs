@@ -5,7 +5,6 @@ using System.Windows;
 using System.ComponentModel;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using FirstFloor.ModernUI.Presentation;
 using ValriRen.NVR.Utilities;
 
 namespace ValriRen.NVR

@@ -654,6 +654,14 @@ namespace ValriRen.NVR
 			LabelTotalFiltersApplied.Text = "Filters Applied : " + _filters.Count.ToString();
 		}
 
+		private enum FilterType
+		{
+			ExcludeAllInSpecific,
+			ExcludeAllInAny,
+			IncludeAllInSpecific,
+			IncludeAllInAny
+		}
+
 		private class FilterItem
 		{
 			public string DisplayText { get; set; }

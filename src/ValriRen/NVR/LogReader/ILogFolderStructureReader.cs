@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using static ValriRen.NVR.LogReader.LogPanel;
 
 namespace ValriRen.NVR.LogReader
 {
@@ -24,8 +23,7 @@ namespace ValriRen.NVR.LogReader
     }
 
     /// <summary>
-    /// FolderInfo and FileItem come in through the static import of LogPanel. The two
-    /// ReadParseLogFile overloads differ only in parameter type, both reference types. A bare null
+    /// The two ReadParseLogFile overloads differ only in parameter type, both reference types. A bare null
     /// argument is therefore ambiguous between string and List&lt;FileItem&gt; and must be cast to
     /// choose one.
     /// </summary>

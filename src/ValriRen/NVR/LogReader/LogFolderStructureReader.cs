@@ -7,7 +7,7 @@ using Microsoft.Win32;
 
 namespace ValriRen.NVR.LogReader
 {
-    public class LogFolderStructureReader
+    public class LogFolderStructureReader : ILogFolderStructureReader
     {
         private DatePart _TryParsePath(string path , out int d )
         {
@@ -15,7 +15,7 @@ namespace ValriRen.NVR.LogReader
 
             d = -1;
 
-            string[] ps = path.Split('\\');
+            string[] ps = path.Split('\\', '/');
             int c = 0;
 
             for( int i = ps.Length - 1; i >= 0; --i )
@@ -60,7 +60,7 @@ namespace ValriRen.NVR.LogReader
             return subfolder_list;
         }
 
-        public List<FolderInfo> GetDebugFolderRootNode()
+        public List<FolderInfo> GetDebugLogFolderInfo()
         {
             string title = "Debug Logs";
             Constants c = new Constants();
@@ -74,7 +74,7 @@ namespace ValriRen.NVR.LogReader
             return lst;
         }
 
-        public List<FolderInfo> GetApplicationFolderRootNode()
+        public List<FolderInfo> GetApplicationLogFolderInfo()
         {
             string title = "Application Logs";
             Constants c = new Constants();
@@ -179,12 +179,7 @@ namespace ValriRen.NVR.LogReader
                     string[] cols = lines[i].Split('|');
                     if( cols.Length >= 5 )
                     {
-                        LoggingBase.LogActivity la = new LoggingBase.LogActivity();
-                        la.ActivityType = cols[0];
-                        la.ActivityTime = DateTime.Parse(cols[1]);
-                        la.ClassName = cols[2];
-                        la.ActivityKey = cols[3];
-                        la.ActivityMessage = cols[4];
+                        LoggingBase.LogActivity la = new LoggingBase.LogActivity(cols[2], DateTime.Parse(cols[1]), cols[0], cols[3], cols[4]);
 
                         lal.Add(la);
                     }
@@ -193,14 +188,21 @@ namespace ValriRen.NVR.LogReader
 
             if( lines.Length == 0 )
             {
-                LoggingBase.LogActivity la = new LoggingBase.LogActivity();
-                la.ActivityType = "Error";
-                la.ActivityTime = DateTime.Now;
-                la.ClassName = "LogFolderReader";
-                la.ActivityKey = "LogViewer";
-                la.ActivityMessage = "Failed to read log file for this minute : " + Path.GetFileName(full_filename) + ", Error : " + errmsg;
+                LoggingBase.LogActivity la = new LoggingBase.LogActivity("LogFolderReader", DateTime.Now, "Error", "LogViewer", "Failed to read log file for this minute : " + Path.GetFileName(full_filename) + ", Error : " + errmsg);
                 lal.Add(la);
 
+            }
+
+            return lal;
+        }
+
+        public List<LoggingBase.LogActivity> ReadParseLogFile(List<FileItem> file_items)
+        {
+            List<LoggingBase.LogActivity> lal = new List<LoggingBase.LogActivity>();
+
+            foreach (FileItem file_item in file_items)
+            {
+                lal.AddRange(ReadParseLogFile(file_item.FullPath));
             }
 
             return lal;

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Threading;
 using ValriRen.Utilities.File;
 using ValriRen.Utilities;
-using ValriRen.Utilities.Logging;
 using ValriRen.NVR.Utilities;
-using ValriRen.Utilities.Json;
 
 namespace ValriRen.NVR.Logging
 {

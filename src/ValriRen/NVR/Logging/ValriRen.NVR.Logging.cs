@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRen.Utilities.StringManipulation;
 using System.IO;
-using ValriRen.Utilities.SystemManipulation;
 
 namespace ValriRen.NVR.Logging
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ValriRen.NVR.Shared;
 
 namespace ValriRen.NVR.Utilities
 {
