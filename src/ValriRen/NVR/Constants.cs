@@ -5,7 +5,7 @@ using System.IO;
 namespace ValriRen.NVR
 {
     /// <summary>
-    /// Names, formats and limits shared across the NVR code, in groups read as new Constants().GROUP.NAME.
+    /// Names, formats and limits shared across the NVR code, read through nested upper-case groups.
     /// Folders are settable; a set folder is kept statically, so every new Constants sees it.
     /// </summary>
     public class Constants
