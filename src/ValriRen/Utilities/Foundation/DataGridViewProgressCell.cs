@@ -10,6 +10,8 @@ namespace ValriRen.Utilities.UI
     /// </summary>
     public class DataGridViewProgressCell : DataGridViewImageCell
     {
+        static readonly Bitmap _empty = new Bitmap(1, 1);
+
         public DataGridViewProgressCell()
         {
             ValueType = typeof(int);
@@ -18,7 +20,7 @@ namespace ValriRen.Utilities.UI
         protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle, TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
         {
             // Nothing to convert to an image: Paint draws the bar itself.
-            return new Bitmap(1, 1);
+            return _empty;
         }
 
         protected override void Paint(System.Drawing.Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
