@@ -488,7 +488,7 @@ namespace ValriRen.NVR
 						// A DateTimeNumber of -1 is passed on as 0.
 						if( time_hour == -1) { time_hour = 0; }
 						TextBlockSelectedTime.Text = "Selected Time : " + (
-							Utilities.DateAndTime.DateTimeTime( first_activity.ActivityTime, first_activity.ActivityTime.Hour, time_hour)
+							ValriRen.Utilities.DateAndTime.DateTimeTime( first_activity.ActivityTime, first_activity.ActivityTime.Hour, time_hour)
 						).ToString();
 					}
 					if (treeView1.SelectedItem is TreeViewItem) {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ValriRen.Utilities.File;
+using ValriRen.Utilities.Logging;
 using ValriRen.Utilities;
 using ValriRen.NVR.Utilities;
 
