@@ -18,6 +18,8 @@ namespace ValriRen.NVR
     {
         public ApplicationConfigurationObject ApplicationSettings { get; set; }
         public bool ShowSearchBox { get; set; }
+        private List<string> _advanced_displaynames;
+        private bool _hide_advanced;
 
         public WindowPropertyGrid()
         {
