@@ -10,6 +10,13 @@ namespace ValriRen.NVR.UI.ProgressUI
     public partial class SelectionMenu : Window
     {
         private bool _usercancelled;
+        private ProgressDialogInitArgs _DialogArgs;
+        private ProgressCallbackDelegate _callback;
+        private object _state;
+        private CounterRotatingCircles CircularProgress1;
+        // Must match the button's XAML content.
+        private const string BUTTON_TEXT_CANCEL = "Cancel";
+        private const string BUTTON_TEXT_CLOSE = "Close";
 
         public BackgroundWorker BWorker { get; set; }
 
