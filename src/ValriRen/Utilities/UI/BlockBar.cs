@@ -416,10 +416,10 @@ namespace ValriRen.Utilities.UI
 
         private void _DoBlockClicked(object sender) 
         {
-            ClearSelected();
-
             BlockBarEventArgs b = new BlockBarEventArgs();
             b.PreviousSelectedBlockIndex = _selected;
+
+            ClearSelected();
 
             // Sender must be a block, with its index in Tag.
             Control c = (Control)sender;
