@@ -1,5 +1,5 @@
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using System;
 using System.Collections.Generic;
 using System.IO;

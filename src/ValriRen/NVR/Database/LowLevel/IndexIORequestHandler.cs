@@ -6,7 +6,6 @@ using System.Threading;
 
 using ValriRen.Utilities.StringManipulation;
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.Database.Migration;
 
 namespace ValriRen.NVR.Database.LowLevel
 {

@@ -1,4 +1,3 @@
-using GarvoDor.include;
 using System;
 using System.Collections.Generic;
 using System.Linq;

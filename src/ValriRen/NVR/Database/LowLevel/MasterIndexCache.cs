@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
-using ValriRen.NVR.Database.LowLevel.FileSystemIO;
+using static ValriRen.NVR.Database.LowLevel.FileSystemIO;
 
 namespace ValriRen.NVR.Database.LowLevel
 {

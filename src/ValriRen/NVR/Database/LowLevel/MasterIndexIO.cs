@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace ValriRen.NVR.Database.LowLevel
 {
-    public class MasterIndexIO : GarvoDor.include.LoggingBase
+    public class MasterIndexIO : LoggingBase
     {
         #region Variables/Constructor
         /// <summary>
@@ -11,7 +11,7 @@ namespace ValriRen.NVR.Database.LowLevel
         /// when the current format fails to load.
         /// </summary>
         [Serializable]
-        public class MasterIndex : GarvoDor.include.LoggingBase
+        public class MasterIndex : LoggingBase
         {
             public string DatabaseIdentification { get; set; }
             public DatapathInformation SelectedDatapath { get; set; }

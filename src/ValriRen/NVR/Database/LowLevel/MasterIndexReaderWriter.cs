@@ -1,5 +1,4 @@
-using ValriRen.NVR.Database.LowLevel.FileSystemIO;
-using GarvoDor.include;
+using static ValriRen.NVR.Database.LowLevel.FileSystemIO;
 using System.Collections.Generic;
 using System.IO;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
 
-using IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 using ValriRen.NVR.Utilities;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using datapath_sys = IndexIO.SystemTable;
+using datapath_sys = ValriRen.NVR.Database.LowLevel.IndexIO.SystemTable;
 
 using ValriRen.NVR.Utilities;
 
