@@ -588,14 +588,16 @@ namespace ValriRen.NVR.Database
             request.DataPath = datapath;
             request.Action   = RequestAction.DeleteDataFile;
             request.State    = id;
-            // This flag only decides WillWaitForResult; WaitForResult below is always called.
+            // Without wait the request is only queued and the result stays NotSet.
             request.WillWaitForResult = wait;
             _index_io_request.AddRequest(request);
 
             IOResult result = new IOResult(IOResult.DatabaseResult.NotSet, string.Empty);
-            result = request.WaitForResult(this.RequestTimeout);
+            if (wait == true) {
+                result = request.WaitForResult(this.RequestTimeout);
+            }
 
-            if (result.IsSuccess == false) {
+            if (result.IsSuccessOrNotSet == false) {
                 this._WriteToLog(LoggingBase.LogActivityType.Error, "DeleteDataFile", "Failed to delete data id : " + id.ToString() + ", from datapath : " + datapath + ", message : " + result.Message);
             }
 

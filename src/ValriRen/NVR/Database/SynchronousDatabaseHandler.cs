@@ -789,7 +789,7 @@ namespace ValriRen.NVR.Database
                     if (st != null)
                     {
                         total_space += st.MaximumSize;
-                        free_space += st.UsedSpace;
+                        free_space += st.MaximumSize - st.UsedSpace;
                     }
                 }
             }

@@ -101,7 +101,7 @@ namespace ValriRen.NVR.Database
             string codec = string.Empty;
             string res = string.Empty;
             string fr = string.Empty;
-            if (filename.Length >= 49 + ".data".Length)
+            if (filename.Length >= 2 + 58)
             {
                 id = filename.Substring(2, 10);
                 ds = filename.Substring(12, 15);
@@ -137,9 +137,8 @@ namespace ValriRen.NVR.Database
                                 }
                                 else
                                 {
-                                    // Only the digit 1 reads back as Video; every other digit,
-                                    // including a clamped 9, becomes Placeholder.
-                                    dfi.FileType = type == "1" ? DatafileTypes.Video : DatafileTypes.Placeholder;
+                                    // The digit reads back as the type it was written from.
+                                    dfi.FileType = (DatafileTypes)(type[0] - '0');
                                     byte b = 0;
                                     if (byte.TryParse(codec, out b))
                                     {

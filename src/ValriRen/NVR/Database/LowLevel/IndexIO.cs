@@ -217,11 +217,13 @@ namespace ValriRen.NVR.Database.LowLevel
         }
         /// <summary>
         /// The validation result is overwritten; an empty path still reaches Directory.Exists,
-        /// which returns false for it.
+        /// which returns false for it. The folder is checked as spelled: the upper-cased cache key
+        /// names no folder on a case-sensitive file system.
         /// </summary>
         public bool Exists(string datapath)
         {
-            bool ret = _ValidatDataPath(ref datapath);
+            string key = datapath;
+            bool ret = _ValidatDataPath(ref key);
             try
             {
                 ret = Directory.Exists(datapath);
