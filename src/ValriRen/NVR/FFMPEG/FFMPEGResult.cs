@@ -1,5 +1,3 @@
-using ValriRen.NVR.VideoDatabase;
-using ValriRen.WCF;
 
 namespace ValriRen.NVR.FFMPEG
 {

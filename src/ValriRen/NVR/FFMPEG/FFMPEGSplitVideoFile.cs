@@ -1,6 +1,4 @@
 using NAudio.Wave;
-using ValriRen.NVR.Networking;
-using ValriRen.Utilities.Agent;
 using ValriRen.Utilities.Math;
 using System;
 using System.Diagnostics;

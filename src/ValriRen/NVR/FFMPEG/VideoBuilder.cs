@@ -1,4 +1,3 @@
-using ValriRen.Utilities.Agent;
 using System;
 using System.Diagnostics;
 using System.IO;

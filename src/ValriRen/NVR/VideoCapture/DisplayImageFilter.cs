@@ -1,4 +1,3 @@
-using ValriRen.NVR.VideoCapture._constants;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

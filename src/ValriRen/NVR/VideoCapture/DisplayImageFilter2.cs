@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
-using ValriRen.NVR.General;
 
 namespace ValriRen.NVR.VideoCapture
 {

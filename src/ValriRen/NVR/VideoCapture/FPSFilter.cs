@@ -1,5 +1,4 @@
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.VideoCapture._constants;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

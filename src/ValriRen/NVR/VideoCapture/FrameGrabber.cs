@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using ValriRen.NVR.Transforms;
 using ValriRen.NVR.DeviceDiscovery;
 
 

@@ -6,14 +6,14 @@ using System.Threading;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoCapture;
 using System.Diagnostics;
-using ValriRen.NVR.Pipeline;
+using static ValriRen.NVR.VideoCapture.Pipeline;
 
 namespace ValriRen.NVR.VideoCapture {
     /// <summary>
     /// One stage in a chain: Process queues an item, a 1 ms timer runs Execute on it, and Execute
     /// passes it to the next registered stage.
     /// </summary>
-    public class ImageOperationBase : ValriRen.NVR.Utilities.LoggingBase {
+    public class ImageOperationBase : ValriRen.NVR.LoggingBase {
         private System.Threading.Timer _t;
         protected Constants _constants = new Constants();
         private ConcurrentQueue<ImageData> _queue = new ConcurrentQueue<ImageData>();

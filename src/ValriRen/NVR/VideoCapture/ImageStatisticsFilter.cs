@@ -1,5 +1,4 @@
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.VideoCapture._constants;
 using ValriRen.Utilities.StringManipulation;
 using System;
 using System.Collections.Generic;

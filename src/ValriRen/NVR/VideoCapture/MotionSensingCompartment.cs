@@ -1,4 +1,4 @@
-using Pipeline;
+using static ValriRen.NVR.VideoCapture.Pipeline;
 using ValriRen.NVR.Utilities;
 using ValriRen.Utilities.UI;
 using System;

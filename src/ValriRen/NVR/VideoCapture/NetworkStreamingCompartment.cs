@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Threading;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Utilities;
-using LoggingBase = Pipeline.LoggingBase;
+using LoggingBase = ValriRen.NVR.LoggingBase;
 
 namespace ValriRen.NVR.VideoCapture
 {

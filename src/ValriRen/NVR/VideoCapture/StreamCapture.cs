@@ -5,9 +5,8 @@ using System.Diagnostics;
 using System.Threading;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.VideoStreaming.FFMPEG;
 using ValriRen.NVR.FFMPEG;
-using ValriRen.NVR.Pipeline;
+using static ValriRen.NVR.VideoCapture.Pipeline;
 
 namespace ValriRen.NVR.VideoCapture {
     public class StreamCapture : ImageCaptureBase {

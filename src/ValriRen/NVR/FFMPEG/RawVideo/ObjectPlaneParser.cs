@@ -23,7 +23,12 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
             P_VOP,
             B_VOP,
             S_VOP,
-            UNKNOWN_VOP
+            UNKNOWN_VOP,
+            /// <summary>
+            /// The stream header ahead of the first plane reads as type 0 too; callers tell it
+            /// from an I-VOP by its length (GOPHeaderLength).
+            /// </summary>
+            GOVHEADER = I_VOP
         }
 
         public int GOPHeaderLength()

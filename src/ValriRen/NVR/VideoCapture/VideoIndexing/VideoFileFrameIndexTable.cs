@@ -209,7 +209,7 @@ namespace ValriRen.NVR.VideoCapture.VideoIndexing
 
             if (result)
             {
-                ValriRen.Utilities.XML.Binary.Serialize bserial = new Utilities.XML.Binary.Serialize();
+                ValriRen.Utilities.XML.Binary.Serialize bserial = new ValriRen.Utilities.XML.Binary.Serialize();
 
                 data = bserial.ToArray(sindex);
             }
@@ -224,7 +224,7 @@ namespace ValriRen.NVR.VideoCapture.VideoIndexing
 
             if (data.Length > 0)
             {
-                ValriRen.Utilities.XML.Binary.Serialize bserial = new Utilities.XML.Binary.Serialize();
+                ValriRen.Utilities.XML.Binary.Serialize bserial = new ValriRen.Utilities.XML.Binary.Serialize();
 
                 string[] sindex = (string[])bserial.FromArray(data);
 
@@ -243,7 +243,7 @@ namespace ValriRen.NVR.VideoCapture.VideoIndexing
 
             if (ToByteArray(out data))
             {
-                ValriRen.Utilities.XML.Binary.Serialize bserial = new Utilities.XML.Binary.Serialize();
+                ValriRen.Utilities.XML.Binary.Serialize bserial = new ValriRen.Utilities.XML.Binary.Serialize();
 
                 result = bserial.ToDisk(Path.Combine(folder, INDEX_FILENAME), data, true);
             }
@@ -256,7 +256,7 @@ namespace ValriRen.NVR.VideoCapture.VideoIndexing
         {
             bool result = false;
 
-            ValriRen.Utilities.XML.Binary.Serialize bserial = new Utilities.XML.Binary.Serialize();
+            ValriRen.Utilities.XML.Binary.Serialize bserial = new ValriRen.Utilities.XML.Binary.Serialize();
 
             var data = bserial.FromDisk(Path.Combine(folder, INDEX_FILENAME));
 
