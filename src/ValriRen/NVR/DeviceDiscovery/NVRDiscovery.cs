@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using UDPBroadcast;
+using static ValriRen.NVR.DeviceDiscovery.UDPBroadcast;
 namespace ValriRen.NVR.DeviceDiscovery
 {
     public class NVRDiscovery : DeviceDiscoveryBase

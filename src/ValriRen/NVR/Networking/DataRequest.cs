@@ -6,7 +6,7 @@ namespace ValriRen.NVR.Networking
     using System.ServiceModel;
     using Monitor;
     using ValriRen.NVR.ActionItems;
-    using ValriRen.NVR.DeviceDiscovery.PTZCommands;
+    using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
     using ValriRen.NVR.Database.LowLevel.IndexIO;
     using ValriRen.NVR.EventItems;
     using LogReader;

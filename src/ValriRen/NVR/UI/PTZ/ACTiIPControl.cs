@@ -6,7 +6,7 @@ using ValriRen.Utilities;
 using ACTi;
 
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.DeviceDiscovery.PTZCommands;
+using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
 using ValriRen.WCF.Utilities;
 

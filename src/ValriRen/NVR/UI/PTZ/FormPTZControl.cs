@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ValriRen.NVR.DeviceDiscovery.PTZCommands;
+using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
 namespace ValriRen.NVR.UI.PTZ
 {

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Timers;
 using ValriRen.Utilities.User;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.DeviceDiscovery.PTZCommands;
+using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
 namespace ValriRen.NVR.UI.PTZ
 {

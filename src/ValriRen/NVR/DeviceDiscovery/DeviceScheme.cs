@@ -1,0 +1,4 @@
+namespace ValriRen.NVR.DeviceDiscovery
+{
+    public enum DeviceScheme { Unknown, RTSP, HTTP, SNAPSHOT, VIRTUAL, NVR }
+}

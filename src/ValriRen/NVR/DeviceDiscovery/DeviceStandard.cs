@@ -1,0 +1,4 @@
+namespace ValriRen.NVR.DeviceDiscovery
+{
+    public enum DeviceStandard { Other, ONVIF, Encoder, UPNP }
+}
