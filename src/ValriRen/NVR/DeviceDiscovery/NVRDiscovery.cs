@@ -11,6 +11,10 @@ namespace ValriRen.NVR.DeviceDiscovery
         private Object _sync_timeout = new Object();
         private bool _is_running = false;
         private UPDBroadcastClient _client = new UPDBroadcastClient();
+        /// <summary>
+        /// The UDP client, for its ports and broadcast addresses.
+        /// </summary>
+        public UPDBroadcastClient Client { get { return _client; } }
         public NVRDiscovery()
         {
         }

@@ -20,6 +20,10 @@ namespace ValriRen.NVR.DeviceDiscovery
         public bool GetMACAddress { get; set; }
         public List<AnalogEncoder.EncoderTemplate> EncoderTemplates { get; set; }
         public bool EncodersOnly { get; set; }
+        /// <summary>
+        /// Where the probe is sent (soap.udp://host:port); null sends it to the WS-Discovery multicast group.
+        /// </summary>
+        public Uri DiscoveryAddress { get; set; }
 
         private DiscoveryEndpoint endPoint = null;
         private DiscoveryClient discoveryClient = null;
@@ -38,7 +42,7 @@ namespace ValriRen.NVR.DeviceDiscovery
             {
                 // A new client is made on each start. Handlers are removed before they are added,
                 // so this client has at most one subscription to each event.
-                endPoint = new UdpDiscoveryEndpoint(DiscoveryVersion.WSDiscoveryApril2005);
+                endPoint = DiscoveryAddress == null ? new UdpDiscoveryEndpoint(DiscoveryVersion.WSDiscoveryApril2005) : new UdpDiscoveryEndpoint(DiscoveryVersion.WSDiscoveryApril2005, DiscoveryAddress);
                 discoveryClient = new DiscoveryClient(endPoint);
                 discoveryClient.FindProgressChanged -= new EventHandler<FindProgressChangedEventArgs>(discoveryClient_FindProgressChanged);
                 discoveryClient.FindCompleted -= new EventHandler<FindCompletedEventArgs>(discoveryClient_FindCompleted);

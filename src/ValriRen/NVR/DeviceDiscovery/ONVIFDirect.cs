@@ -227,7 +227,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                         if(GetMACAddress && IPAddress.TryParse(device.DeviceURI.Host, out ip))
                         {
                                 device.Properties.Set(new Constants().VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS,
-                                                                Networking.GetMacAddress(ip).ToString());
+                                                                ValriRen.Utilities.Networking.GetMacAddress(ip).ToString());
                         }
                        var evnt = new DeviceDiscoveredEventArgs();
                        evnt.Device = device;
@@ -309,7 +309,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                             if (GetMACAddress && IPAddress.TryParse(device.DeviceURI.Host, out ip))
                             {
                                 device.Properties.Set(new Constants().VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS,
-                                                                Networking.GetMacAddress(ip).ToString());
+                                                                ValriRen.Utilities.Networking.GetMacAddress(ip).ToString());
                             }
                             var evnt = new DeviceDiscoveredEventArgs();
                             evnt.Device = device;

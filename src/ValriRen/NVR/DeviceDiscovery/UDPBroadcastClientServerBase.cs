@@ -18,6 +18,10 @@ namespace ValriRen.NVR.DeviceDiscovery
             get { return _AnnouncePort; }
             set { _AnnouncePort = value; }
         }
+        /// <summary>
+        /// Addresses the signal and announcements go to; null means each interface's subnet broadcast address.
+        /// </summary>
+        public System.Collections.Generic.List<System.Net.IPAddress> BroadcastIPAddresses { get; set; }
         public UDPBroadcastClientServerBase()
         {
 

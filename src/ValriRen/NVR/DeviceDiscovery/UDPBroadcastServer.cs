@@ -71,7 +71,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 }
 
                 _broadcast_ips.Clear();
-                _broadcast_ips = UDPBroadcast.GetHostBroadcastIPAddresses();
+                _broadcast_ips = BroadcastIPAddresses != null ? new List<IPAddress>(BroadcastIPAddresses) : UDPBroadcast.GetHostBroadcastIPAddresses();
 
                 // One announce sender per broadcast address of the host.
                 foreach (IPAddress ip in _broadcast_ips)

@@ -50,7 +50,7 @@ namespace ValriRen.NVR.DeviceDiscovery
             Stop();
 
             _broadcast_ips.Clear();
-            _broadcast_ips = UDPBroadcast.GetHostBroadcastIPAddresses();
+            _broadcast_ips = BroadcastIPAddresses != null ? new List<IPAddress>(BroadcastIPAddresses) : UDPBroadcast.GetHostBroadcastIPAddresses();
 
             _SetIsRunning(true);
 
