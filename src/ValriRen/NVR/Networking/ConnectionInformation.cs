@@ -1,6 +1,5 @@
 using ValriRen.NVR.UserAccess;
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.WCF;
 using ValriRen.WCF.Utilities;
 using System;
 using System.Runtime.Serialization;

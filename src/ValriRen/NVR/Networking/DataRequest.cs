@@ -4,10 +4,10 @@ namespace ValriRen.NVR.Networking
     using System;
     using System.Collections.Generic;
     using System.ServiceModel;
-    using Monitor;
+    using static Monitor;
     using ValriRen.NVR.ActionItems;
     using ValriRen.NVR.DeviceDiscovery.PTZCommands;
-    using ValriRen.NVR.Database.LowLevel.IndexIO;
+    using static ValriRen.NVR.Database.LowLevel.IndexIO;
     using ValriRen.NVR.EventItems;
     using LogReader;
     using ValriRen.WCF;

@@ -187,7 +187,7 @@ namespace ValriRen.NVR.UserAccess
             bool authorized = _AuthorityLevel != UserLevel.Disabled;
             if (authorized)
             {
-                if (_AuthorityLevel != UserLevel.Admin) // Admin users have full access to all devices
+                if (_AuthorityLevel != UserLevel.Administrator) // Admin users have full access to all devices
                 {
                     authorized = _CameraAccess.ContainsKey(camera_number);
                     if (authorized)

@@ -15,6 +15,7 @@ namespace ValriRen.WCF.Utilities
         private ChannelFactory<T> factory;
         private InstanceContext _context_for_callback;
 		private bool _is_faulted = false;
+		public delegate ServiceResult OnServiceMessageSecurityExceptionCallBackDelegate(WCFClientHelper<T> client);
 
 		#region Properties
 

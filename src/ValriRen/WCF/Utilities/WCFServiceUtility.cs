@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using System.ServiceModel.Channels;
-using ValriRen.ServiceContracts.DataContracts;
-using ValriRen.UtilityContracts.WCFServiceContracts;
 
 namespace ValriRen.WCF.Utilities
 {

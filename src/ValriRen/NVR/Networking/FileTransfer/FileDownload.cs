@@ -155,7 +155,7 @@ namespace ValriRen.NVR.Networking.FileTransfer {
                 else {
                     // An unsuccessful result whose call result is Success is treated as final, not
                     // as a connection problem.
-                    if (result.Result != ValriRen.WCF.Utilities.WCFCallResult.CallResult.Success)
+                    if (result.Result != ValriRen.WCF.Utilities.ServiceResultType.RequestSuccess)
                         exception_raised = true;
 
                     find_info.Success = false;

@@ -1,0 +1,9 @@
+namespace ValriRen.NVR.UserAccess
+{
+    public enum UserLevel
+    {
+        Standard,
+        Disabled,
+        Administrator
+    }
+}

@@ -1,0 +1,9 @@
+namespace ValriRen.WCF.Utilities
+{
+    public enum ServiceResultType
+    {
+        RequestSuccess,
+        RequestFailure,
+        AccessDenied
+    }
+}
