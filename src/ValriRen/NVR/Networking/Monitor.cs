@@ -88,7 +88,7 @@ namespace ValriRen.NVR.Networking
             UriBuilder builder = null;
             try
             {
-                builder = new UriBuilder(Uri.UriSchemeHttp, url_path);
+                builder = new UriBuilder(Uri.UriSchemeHttp + Uri.SchemeDelimiter + url_path);
             } catch( Exception )
             {
             }
@@ -188,7 +188,7 @@ namespace ValriRen.NVR.Networking
             UriBuilder builder = null;
             try
             {
-                builder = new UriBuilder(Uri.UriSchemeHttp, url_path);
+                builder = new UriBuilder(Uri.UriSchemeHttp + Uri.SchemeDelimiter + url_path);
             }catch( Exception )
             {
             }
@@ -240,7 +240,7 @@ namespace ValriRen.NVR.Networking
             UriBuilder builder = null;
             try
             {
-                builder = new UriBuilder(Uri.UriSchemeHttp, url_path);
+                builder = new UriBuilder(Uri.UriSchemeHttp + Uri.SchemeDelimiter + url_path);
             }
             catch (Exception)
             {
@@ -321,7 +321,7 @@ namespace ValriRen.NVR.Networking
             UriBuilder builder = null;
             try
             {
-                builder = new UriBuilder(Uri.UriSchemeHttp, url_path);
+                builder = new UriBuilder(Uri.UriSchemeHttp + Uri.SchemeDelimiter + url_path);
             }
             catch (Exception)
             {
