@@ -1,4 +1,4 @@
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.NVR.VideoDatabase
 {

@@ -1,7 +1,6 @@
-using ValriRen.NVR.CameraControl;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.Utilities;
 using ValriRen.Utilities;

@@ -1,13 +1,9 @@
-using ValriRen.NVR.Codec;
-using ValriRen.NVR.CommandDriven.Commands;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.VideoCapture;
-using ValriRen.NVR.VideoCapture.MotionDetection;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
-using ValriRen.NVR.VideoDisplaySurface;
 using ValriRen.NVR.Utilities;
 using System;
 using System.Diagnostics;

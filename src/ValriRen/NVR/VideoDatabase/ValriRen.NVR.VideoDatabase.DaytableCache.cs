@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using System.Diagnostics;
 
 namespace ValriRen.NVR.VideoDatabase

@@ -11,7 +11,6 @@ using ValriRen.NVR.Bookmarks.Adorners;
 using ValriRen.Utilities.File;
 using ValriRen.NVR.Database;
 using ValriRen.WPF.Utilities;
-using ValriRen.NVR.Adornments;
 
 namespace ValriRen.NVR.VideoDatabase
 {

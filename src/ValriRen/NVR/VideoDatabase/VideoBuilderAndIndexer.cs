@@ -2,11 +2,9 @@ namespace ValriRen.NVR.VideoDatabase
 {
     #region Using Directives
 
-    using Database.LowLevel.IndexIO;
+    using static ValriRen.NVR.Database.LowLevel.IndexIO;
     using Database.LowLevel;
-    using Database.LowLevel.DataIO;
     using ValriRen.NVR.Database;
-    using ValriRen.Utilities.Logging;
     using ValriRen.NVR.FFMPEG;
     using ValriRen.NVR.VideoCapture.VideoIndexing;
     using System;

@@ -2,7 +2,6 @@ namespace ValriRen.NVR.VideoDatabase
 {
     #region Using Directives
 
-    using ValriRen.Utilities.Logging;
     using ValriRen.NVR;
     using ValriRen.NVR.Database;
     using System;

@@ -1,10 +1,7 @@
-using Constants_Namespace;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.FFMPEG;
 using ValriRen.NVR.VideoCapture;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
-using ValriRen.NVR.VideoDatabase.BackupList;
-using ValriRen.NVR.VideoServices;
 using System;
 using System.Collections.Generic;
 using System.IO;

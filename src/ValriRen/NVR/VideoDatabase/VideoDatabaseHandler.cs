@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-using Constants = ValriRen.NVR.VideoDatabase.Constants;
+using Constants = ValriRen.NVR.Constants;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Database.LowLevel;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 using System.IO;
 

@@ -9,9 +9,8 @@ namespace ValriRen.NVR.VideoDatabase
     using ValriRen.Utilities;
     using ValriRen.NVR.VideoCapture.VideoIndexing;
     using ValriRen.NVR.VideoDatabase;
-    using ValriRen.NVR.Database.LowLevel.IndexIO;
+    using static ValriRen.NVR.Database.LowLevel.IndexIO;
     using ValriRen.NVR.Database;
-    using ValriRen.NVR.VideoDatabase.Exceptions;
     using ValriRen.Utilities.UI;
     using ValriRen.Utilities.XML.Binary;
     using ValriRen.NVR.Utilities;

@@ -6,12 +6,11 @@ namespace ValriRen.NVR.VideoDatabase
 
     using System.IO;
     using System.Windows;
-    using ValriRen.NVR.VideoDatabase.Exceptions;
     using ValriRen.NVR.VideoCapture.VideoIndexing;
     using ValriRen.NVR.VideoDatabase.DataFileLenses;
     using ValriRen.NVR.FFMPEG;
     using System.Xml.Serialization;
-    using ValriRen.NVR.Database.LowLevel.IndexIO;
+    using static ValriRen.NVR.Database.LowLevel.IndexIO;
     using ValriRen.Utilities.UI;
     using ValriRen.Utilities;
     using ValriRen.Utilities.XML.Binary;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ValriRen.NVR.ExportObject;
 using ValriRen.NVR.VideoDatabase;
 
 namespace ValriRen.NVR.Bookmarks.Adorners

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using ValriRen.NVR.ExportObject;
 using ValriRen.NVR.VideoDatabase;
 
 namespace ValriRen.NVR.Bookmarks.Adorners

@@ -1,12 +1,12 @@
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using System;
 using System.Linq;
 using System.Threading;
 using System.Diagnostics;
 using System.Runtime.Caching;
-using FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 
 
 namespace ValriRen.NVR.VideoDatabase.DataFileLenses

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.Utilities;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 

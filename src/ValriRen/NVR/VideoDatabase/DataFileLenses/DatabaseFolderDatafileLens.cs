@@ -1,8 +1,8 @@
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
-using FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 
 namespace ValriRen.NVR.VideoDatabase.DataFileLenses
@@ -112,7 +112,7 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
             {
                 b = false;
                 List<long> data_ids = new List<long>();
-                if (direction == FramePlayer.PlayDirection.Advance || direction == FramePlayer.PlayDirection.SingleForward)
+                if (direction == FramePlayer.PlayDirection.Forward || direction == FramePlayer.PlayDirection.SingleForward)
                 {
                     bool processed_retrieve = false;
                     // The loop ends only when a recording with a new start date is found or

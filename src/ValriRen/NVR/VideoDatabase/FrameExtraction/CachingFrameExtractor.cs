@@ -1,5 +1,4 @@
 using ValriRen.NVR.VideoDatabase.DataFileLenses;
-using ValriRen.NVR.VideoDatabase.ErrorHandling;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Diagnostics;
 using System.Runtime.Caching;
 using System.Threading;
 
-using FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 
 namespace ValriRen.NVR.VideoDatabase.FrameExtraction
 {

@@ -1,0 +1,10 @@
+namespace ValriRen.NVR.Bookmarks
+{
+    public enum FileExistsOption
+    {
+        Cancel,
+        Overwrite,
+        CreateNew,
+        DownloadExisting
+    }
+}

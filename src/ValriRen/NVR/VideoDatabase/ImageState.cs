@@ -1,0 +1,9 @@
+namespace ValriRen.NVR.Networking
+{
+    public enum ImageState
+    {
+        ImageData,
+        Error,
+        AttemptToReadPastEndOfSearch
+    }
+}
