@@ -106,7 +106,9 @@ namespace ValriRen.NVR
 
             Table,
 
-            Application
+            Application,
+
+            Debug
         }
 
         #endregion Enumerations

@@ -162,7 +162,7 @@ namespace ValriRen.NVR.VideoCapture
                         this._performance = new Dictionary<string, PerformanceCounter>();
                         // The "_Total" instance is system-wide CPU across all processors.
                         this._performance[KEY_CPUUSAGE_SYSTEM] = new PerformanceCounter("Processor Information", "% Processor Time", "_Total");
-                        this._performance[this.KEY_MEMORYUSAGE] = new PerformanceCounter("Process", "Working Set - Private", Process.GetCurrentProcess().ProcessName);
+                        this._performance[this.KEY_MEMORYUSAGE] = new PerformanceCounter("Process", "Working Set - Private", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
                         this._performance_sample = new Dictionary<string, CounterSample>();
 
                         foreach (var key in this._performance.Keys)

@@ -146,7 +146,7 @@ namespace ValriRen.NVR.VideoCapture
             {
                 // Each frame carries the camera list from the last timer pass, not its own motion
                 // result, which is only known after the compartment has processed it.
-                image_data.Properties.Set<string>(_constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.MOTION_CAMERASLIST, _motion_cameras_list);
+                image_data.Properties.Set(_constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.MOTION_CAMERASLIST, _motion_cameras_list);
             }
         }
 
