@@ -57,9 +57,10 @@ namespace ValriRen.NVR.FFMPEG
         public FFMPEGJoinVideoFiles()
         {
             FFMPEGParameters = new FFMPEGParams();
-            // "-f concat" makes the -i input a list of clips. "-c copy" joins them without
-            // re-encoding.
+            // "-f concat" makes the -i input a list of clips; "-safe 0" lets the list name them by
+            // absolute path. "-c copy" joins them without re-encoding.
             FFMPEGParameters.InputModifier["f"] = "concat";
+            FFMPEGParameters.InputModifier["safe"] = "0";
             FFMPEGParameters.OutputModifier["c"] = "copy";
             
             InputVideoFiles = new List<string>();

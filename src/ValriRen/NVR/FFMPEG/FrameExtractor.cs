@@ -137,13 +137,13 @@ namespace ValriRen.NVR.FFMPEG
             if (string.IsNullOrWhiteSpace(codec) == false)
             {
                 // Names are mapped to ffmpeg decoder names: anything containing MPEG4 (any case)
-                // becomes mpeg4, anything containing 264 becomes libx264; other values pass
+                // becomes mpeg4, anything containing 264 becomes h264; other values pass
                 // through lowercased.
                 if (codec.ToUpper().Contains("MPEG4"))
                     codec = "mpeg4";
 
                 if (codec.Contains("264"))
-                    codec = "libx264";
+                    codec = "h264";
 
                 // Whitespace and quotes are removed so the codec cannot add extra arguments.
                 // Because it comes before -i, -vcodec selects the decoder used to read the

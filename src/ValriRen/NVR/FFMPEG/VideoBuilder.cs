@@ -47,7 +47,9 @@ namespace ValriRen.NVR.FFMPEG
                 }
                 else
                 {
-                    FFMPEGParameters.OutputModifier["vf"] = "scale='min(iw," + value.Width.ToString() + ")':-1";
+                    // Double quotes keep the single-quoted expression one argument both on Windows
+                    // and where the command line is split like a shell (Mono).
+                    FFMPEGParameters.OutputModifier["vf"] = "\"scale='min(iw," + value.Width.ToString() + ")':-1\"";
                 }
 
             }
