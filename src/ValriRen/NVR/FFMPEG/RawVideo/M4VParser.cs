@@ -60,7 +60,8 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                 Process p = new Process();
 
                 p.StartInfo.FileName = (string.IsNullOrEmpty(ardata.FFMPEGFileName)) ? "ffmpeg.exe" : ardata.FFMPEGFileName;
-                p.StartInfo.Arguments = " -f m4v -vcodec mpeg4 -i pipe: -vframes 1 -ss " + timecode.ToString() + " -f image2 -";
+                // timecode counts planes after the I-VOP, so the frame is picked by number.
+                p.StartInfo.Arguments = " -f m4v -vcodec mpeg4 -i pipe: -vf trim=start_frame=" + timecode.ToString() + " -vframes 1 -f image2 -";
                 p.EnableRaisingEvents = false;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
