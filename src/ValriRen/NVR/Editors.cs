@@ -9,7 +9,6 @@ using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using ValriRen.NVR.UI.FileFolderBrowser;
-using ValriRen.NVR.ApplicationConfigurationFactory;
 using ItemCollection = Xceed.Wpf.Toolkit.PropertyGrid.Attributes.ItemCollection;
 
 namespace ValriRen.NVR

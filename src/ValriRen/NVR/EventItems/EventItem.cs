@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 using System.Windows;
 using ValriRen.NVR.ActionItems;
-using ValriRen.NVR.VideoDatabase;
 using ValriRen.NVR.ActionsEvents;
 using ValriRen.NVR.UI;
 using ValriRen.NVR.UI.InternalScheduler;
@@ -50,7 +49,7 @@ namespace ValriRen.NVR.EventItems
         {
             ((BasicPropertyBag)state).Set("action", ActionItem);
             ((BasicPropertyBag)state).Set("source", this);
-            ActionItem.State.Set("source", ActionItem);
+            ActionItem.State.Set("source", this);
 
             if (string.IsNullOrEmpty(Title))
                 Title = "Title Not Set";

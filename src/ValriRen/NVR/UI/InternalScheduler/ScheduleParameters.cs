@@ -14,6 +14,8 @@ namespace ValriRen.NVR.UI.InternalScheduler
         #region Fields
 
         private TimeSpan? _StartTimeSpan;
+        // Stored as the field: the property's setter needs StartDate, which loads after it.
+        [System.Runtime.Serialization.DataMemberAttribute(Name = "EndTimeSpan")]
         private TimeSpan? _EndTimeSpan;
 
         #endregion
@@ -59,7 +61,6 @@ namespace ValriRen.NVR.UI.InternalScheduler
         /// Gets the end time span measured from the start.
         /// optional
         /// </summary>
-        [System.Runtime.Serialization.DataMemberAttribute]
         public TimeSpan? EndTimeSpan
         {
             get

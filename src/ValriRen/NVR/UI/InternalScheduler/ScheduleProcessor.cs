@@ -197,14 +197,14 @@ namespace ValriRen.NVR.UI.InternalScheduler
             SchedulerItem state_as_SchedulerItem = (SchedulerItem)state;
 
             List<ScheduleParameters> schedules = state_as_SchedulerItem.Schedules;
-            // This is declared once per item, not per schedule. After one schedule sets it to
-            // Running, later schedules in the same list are also passed Running.
-            var currentAction = ScheduleStateSwitch.Ended; // is this the best default?
 
             // InitialStart is called on every pass. Only its first call shifts StartDate by the
             // start delay.
             foreach (ScheduleParameters schedule in schedules)
             {
+                // Declared per schedule, so one schedule's Running is not passed to the next.
+                var currentAction = ScheduleStateSwitch.Ended; // is this the best default?
+
                 // this will shift this to a "valid state"
                 schedule.InitialStart();
 
