@@ -145,7 +145,8 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         return check;
       }
 
-      var text = new TextBox { IsReadOnly = item.Descriptor.IsReadOnly };
+      // Values that cannot be typed as text (lists, objects) are shown read-only.
+      var text = new TextBox { IsReadOnly = item.Descriptor.IsReadOnly || !item.Descriptor.Converter.CanConvertFrom(typeof(string)) };
       text.SetBinding(TextBox.TextProperty, binding);
       return text;
     }
