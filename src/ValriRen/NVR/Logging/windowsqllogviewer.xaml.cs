@@ -11,7 +11,7 @@ namespace ValriRen.NVR.Logging
 	using System.Windows.Controls.Primitives;
 	using System.Windows.Media;
 	using System.Windows.Input;
-	using LoggingBase;
+	using static ValriRen.NVR.LoggingBase;
 
 	/// <summary>Window sql log viewer.</summary>
 	public partial class WindowSQLLogViewer : Window
