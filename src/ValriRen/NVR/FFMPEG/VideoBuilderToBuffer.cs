@@ -431,6 +431,11 @@ namespace ValriRen.NVR.FFMPEG
             {
                 string line = sr.ReadLine();
 
+                // x follows ffmpeg's frame count, compared with the frames piped below.
+                int frame_number = 0;
+                if (Utility.ParseFrameNumber(line, out frame_number))
+                    x = frame_number;
+
                 err01 += line + System.Environment.NewLine;
 
                 // The text is cleared once it passes 2000 characters, so only the latest part of
