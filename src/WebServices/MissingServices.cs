@@ -5,20 +5,26 @@ namespace WebServices {
     using System.Xml.Serialization;
 
     [ServiceContract(Namespace="http://www.onvif.org/ver10/device/wsdl", ConfigurationName="WebServices.Device")]
-    [XmlSerializerFormat]
     public interface Device {
         [OperationContract(Action="http://www.onvif.org/ver10/device/wsdl/GetDeviceInformation", ReplyAction="*")]
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="Manufacturer")]
         string GetDeviceInformation(out string Model, out string FirmwareVersion, out string SerialNumber, out string HardwareId);
 
         [OperationContract(Action="http://www.onvif.org/ver10/device/wsdl/GetDiscoveryMode", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="DiscoveryMode")]
         DiscoveryMode GetDiscoveryMode();
 
         [OperationContract(Action="http://www.onvif.org/ver10/device/wsdl/GetCapabilities", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         GetCapabilitiesResponse GetCapabilities(GetCapabilitiesRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver10/device/wsdl/GetSystemDateAndTime", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="SystemDateAndTime")]
         SystemDateTime GetSystemDateAndTime();
     }
@@ -39,29 +45,41 @@ namespace WebServices {
     }
 
     [ServiceContract(Namespace="http://www.onvif.org/ver10/media/wsdl", ConfigurationName="WebServices.Media")]
-    [XmlSerializerFormat]
     public interface Media {
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/GetProfiles", ReplyAction="*")]
+        [XmlSerializerFormat]
         GetProfilesResponse GetProfiles(GetProfilesRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/GetVideoSources", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         GetVideoSourcesResponse1 GetVideoSources(GetVideoSourcesRequest1 request);
 
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/GetVideoEncoderConfigurations", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         GetVideoEncoderConfigurationsResponse GetVideoEncoderConfigurations(GetVideoEncoderConfigurationsRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/SetVideoEncoderConfiguration", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetVideoEncoderConfiguration(VideoEncoderConfiguration Configuration, bool ForcePersistence);
 
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/GetVideoEncoderConfigurationOptions", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="Options")]
         VideoEncoderConfigurationOptions GetVideoEncoderConfigurationOptions(string ConfigurationToken, string ProfileToken);
 
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/GetStreamUri", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="MediaUri")]
         MediaUri GetStreamUri(StreamSetup StreamSetup, string ProfileToken);
 
         [OperationContract(Action="http://www.onvif.org/ver10/media/wsdl/GetSnapshotUri", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="MediaUri")]
         MediaUri GetSnapshotUri(string ProfileToken);
     }
@@ -90,65 +108,99 @@ namespace WebServices {
     }
 
     [ServiceContract(Namespace="http://www.onvif.org/ver20/ptz/wsdl", ConfigurationName="WebServices.PTZ")]
-    [XmlSerializerFormat]
     public interface PTZ {
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetNodes", ReplyAction="*")]
+        [XmlSerializerFormat]
         GetNodesResponse GetNodes(GetNodesRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetNode", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="PTZNode")]
         PTZNode GetNode(string NodeToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetConfiguration", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="PTZConfiguration")]
         PTZConfiguration GetConfiguration(string PTZConfigurationToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetConfigurations", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         GetConfigurationsResponse GetConfigurations(GetConfigurationsRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/SetConfiguration", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetConfiguration(PTZConfiguration PTZConfiguration, bool ForcePersistence);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetConfigurationOptions", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="PTZConfigurationOptions")]
         PTZConfigurationOptions GetConfigurationOptions(string ConfigurationToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/SendAuxiliaryCommand", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="AuxiliaryResponse")]
         string SendAuxiliaryCommand(string ProfileToken, string AuxiliaryData);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetPresets", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         GetPresetsResponse GetPresets(GetPresetsRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/SetPreset", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetPreset(string ProfileToken, string PresetName, ref string PresetToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/RemovePreset", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void RemovePreset(string ProfileToken, string PresetToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GotoPreset", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void GotoPreset(string ProfileToken, string PresetToken, PTZSpeed Speed);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GotoHomePosition", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void GotoHomePosition(string ProfileToken, PTZSpeed Speed);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/SetHomePosition", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetHomePosition(string ProfileToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/ContinuousMove", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         ContinuousMoveResponse ContinuousMove(ContinuousMoveRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/RelativeMove", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void RelativeMove(string ProfileToken, PTZVector Translation, PTZSpeed Speed);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/GetStatus", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="PTZStatus")]
         PTZStatus GetStatus(string ProfileToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/AbsoluteMove", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void AbsoluteMove(string ProfileToken, PTZVector Position, PTZSpeed Speed);
 
         [OperationContract(Action="http://www.onvif.org/ver20/ptz/wsdl/Stop", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void Stop(string ProfileToken, bool PanTilt, bool Zoom);
     }
 
@@ -206,69 +258,95 @@ namespace WebServices {
     public class ContinuousMoveResponse { }
 
     [ServiceContract(Namespace="http://www.onvif.org/ver20/imaging/wsdl", ConfigurationName="WebServices.ImagingPort")]
-    [XmlSerializerFormat]
     public interface ImagingPort {
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/GetImagingSettings", ReplyAction="*")]
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="ImagingSettings")]
         ImagingSettings20 GetImagingSettings(string VideoSourceToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/SetImagingSettings", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetImagingSettings(string VideoSourceToken, ImagingSettings20 ImagingSettings, bool ForcePersistence);
 
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/GetOptions", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="ImagingOptions")]
         ImagingOptions20 GetOptions(string VideoSourceToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/Move", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void Move(string VideoSourceToken, FocusMove Focus);
 
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/GetMoveOptions", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="MoveOptions")]
         MoveOptions20 GetMoveOptions(string VideoSourceToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/Stop", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void Stop(string VideoSourceToken);
 
         [OperationContract(Action="http://www.onvif.org/ver20/imaging/wsdl/GetStatus", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="Status")]
         ImagingStatus20 GetStatus(string VideoSourceToken);
     }
 
     [ServiceContract(Namespace="http://www.onvif.org/ver10/receiver/wsdl", ConfigurationName="WebServices.ReceiverPort")]
-    [XmlSerializerFormat]
     public interface ReceiverPort {
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/GetReceivers", ReplyAction="*")]
+        [XmlSerializerFormat]
         GetReceiversResponse GetReceivers(GetReceiversRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/GetReceiver", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="Receiver")]
         Receiver GetReceiver(string ReceiverToken);
 
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/CreateReceiver", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="Receiver")]
         Receiver CreateReceiver(ReceiverConfiguration Configuration);
 
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/DeleteReceiver", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void DeleteReceiver(string ReceiverToken);
 
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/ConfigureReceiver", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void ConfigureReceiver(string ReceiverToken, ReceiverConfiguration Configuration);
 
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/SetReceiverMode", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetReceiverMode(string ReceiverToken, ReceiverMode Mode);
 
         [OperationContract(Action="http://www.onvif.org/ver10/receiver/wsdl/GetReceiverState", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         [return: MessageParameter(Name="ReceiverState")]
         ReceiverStateInformation GetReceiverState(string ReceiverToken);
     }
 
     [ServiceContract(Namespace="http://www.onvif.org/ver10/events/wsdl", ConfigurationName="WebServices.PullPointSubscription")]
-    [XmlSerializerFormat]
     public interface PullPointSubscription {
         [OperationContract(Action="http://www.onvif.org/ver10/events/wsdl/PullPointSubscription/PullMessagesRequest", ReplyAction="*")]
+        [XmlSerializerFormat]
         PullMessagesResponse PullMessages(PullMessagesRequest request);
 
         [OperationContract(Action="http://www.onvif.org/ver10/events/wsdl/PullPointSubscription/SetSynchronizationPointRequest", ReplyAction="*")]
+
+        [XmlSerializerFormat]
         void SetSynchronizationPoint();
     }
 }

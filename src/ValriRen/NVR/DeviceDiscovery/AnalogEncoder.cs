@@ -288,10 +288,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 }
 
 
-                if (enc_found != null)
-                {
-                    cb(enc_found, state);
-                }
+                cb(enc_found, state);
             }
 
             private Dictionary<int, List<EncoderTemplate>> SortByPort(List<EncoderTemplate> encoders)

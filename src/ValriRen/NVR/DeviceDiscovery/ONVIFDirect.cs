@@ -166,7 +166,10 @@ namespace ValriRen.NVR.DeviceDiscovery
 
         void ping_DeviceDiscoveryCompleted(object sender, EventArgs e)
         {
-         
+            lock (_sync_completed)
+            {
+                _completed_count++;
+            }
         }
 
         void ping_DeviceDiscovered(object sender, DeviceDiscoveredEventArgs e)
@@ -175,7 +178,7 @@ namespace ValriRen.NVR.DeviceDiscovery
             {
                 if (!_pinged_hosts.Contains(e.Device.DeviceURI.Host))
                 {
-                    
+                    _pinged_hosts.Add(e.Device.DeviceURI.Host);
                     // Only the host is kept. Scheme, port and path are replaced by http and the
                     // standard device-service path.
                     e.Device.DeviceURI = new Uri("http://"+e.Device.DeviceURI.Host+ONVIF_STANDARD_URI);

@@ -86,6 +86,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 udp.UDPDataReceived += _udp_UDPDataReceived;
                 
                 result = udp.BeginListenAsync();
+                _SetIsRunning(result);
                 _udp_listen.Add(udp);
             }
 
@@ -98,6 +99,7 @@ namespace ValriRen.NVR.DeviceDiscovery
         public void Stop()
         {
             StopBroadcasting();
+            _SetIsRunning(false);
 
             foreach (UDPBroadcast u in _udp_listen)
             {

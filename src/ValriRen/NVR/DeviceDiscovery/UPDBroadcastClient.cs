@@ -68,10 +68,9 @@ namespace ValriRen.NVR.DeviceDiscovery
             // If the listener cannot start, no signals are sent and Start returns false.
             if (send_result)
             {
+                _udp_receiveannounce.Add(udpreceiveannounce);
                 foreach (IPAddress ip in _broadcast_ips)
                 {
-                    _udp_receiveannounce.Add(udpreceiveannounce);
-
                     UDPBroadcast sendsignal = new UDPBroadcast();
                     sendsignal.BroadcastIPAddress = ip;
                     sendsignal.Port = SignalPort;

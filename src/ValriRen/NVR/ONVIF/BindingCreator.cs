@@ -97,27 +97,31 @@ namespace ValriRen.NVR.ONVIF
                 http.BypassProxyOnLocal = true;
                 http.UseDefaultWebProxy = false;
                 http.TransferMode = System.ServiceModel.TransferMode.StreamedResponse;
-                http.AuthenticationScheme = System.Net.AuthenticationSchemes.Basic;
+                http.AuthenticationScheme = System.Net.AuthenticationSchemes.Anonymous; // no credentials go on this channel (Mono refuses Basic with an empty user name)
             }
 
-
-            TransportSecurityBindingElement username = new TransportSecurityBindingElement();
-            username.EndpointSupportingTokenParameters.SignedEncrypted.Add(
-                new UsernameTokenParameters());
-            username.AllowInsecureTransport = true;
-            username.IncludeTimestamp = false;
-            
 
             TextMessageEncodingBindingElement w12_TextMessageEncodingBindingElement = new TextMessageEncodingBindingElement(MessageVersion.Soap12, UTF8Encoding.UTF8);
             w12_TextMessageEncodingBindingElement.ReaderQuotas.MaxStringContentLength = int.MaxValue;
             
 
-            CustomBinding retval = (security) ? new CustomBinding(username, w12_TextMessageEncodingBindingElement, http) : new CustomBinding(w12_TextMessageEncodingBindingElement, http);
+            CustomBinding retval = (security) ? new CustomBinding(_CreateUsernameSecurity(), w12_TextMessageEncodingBindingElement, http) : new CustomBinding(w12_TextMessageEncodingBindingElement, http);
             retval.CloseTimeout = TimeSpan.FromSeconds((double)30);
             retval.OpenTimeout = TimeSpan.FromSeconds((double)30);
             retval.SendTimeout = TimeSpan.FromMinutes((double)10);
             retval.ReceiveTimeout = TimeSpan.FromMinutes((double)3);
             return retval;
+        }
+
+        // Built in its own method: Mono lacks AllowInsecureTransport, which would stop the unsecured binding too.
+        private TransportSecurityBindingElement _CreateUsernameSecurity()
+        {
+            TransportSecurityBindingElement username = new TransportSecurityBindingElement();
+            username.EndpointSupportingTokenParameters.SignedEncrypted.Add(
+                new UsernameTokenParameters());
+            username.AllowInsecureTransport = true;
+            username.IncludeTimestamp = false;
+            return username;
         }
       
         private Binding _CreateBinding2()
