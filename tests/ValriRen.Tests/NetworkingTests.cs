@@ -6,7 +6,9 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
+using ValriRen.NVR;
 using ValriRen.NVR.Networking;
+using ValriRen.NVR.UserAccess;
 using ValriRen.WCF.Utilities;
 using Xunit;
 
@@ -124,6 +126,47 @@ namespace ValriRen.Tests
                 field.SetValue(null, domain);
                 listener.Close();
             }
+        }
+
+        [Theory]
+        [InlineData("bob", true)]
+        [InlineData("", false)]
+        [InlineData("bob smith", false)]
+        [InlineData("abcdefghijklmnopqrstu", false)]
+        public void UsernameValidation(string name, bool valid)
+        {
+            Assert.Equal(valid, new UserInformation { Username = name }.ValidateUsername());
+        }
+
+        // Camera permissions: a standard user only sees permitted cameras in the map; an administrator sees all.
+        [Fact]
+        public void CameraPermissions()
+        {
+            var user = new UserInformation();
+            user.SetCameraAccess(3, false);
+            Assert.False(user.GetCameraAccess(3));
+            Assert.True(user.GetCameraAccess(4));
+            Assert.False(user.GetCameraAccess(64));
+            user.AuthorityLevel = UserLevel.Administrator;
+            Assert.True(user.GetCameraAccess(3));
+            Assert.True(user.GetCameraAccess(64));
+            user.AuthorityLevel = UserLevel.Disabled;
+            Assert.False(user.GetCameraAccess(4));
+        }
+
+        // Connection addressing: keys by site, host and port; the default port is dropped; a gateway host yields its serial number.
+        [Fact]
+        public void ConnectionKeys()
+        {
+            var c = new ConnectionInformation { SiteName = "site", Host = "127.0.0.1", Port = new Constants().APPLICATION.WCFSERVICE.DEFAULT_NETWORK_PORT };
+            Assert.Equal("site:127.0.0.1:8100", c.GetKey());
+            Assert.Equal("site:127.0.0.1", c.GetKeyNoPortIfDefault());
+            string serial;
+            Assert.False(c.GetSerialNumber(out serial));
+            c.Host = "SN42@gateway";
+            Assert.True(c.IsGateWay());
+            Assert.True(c.GetSerialNumber(out serial));
+            Assert.Equal("SN42", serial);
         }
     }
 }
