@@ -524,6 +524,8 @@ namespace ValriRen.NVR.Networking.FileTransfer
                     List<FileTransferProperties> contains = new List<FileTransferProperties>();
                     foreach (var transfer in _transfers)
                     {
+                        if (transfer.Started == true)
+                            contains.Add(transfer);
                         if (DateTime.Now >= transfer.StartTime && transfer.Started == false)
                         {
                             // Marked before QueueStart runs, so later ticks never pick this entry
