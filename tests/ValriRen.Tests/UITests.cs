@@ -1,16 +1,70 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using ValriRen.NVR.UI.FileFolderBrowser;
 using ValriRen.Utilities.UI;
 using Xunit;
 
 namespace ValriRen.Tests
 {
-    // WinForms controls under Mono + Xvfb (L25).
+    // L24: the file browser's local helper; L25: WinForms controls under Mono + Xvfb.
     public class UITests
     {
+        static string TempDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "uitests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void LocalFileBrowser_ListsCreatesRenamesDeletes()
+        {
+            var dir = TempDir();
+            File.WriteAllText(Path.Combine(dir, "a.avi"), "12345");
+            File.WriteAllText(Path.Combine(dir, "b.txt"), "");
+            var helper = new LocalFileBrowserUIHelper();
+            string msg;
+
+            Assert.True(helper.CreateFolder(dir, "sub", out msg));
+            Assert.False(helper.CreateFolder(dir, "sub", out msg));
+            Assert.Equal("Folder Name Already Exists.", msg);
+
+            var items = helper.GetItems((int)(FileBrowserDisplayItemType.Folders | FileBrowserDisplayItemType.Files), Path.Combine(dir, "*.avi"));
+            Assert.Equal(new[] { 0, 2, 8 }, items.Select(i => i.ItemType));
+            Assert.Equal(Path.GetDirectoryName(dir), items[0].Path);
+            Assert.Equal(new[] { "sub", "a.avi" }, items.Skip(1).Select(i => i.DisplayName.Trim()));
+            Assert.Equal(5, items[2].FileSize);
+            Assert.All(items, i => Assert.Equal(dir, i.CurrentDirectory));
+
+            Assert.True(helper.Rename(items[1].Path, "sub2", out msg));
+            Assert.True(helper.Rename(items[2].Path, "c.avi", out msg));
+            Assert.True(Directory.Exists(Path.Combine(dir, "sub2")));
+            File.WriteAllText(Path.Combine(dir, "sub2", "x"), "");
+            Assert.False(helper.Delete(Path.Combine(dir, "sub2"), out msg));
+            Assert.NotEqual("", msg);
+            Assert.True(helper.Delete(Path.Combine(dir, "c.avi"), out msg));
+            Assert.Equal(new[] { "b.txt", "sub2" }, Directory.GetFileSystemEntries(dir).Select(Path.GetFileName).OrderBy(n => n));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void LocalFileBrowser_HideNavigateBackDropsBackItem()
+        {
+            var dir = TempDir();
+            var helper = new LocalFileBrowserUIHelper { HideNavigateBack = true };
+
+            Assert.Empty(helper.GetItems((int)FileBrowserDisplayItemType.Folders, dir));
+            helper.HideNavigateBack = false;
+            Assert.Single(helper.GetItems((int)FileBrowserDisplayItemType.Folders, dir));
+            Assert.Empty(helper.GetItems((int)(FileBrowserDisplayItemType.Folders | FileBrowserDisplayItemType.HideNavigateBack), dir));
+            Directory.Delete(dir);
+        }
+
         // Raises a control's protected On<Event> method, as a user's mouse would.
         static void Raise(Control c, string method, EventArgs e)
         {
@@ -145,6 +199,50 @@ namespace ValriRen.Tests
                 Assert.Equal("nvr", icon.Text);
                 form.Close();
                 Assert.False(icon.Visible);
+            }
+        }
+
+        [Fact]
+        public void ContextMenuStripHelper_BuildsEntriesOnOpeningAndReportsClickedText()
+        {
+            using (var form = new Form())
+            {
+                var helper = new ContextMenuStripHelper(form);
+                helper.Items.Add("a");
+                helper.BeforeShown += (object s, ref System.Collections.ArrayList items) => items.Add("b");
+                object sender = null; string clicked = null;
+                helper.ItemClicked += (s, text) => { sender = s; clicked = text; };
+                var menu = form.ContextMenuStrip;
+
+                typeof(ToolStripDropDown).GetMethod("OnOpening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { new System.ComponentModel.CancelEventArgs() });
+                typeof(ToolStripDropDown).GetMethod("OnOpening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { new System.ComponentModel.CancelEventArgs() });
+                Assert.Equal(new[] { "a", "b", "b" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+
+                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(menu.Items[1]) });
+                Assert.Same(form, sender);
+                Assert.Equal("b", clicked);
+            }
+        }
+
+        [Fact]
+        public void CustomButton_SwapsImagesAndClicksOnlyOnReleaseInside()
+        {
+            using (var box = new PictureBox { Size = new Size(40, 20) })
+            using (Image down = new Bitmap(2, 2), up = new Bitmap(2, 2))
+            {
+                var button = new CustomButton(box, down, up);
+                int clicks = 0;
+                button.Clicked += pb => { Assert.Same(box, pb); clicks++; };
+                Assert.Same(up, box.BackgroundImage);
+
+                Raise(box, "OnMouseDown", Mouse(5, 5));
+                Assert.Same(down, box.BackgroundImage);
+                Raise(box, "OnMouseUp", Mouse(5, 5));
+                Raise(box, "OnMouseDown", Mouse(5, 5));
+                Raise(box, "OnMouseUp", Mouse(45, 5));
+
+                Assert.Equal(1, clicks);
+                Assert.Same(up, box.BackgroundImage);
             }
         }
     }

@@ -341,5 +341,15 @@ namespace ValriRen.NVR.Utilities
                 }
             }
         }
+        /// <summary>
+        /// Undoes one step at once, then one more per timer tick until StopUndo.
+        /// </summary>
+        public void StartUndo()
+        {
+            Undo();
+            this._t_undo.Interval = TimeSpan.FromMilliseconds(250);
+            this._t_undo.Tick += this._t_undo_Tick;
+            this._t_undo.Start();
+        }
     }
 }

@@ -69,7 +69,7 @@ namespace ValriRen.Utilities.UI
             Image result;
             // A missing file gives the standard PictureBox error image instead of throwing.
             // Image.FromFile keeps the file locked while the image is alive.
-            if (!File.Exists(image_file)) { PictureBox x = new PictureBox(); result = x.ErrorImage; }
+            if (!System.IO.File.Exists(image_file)) { PictureBox x = new PictureBox(); result = x.ErrorImage; }
             else result = Image.FromFile(image_file);
 
             return result;

@@ -63,9 +63,9 @@ namespace ValriRen.NVR.UI.FileFolderBrowser
             }
             var _items = new List<FileBrowserDataItem>();
 
-            // The back item is added only when this flag is absent from item_type. The
-            // HideNavigateBack property is not read here.
-            if ((!string.IsNullOrWhiteSpace(path)) && (!((FileBrowserDisplayItemType)item_type).HasFlag(FileBrowserDisplayItemType.HideNavigateBack)))
+            // The back item is added only when neither this flag in item_type nor the
+            // HideNavigateBack property hides it.
+            if ((!string.IsNullOrWhiteSpace(path)) && !_HideNavigateBack && (!((FileBrowserDisplayItemType)item_type).HasFlag(FileBrowserDisplayItemType.HideNavigateBack)))
             {
                 _items.AddRange(GetBackItem(path));
             }
