@@ -245,5 +245,23 @@ namespace ValriRen.Tests
                 Assert.Same(up, box.BackgroundImage);
             }
         }
+
+        [Fact]
+        public void DataGridViewProgressColumn_PaintsValueAsBar()
+        {
+            using (var grid = new DataGridView { Size = new Size(300, 100), RowHeadersVisible = false, AllowUserToAddRows = false })
+            {
+                grid.Columns.Add(new DataGridViewProgressColumn { Width = 200 });
+                grid.Rows.Add((object)40);
+                grid.ClearSelection();
+                Rectangle cell = grid.GetCellDisplayRectangle(0, 0, false);
+                using (var bm = new Bitmap(grid.Width, grid.Height))
+                {
+                    grid.DrawToBitmap(bm, new Rectangle(Point.Empty, grid.Size));
+                    Assert.Equal(Color.FromArgb(80, 160, 80).ToArgb(), bm.GetPixel(cell.X + 10, cell.Y + 4).ToArgb());
+                    Assert.NotEqual(Color.FromArgb(80, 160, 80).ToArgb(), bm.GetPixel(cell.X + 150, cell.Y + 4).ToArgb());
+                }
+            }
+        }
     }
 }
