@@ -19,6 +19,8 @@ namespace ValriRen.NVR.Bookmarks
     {
         public BasicPropertyBag CreateParameters { get; set; }
 
+        private Constants _constants;
+
         private bool _ShowDownloadOptions { get; set; }
         /// <summary>
         /// Setting this to true clears ShowCopyOptions, so at most one mode is on. Setting it to

@@ -8,7 +8,6 @@ namespace ValriRen.NVR.VideoDatabase
     {
         IDaytableFilemanager CreateInstance(string folder);
         bool LegacyExists();
-        bool ConvertFromLegacy(System.Windows.Window owner);
         void RetireLegacy();
         bool LoadDayTableCollection(out DayTableCollection daytable_collection);
         bool LoadDayTable(long id, out DayTable daytable);

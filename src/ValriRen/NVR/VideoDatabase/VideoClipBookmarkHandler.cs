@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using ValriRen.Utilities.StringManipulation;
+using StringManipulation = ValriRen.Utilities.StringManipulation;
 
 namespace ValriRen.NVR.VideoDatabase
 {

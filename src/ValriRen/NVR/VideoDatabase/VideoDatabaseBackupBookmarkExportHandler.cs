@@ -1,6 +1,6 @@
 using System;
 
-using ValriRen.Utilities.StringManipulation;
+using StringManipulation = ValriRen.Utilities.StringManipulation;
 
 namespace ValriRen.NVR.VideoDatabase
 {
