@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 namespace ValriRen.NVR.UI.ClientServerCommon
 {
     /// <summary>

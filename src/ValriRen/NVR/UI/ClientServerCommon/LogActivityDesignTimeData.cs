@@ -1,6 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
-using LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
 {

@@ -20,7 +20,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             {
                 SampleImageDisplay siDisplay = new SampleImageDisplay();
 
-                var source = gh.CreateImageSource(new System.Windows.Size(320, 240), Brushes.IndianRed);
+                System.Windows.Media.Imaging.BitmapSource source = gh.CreateImageSource(new System.Windows.Size(320, 240), Brushes.IndianRed);
 
                 source = gh.WriteOnBitmapSource(source, String.Concat("Camera # ", (ix + 1).ToString()), new System.Windows.Point(10, 10), new Typeface("Arial"), 12, Brushes.White);
 

@@ -14,6 +14,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     /// </summary>
     public partial class UserInterface : Window
     {
+        private readonly string LISTBOX_ADDNEWUSER;
+        private ObservableCollection<CameraPermissionsDisplaySource> _camera_data;
+
         // -----------------------------------------------------------------------
         /// <summary>
         /// Return the user manager object.

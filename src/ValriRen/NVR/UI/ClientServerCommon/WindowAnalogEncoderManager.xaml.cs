@@ -1,5 +1,4 @@
-using ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
-using ValriRen.NVR.HashTables;
+using static ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
 using ValriRen.NVR.VideoCapture;
 using System;
 using System.Collections.Generic;
@@ -18,6 +17,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     /// </summary>
     public partial class WindowAnalogEncoderManager : Window
     {
+        private ObservableCollection<ChannelAssigmentDataSource> _data;
+
         public List<ChannelAssigmentDataSource> CameraAssigments
         {
             get;

@@ -1,11 +1,3 @@
-using ValriRen.NVR.Encoders;
-using ValriRen.NVR.Encoders.Configuration;
-using ValriRen.NVR.Encoders.Generic;
-using ValriRen.NVR.Encoders.Hikvision;
-using ValriRen.NVR.Encoders.Openpath;
-using ValriRen.NVR.Encoders.Synology;
-using ValriRen.NVR.HashTables;
-using ValriRen.NVR.Time;
 using ValriRen.NVR.VideoCapture;
 using System;
 using System.Xml.Serialization;
@@ -19,17 +11,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.ServiceModel;
-using ValriRen.NVR.StorageServer.Common.DTO;
-using ValriRen.NVR.StorageServer.ClientProxies;
-using ValriRen.NVR.DRM;
-using TorroTix.Common.Contracts.Workers;
 using System.Collections.Concurrent;
 using System.Management;
-using ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
-using CsvHelper.Configuration;
-using ValriRen.NVR.Cache;
-using ValriRen.NVR.Videos;
-using ValriRen.NVR.SWF2222;
 using System.Runtime.CompilerServices;
 
 
@@ -41,6 +24,12 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     /// </summary>
     public partial class WindowAreaSelector : Window
     {
+        private bool mouseDown;
+        private Point mouseDownPos;
+        private Rectangle _rectangle;
+        private Rectangle _selected_rectangle;
+        private Brush _last_selected_rectangle_brush;
+        private bool _loaded;
 
         /// <summary>
         /// Crop command in the form built by BuildVirtualUrl. It is read when the window lays out

@@ -1,12 +1,3 @@
-using ValriRen.NVR.Encoders;
-using ValriRen.NVR.Encoders.Configuration;
-using ValriRen.NVR.Encoders.Generic;
-using ValriRen.NVR.Encoders.Hikvision;
-using ValriRen.NVR.Encoders.Openpath;
-using ValriRen.NVR.Encoders.Synology;
-using ValriRen.NVR.HashTables;
-using ValriRen.NVR.Time;
-using ValriRen.NVR.VideoCapture;
 using System;
 using System.Xml.Serialization;
 using System.Windows;
@@ -18,17 +9,8 @@ using System.Linq.Expressions;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.ServiceModel;
-using ValriRen.NVR.StorageServer.Common.DTO;
-using ValriRen.NVR.StorageServer.ClientProxies;
-using ValriRen.NVR.DRM;
-using TorroTix.Common.Contracts.Workers;
 using System.Collections.Concurrent;
 using System.Management;
-using ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
-using CsvHelper.Configuration;
-using ValriRen.NVR.Cache;
-using ValriRen.NVR.Videos;
-using ValriRen.NVR.SWF2222;
 using System.Runtime.CompilerServices;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
@@ -38,6 +20,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     /// </summary>
     public partial class WindowCameraNames : Window
     {
+        private ObservableCollection<SampleImageDisplay> _cameras;
+
         /// <summary>
         /// Stays null until OK is pressed. After that it maps each camera ID to its edited name.
         /// </summary>

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using ValriRen.NVR.MotionAlarm;
 using System.Windows.Interop;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
@@ -18,6 +17,11 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     /// </summary>
     public partial class WindowCameraSelection : Window
     {
+        private ObservableCollection<SampleImageDisplay> _bookmarks;
+        private ObservableCollection<SampleImageDisplay> _bookmarks_start;
+        private double posX;
+        private double posY;
+
         public int SelectedImageID { get; set; }
         public List<int> SelectedImageIDs { get; set; }
         public bool SingleClickSelection { get; set; }

@@ -11,10 +11,9 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Discovery;
 
-using ValriRen.NVR.Management;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
-using ValriRen.NVR.VideoCapture.MotionFilter;
+using static ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
+using static ValriRen.NVR.VideoCapture.MotionFilter;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.UI.PTZ;
 using ValriRen.NVR.Networking;

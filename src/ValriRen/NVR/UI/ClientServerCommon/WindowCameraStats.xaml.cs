@@ -9,14 +9,7 @@ using System.Windows.Data;
 using System.Collections.ObjectModel;
 
 using Microsoft.Win32;
-using ValriRen.NVR.TimeUtilities;
-using ValriRen.NVR.LicenseValidation;
-using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.Network.Streaming;
-using ValriRen.NVR.Network.StreamCapture;
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.Resource;
-using ValriRen.NVR.DispatchCallback;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
 {

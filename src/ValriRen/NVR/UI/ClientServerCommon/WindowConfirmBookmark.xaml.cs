@@ -6,21 +6,13 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
-using ValriRen.NVR.Resource;
-using ValriRen.NVR.DispatchCallback;
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.VideoFonts;
-using ValriRen.NVR.TimeUtilities;
-using ValriRen.NVR.Network.StreamCapture;
-using ValriRen.NVR.Network.Streaming;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.LicenseValidation;
 using ValriRen.NVR.VideoDatabase;
 
 using Microsoft.Win32;
 
 using Xceed.Wpf.Toolkit;
-using ValriRen.NVR.ClientServerSetup;
 
 
 #endregion

@@ -7,9 +7,6 @@ using System.Windows.Controls;
 
 using Microsoft.Win32;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.Network.Streaming;
-using ValriRen.NVR.Resource;
-using ValriRen.NVR.TimeUtilities;
 using Xceed.Wpf.Toolkit;
 
 

@@ -11,13 +11,8 @@ using Xceed.Wpf.Toolkit;
 
 using ValriRen.NVR.DeviceDiscovery;
 using System.IO;
-using ValriRen.NVR.Resource;
-using ValriRen.NVR.Network.Streaming;
-using ValriRen.NVR.DispatchCallback;
 using Microsoft.Win32;
-using ValriRen.NVR.TimeUtilities;
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.VideoFonts;
 using ValriRen.Utilities;
 using System.Windows.Interop;
 

@@ -1,5 +1,4 @@
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.UI.Core;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,6 +11,13 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 {
     public partial class WindowFindDevice : Window
     {
+        private List<DeviceDisplay> _dl;
+        private int _is_busy;
+        private int _count;
+        private List<KeyValuePair<string, string>> _DeviceIPsInstalledNVRs;
+        private object _sync;
+        private Timer _t;
+
         public CaptureDevice SelectedDevice { get; set; }
 
         public ValriRen.NVR.Networking.ConnectionInformation Connection { get; set; }
@@ -394,6 +400,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         public partial class DeviceDisplay: INotifyPropertyChanged
         {
+            private string _Installed;
+
             public string IP
             {
                 get { return Device.DeviceURI.Host; }

@@ -7,6 +7,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 {
     public partial class WindowLiveZoom : Window
     {
+        private ImageZoomHandler _zoom_handler;
+
         /// <summary>
         /// Write-only; goes straight to the Image control.
         /// </summary>
