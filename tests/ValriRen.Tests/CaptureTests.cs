@@ -475,6 +475,19 @@ namespace ValriRen.Tests
         }
 
         [Fact]
+        public void CaptureCommandLine_KeepsTheSecondOutputOnEveryConnection()
+        {
+            FFMPEGCaptureType type = new FFMPEGCaptureType();
+            type.InputModifier["rtsp_transport"] = "tcp";
+            type.OutputModifier["output2"] = "-map 0:a \"audio.wav\"";
+            Device(1, "rtsp://127.0.0.1/live", type).GetSelectedMediaStream();
+
+            string first = type.GetCommandLine();
+            Assert.Equal("-rtsp_transport tcp -i \"rtsp://127.0.0.1/live\" -map 0:a \"audio.wav\" -an  -q:v 0 -f image2pipe -vsync 2 -", first);
+            Assert.Equal(first, type.GetCommandLine());
+        }
+
+        [Fact]
         public void Index_ValidatesDurationAndRoundTripsBookmarksAndExtendedData()
         {
             VideoFileFrameIndexTable index = new VideoFileFrameIndexTable { FPS = 30, TotalFrames = 3, DurationInSeconds = 0.1m };

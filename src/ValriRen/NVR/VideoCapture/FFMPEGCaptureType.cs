@@ -64,8 +64,8 @@ namespace ValriRen.NVR.VideoCapture
         }
 
         /// <summary>
-        /// This changes OutputModifier in place. It adds "an", "f" and "vsync", adds "q:v" if
-        /// missing, and removes "output2", so "output2" is used by the first call only.
+        /// This changes OutputModifier in place. It adds "an", "f" and "vsync" and adds "q:v" if
+        /// missing. "output2" stays, so every call (each reconnect) uses it.
         /// </summary>
         public string GetCommandLine()
         {
@@ -96,12 +96,14 @@ namespace ValriRen.NVR.VideoCapture
             {
                 if (!string.IsNullOrEmpty(command))
                     command += " " + OutputModifier["output2"];
-
-                OutputModifier.Remove("output2");
             }
 
             foreach (KeyValuePair<string, string> pair in OutputModifier)
             {
+                // "output2" went in above as raw text.
+                if (pair.Key == "output2")
+                    continue;
+
                 if (!string.IsNullOrEmpty(command))
                 {
                     command += " ";
