@@ -475,6 +475,30 @@ namespace ValriRen.Tests
         }
 
         [Fact]
+        public void Motion_AfterADetectionWaitsOutThePreAndPostRecordTimeBeforeCheckingAgain()
+        {
+            MotionFilter motion = new MotionFilter();
+            motion.UpdatePostRecordSeconds(1, 2);
+            motion.UpdatePreRecordMilliseconds(1, 0);
+            motion.CheckEveryFrameForMotion(1, false);
+            motion.HighLightMotion(1, false);
+            Sink sink = new Sink();
+            motion.RegisterNext(sink);
+
+            foreach (int i in new[] { 0, 4, 8 })
+            {
+                if (i > 0) Thread.Sleep(1150);
+                motion.Process(new ImageData { ImageKey = 1, Data = new MemoryStream(Jpeg(i)), TimeReceived = DateTime.Now });
+            }
+
+            Assert.True(Wait(() => sink.Frames.Count == 3, 5000));
+            List<ImageData> frames = sink.Frames.ToList();
+            Assert.False(frames[0].Properties.Get<bool>("motion_detected", true));
+            Assert.True(frames[1].Properties.Get<bool>("motion_detected", false));
+            Assert.False(frames[2].Properties.Exists("motion_detected"));
+        }
+
+        [Fact]
         public void CaptureCommandLine_KeepsTheSecondOutputOnEveryConnection()
         {
             FFMPEGCaptureType type = new FFMPEGCaptureType();

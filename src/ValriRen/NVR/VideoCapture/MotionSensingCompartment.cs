@@ -354,7 +354,7 @@ namespace ValriRen.NVR.VideoCapture
                 if ( !CheckEveryFrameForMotion )
                 {
                     // performance improvement, don't check everytime, only check in intervals
-                    int check_interval = MotionDetected ? ( PreRecordMilliseconds + PostRecordSeconds ) == 0 ? this.MotionCheckIntervalMilliseconds : ( PreRecordMilliseconds + ( PostRecordSeconds + 1000 ) ) : MotionCheckIntervalMilliseconds;
+                    int check_interval = MotionDetected ? ( PreRecordMilliseconds + PostRecordSeconds ) == 0 ? this.MotionCheckIntervalMilliseconds : ( PreRecordMilliseconds + ( PostRecordSeconds * 1000 ) ) : MotionCheckIntervalMilliseconds;
                     retVal = ( DateTime.Now.Subtract( TimeChecked ).TotalMilliseconds ) >= check_interval;
                 }
 
