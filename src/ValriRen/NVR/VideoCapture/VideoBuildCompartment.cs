@@ -126,9 +126,7 @@ namespace ValriRen.NVR.VideoCapture
                         {
                             ImageData historic_image;
                             historic_image = buffered_images[0];
-                            // Buffered frames are stamped with the current frame's receive time,
-                            // not their own.
-                            b = _video_filecreator.AddFrameToVideoBuild(historic_image.Data.ToArray(), image_data.TimeReceived, out num_filled);
+                            b = _video_filecreator.AddFrameToVideoBuild(historic_image.Data.ToArray(), historic_image.TimeReceived, out num_filled);
                             if (b)
                             {
                                 // Removing from the front writes frames in arrival order.
