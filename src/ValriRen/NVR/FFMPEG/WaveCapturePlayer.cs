@@ -127,9 +127,9 @@ namespace ValriRen.NVR.FFMPEG
                         }
                     }
 
-                    // The output device is initialized on the first tick, even with an empty
-                    // buffer. Later chunks play as they arrive.
-                    if (!_playing)
+                    // The output device is initialized once the first samples are buffered (they
+                    // come only with local audio on). Later chunks play as they arrive.
+                    if (!_playing && bufferedWaveProvider.BufferedBytes > 0)
                     {
                         _waveout.Init(bufferedWaveProvider);
                         _waveout.Play();
