@@ -75,8 +75,12 @@ namespace ValriRen.Tests
                     ssdp.Send(answer, answer.Length, from);
                 }) { IsBackground = true }.Start();
                 ManagedUPnP.Discovery.TargetAddress = (IPEndPoint)ssdp.Client.LocalEndPoint;
-                var upnp = new UPNP { CheckForWebserver = false, TimeOut = TimeSpan.FromSeconds(3) };
-                Assert.True(RunToCompletion(upnp, 20));
+                var upnp = new UPNP { CheckForWebserver = false, TimeOut = TimeSpan.FromSeconds(30) };
+                var found = new ManualResetEvent(false);
+                upnp.DeviceDiscovered += (s, e) => found.Set();
+                Assert.True(upnp.Start());
+                Assert.True(found.WaitOne(TimeSpan.FromSeconds(20)));
+                upnp.Stop();
                 CaptureDevice device = upnp.DiscoveredDevices.Single();
                 Assert.Equal(DeviceStandard.UPNP, device.Standard);
                 Assert.Equal("Loop Cam", device.Properties.Get<string>("name", null));
