@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -126,6 +127,49 @@ namespace ValriRen.Tests
                 field.SetValue(null, domain);
                 listener.Close();
             }
+        }
+
+        enum UserKeys { Users }
+
+        static UserManager CleanUserManager()
+        {
+            new ApplicationConfigurationStorage<UserKeys>().Set(UserKeys.Users, new List<UserInformation>());
+            return new UserManager();
+        }
+
+        // L18: users added, updated, removed and authorised through UserManager.
+        [Fact]
+        public void L18_UsersAddUpdateRemoveAuthorise()
+        {
+            var users = CleanUserManager();
+            Assert.True(users.Add(new UserInformation { Username = "admin", Password = "pw1" }));
+            var bob = new UserInformation { Username = "bob", Password = "pw2" };
+            bob.SetAuthorization(UserAuthority.SearchView);
+            Assert.True(users.Add(bob));
+            Assert.False(users.Add(new UserInformation { Username = "BOB", Password = "x" }));
+
+            Assert.True(users.GetDefaultUser().Username == "admin" && users.GetDefaultUser().AuthorityLevel == UserLevel.Administrator);
+            Assert.True(users.IsUserAuthorized("admin", "pw1", UserAuthority.Shutdown));
+            Assert.True(users.IsUserAuthorized("bob", "pw2", UserAuthority.SearchView | UserAuthority.LiveView));
+            Assert.False(users.IsUserAuthorized("bob", "pw2", UserAuthority.SetupUsers));
+            Assert.False(users.IsUserAuthorized("bob", "wrong", UserAuthority.LiveView));
+
+            Assert.True(users.Update("bob", new UserInformation { Username = "bob", Password = "pw3", AuthorityLevel = UserLevel.Disabled }));
+            Assert.False(users.IsUserAuthorized("bob", "pw3", UserAuthority.LiveView));
+            Assert.True(users.IsUser("bob", "pw3"));
+
+            users.Remove("admin");
+            users.Remove("bob");
+            Assert.Equal(new List<string> { "admin" }, users.GetUserNames());
+        }
+
+        // A username added with capitals is authorised by the same name (authorisation lowercases it).
+        [Fact]
+        public void MixedCaseUsernameIsAuthorised()
+        {
+            var users = CleanUserManager();
+            users.Add(new UserInformation { Username = "Alice", Password = "pw" });
+            Assert.True(users.IsUserAuthorized("Alice", "pw", UserAuthority.LiveView));
         }
 
         [Theory]

@@ -1,6 +1,6 @@
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using ValriRen.NVR.DeviceDiscovery.PTZCommands;
+using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
 namespace ValriRen.NVR.Networking
 {

@@ -130,6 +130,7 @@ namespace ValriRen.NVR.UserAccess
                     user.Authorization = UserAuthority.All;
                 }
 
+                user.Username = user.Username.ToLower().Trim();
                 users.Add(user);
 
                 _SaveUsers(users);
