@@ -81,6 +81,7 @@ namespace ValriRen.NVR.VideoDatabase
                 {
                     _bookmark = (VideoBookmark)s.FromArray(data);
                 }
+                ID = bookmark.ID;
             }
 
             OutputFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
@@ -153,7 +154,7 @@ namespace ValriRen.NVR.VideoDatabase
                 //
                 //first, find the initial video file
                 //
-                ok = _datafilelens.GetDatafile(BookMark.ID, CameraID, start, out new_catalog_index, out new_video_filename, out info, out vindex, out framerate);
+                ok = _datafilelens.GetDatafile(ID, CameraID, start, out new_catalog_index, out new_video_filename, out info, out vindex, out framerate);
                 if (ok)
                 {
                     _current_catalog_index = new_catalog_index;
@@ -162,7 +163,7 @@ namespace ValriRen.NVR.VideoDatabase
                 {
                     // No file covers start, so the next file forward is used. Frames before start
                     // are passed over in _player_GotFrame.
-                    ok = _datafilelens.GetNextDatafile(BookMark.ID, CameraID, start, FramePlayer.PlayDirection.Forward, out vindex, out new_catalog_index, out new_video_filename, out new_info, out attempt_to_read_past);
+                    ok = _datafilelens.GetNextDatafile(ID, CameraID, start, FramePlayer.PlayDirection.Forward, out vindex, out new_catalog_index, out new_video_filename, out new_info, out attempt_to_read_past);
                     if (ok)
                     {
                         _current_catalog_index = new_catalog_index;
@@ -356,7 +357,7 @@ namespace ValriRen.NVR.VideoDatabase
         /// </summary>
         private void _DoProgressCompleted(FramePlayer.FrameInformationEventArgs e)
         {
-            Dictionary<string, string> extended_data = VideoBuilderAndIndexer.GetExtendedDataFromBookmark(_bookmark);
+            Dictionary<string, string> extended_data = _bookmark != null ? VideoBuilderAndIndexer.GetExtendedDataFromBookmark(_bookmark) : new Dictionary<string, string>();
 
             bool ok = _videocreator.EndVideoBuild(extended_data);
 
@@ -422,7 +423,7 @@ namespace ValriRen.NVR.VideoDatabase
                 string new_video_filename = string.Empty;
                 DatafileInfo new_info;
                 bool attempt_to_read_past = false;
-                bool ok = _datafilelens.GetNextDatafile(BookMark.ID, CameraID, e.Frame.Time, FramePlayer.PlayDirection.Forward, out vindex, out new_catalog_index, out new_video_filename, out new_info, out attempt_to_read_past);
+                bool ok = _datafilelens.GetNextDatafile(ID, CameraID, e.Frame.Time, FramePlayer.PlayDirection.Forward, out vindex, out new_catalog_index, out new_video_filename, out new_info, out attempt_to_read_past);
                 if (ok)
                 {
                     _current_catalog_index = new_catalog_index;
