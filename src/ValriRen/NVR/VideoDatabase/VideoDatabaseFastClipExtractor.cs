@@ -508,8 +508,8 @@ namespace ValriRen.NVR.VideoDatabase
             VideoDatabaseBackup.DatabaseBackupProgressEventArgs pea = new VideoDatabaseBackup.DatabaseBackupProgressEventArgs();
             pea.Success = success;
             pea.Completed = completed;
-            // A percent_done of zero or less reports 0, which also avoids dividing by zero.
-            pea.Progress = percent_done > 0 ? Convert.ToInt32(overall_percentage_rep * (100.00 / percent_done)) : 0;
+            // The step's share of its stage: percent_done percent of overall_percentage_rep; zero or less reports 0.
+            pea.Progress = percent_done > 0 ? Convert.ToInt32(overall_percentage_rep * (percent_done / 100.00)) : 0;
             pea.Message = message;
 
             EventHandler<VideoDatabaseBackup.DatabaseBackupProgressEventArgs> handler = VideoDatabaseFastClipExtractorProgress;
