@@ -1,10 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ValriRen.NVR.Database;
+using ValriRen.NVR.FFMPEG;
+using ValriRen.NVR.Utilities;
+using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.NVR.VideoDatabase;
+using ValriRen.NVR.VideoDatabase.DataFileLenses;
+using ValriRen.NVR.VideoDatabase.Search;
 using Xunit;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.Tests
 {
@@ -43,6 +53,19 @@ namespace ValriRen.Tests
             bool[] minutes = loaded.GetMinutes(CAM, 10);
             Assert.Equal(new[] { 5, 6, 7 }, Enumerable.Range(0, 60).Where(m => minutes[m]));
             Assert.Equal(new List<long> { 11 }, loaded.GetDataIDs(CAM, 10, 6));
+        }
+
+        // Rule: the player's one-based position names the frame shown, also at the last frame (bookmarks are taken from it)
+        [Fact]
+        public void FramePlayerPositionAtTheLastFrameNamesTheLastFrame()
+        {
+            FramePlayer player = new FramePlayer();
+            player.FrameIndextable = new VideoFileFrameIndexTable();
+            player.FrameIndextable.TimeIndex.AddRange(Enumerable.Range(0, 5).Select(i => T0.AddMilliseconds(100 * i)));
+            player.SetCurrentPosition(4);
+            Assert.Equal(T0.AddMilliseconds(400), player.GetFrameInformation(player.GetCurrentPosition()).Time);
+            player.SetCurrentPosition(1);
+            Assert.Equal(T0.AddMilliseconds(100), player.GetFrameInformation(player.GetCurrentPosition()).Time);
         }
     }
 }

@@ -134,13 +134,13 @@ namespace ValriRen.NVR.VideoDatabase
       int ret = 0;
       lock (_sync_play)
       {
-        // For example, with Count 100 and _last_position 99, 100 is clamped to 99. A
+        // One-based, so it never passes Count: after a step past the end, Count is returned. A
         // _last_position of -1 gives 0.
         ret = _last_position+1;
         if (FrameIndextable != null)
         {
-          if (ret >= FrameIndextable.TimeIndex.Count)
-            ret = FrameIndextable.TimeIndex.Count - 1;
+          if (ret > FrameIndextable.TimeIndex.Count)
+            ret = FrameIndextable.TimeIndex.Count;
         }
       }
       
