@@ -8,6 +8,9 @@ namespace ValriRen.NVR.UI.PTZ
     /// </summary>
     public partial class WindowPTZSetupPrompt : Window
     {
+        public const int SELECTION_PRESET_CUSTOM = 0;
+        public const int SELECTION_PRESET_ONVIF = 1;
+
         /// <summary>
         /// 0 stores the current position as a preset and 1 manages presets. It defaults to 0, so
         /// check the dialog result first.
