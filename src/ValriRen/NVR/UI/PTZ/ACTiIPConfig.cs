@@ -2,7 +2,7 @@ using System;
 using System.IO.Ports;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using ValriRen.NVR.UI.WpfControlLibrary;
+using ValriRen.NVR.UI.ClientServerCommon;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using ValriRen.NVR.DeviceDiscovery;

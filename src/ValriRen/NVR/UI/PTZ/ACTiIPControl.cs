@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ValriRen.Utilities;
-using ACTi;
 
 using ValriRen.NVR.DeviceDiscovery;
 using static ValriRen.NVR.DeviceDiscovery.PTZCommands;

@@ -2,7 +2,7 @@ using System;
 using System.IO.Ports;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using ValriRen.NVR.UI.WpfControlLibrary;
+using ValriRen.NVR.UI.ClientServerCommon;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using ValriRen.NVR.DeviceDiscovery;
@@ -300,8 +300,8 @@ namespace ValriRen.NVR.UI.PTZ
                     {
                         // The text is parsed with the same serializer Save As Template writes
                         // with, so saved templates load back as HttpGenericConfig.
-                        Utilities.XML.Serialize objSerialize = new Utilities.XML.Serialize();
-                        e.ApplicationSettings = objSerialize.FromString(json, typeof(HttpGenericConfig));
+                        ValriRen.Utilities.XML.Serialize objSerialize = new ValriRen.Utilities.XML.Serialize();
+                        e.ApplicationSettings = (HttpGenericConfig)objSerialize.FromString(json, typeof(HttpGenericConfig));
 
                         // Reset The PropertyGrids DataContext which
                         // forces it to show the new loaded property values.
@@ -312,7 +312,7 @@ namespace ValriRen.NVR.UI.PTZ
                 // Button 2 Clicked - Save As Template
                 if (e.ButtonNumber == 2 && e.ApplicationSettings != null)
                 {
-                    Utilities.XML.Serialize objSerialize = new Utilities.XML.Serialize();
+                    ValriRen.Utilities.XML.Serialize objSerialize = new ValriRen.Utilities.XML.Serialize();
                     // When serializing fails, nothing is passed on to be saved.
                     ret = objSerialize.ToString(out json, e.ApplicationSettings);
                     if (ret)

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using ValriRen.Utilities;
-using ValriRen.NVR.CommonTypes;
 using System.Linq;
 using System.Timers;
-using ValriRen.Utilities.User;
 using ValriRen.NVR.DeviceDiscovery;
 using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
