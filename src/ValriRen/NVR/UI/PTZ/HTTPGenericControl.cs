@@ -77,6 +77,8 @@ namespace ValriRen.NVR.UI.PTZ
                 }                
             }
 
+            _device = device;
+
             // Seeding _speed with the default means the first MoveContinous with any other speed
             // sends the SetSpeed command.
             _speed = _DefaultSpeed;
@@ -109,7 +111,7 @@ namespace ValriRen.NVR.UI.PTZ
             }
 
             // _SendHTTPRequest takes #host# from this device. PTZStop reuses whatever device the
-            // last move stored here.
+            // session start or the last move stored here.
             _device = device;
 
             // A direction with no case here sends nothing. The pan request is queued before the
@@ -294,7 +296,7 @@ namespace ValriRen.NVR.UI.PTZ
         /// </summary>
         public void PTZStop()
         {
-            // Uses the device stored by the last MoveContinous to fill #host#.
+            // Uses the device stored by PTZStartSession or the last MoveContinous to fill #host#.
             _SendHTTPRequest(_httpconfig.MoveStop, false);
         }
 

@@ -136,9 +136,9 @@ namespace ValriRen.NVR.UI.PTZ
             // write below both fail inside their try blocks, so nothing is sent.
             _Open();
 
-            // Read on every call, defaulting to 1 when the device has no address. Convert.ToUInt32
-            // throws OverflowException for a negative address.
-            addr = Convert.ToUInt32(device.Properties.Get<int>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_ADDRESS, 1));
+            // Read from the RS-485 config on every call, defaulting to 1 when the device has none.
+            // Convert.ToUInt32 throws OverflowException for a negative address.
+            addr = Convert.ToUInt32(device.Properties.GetPrivate<RS485Config>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, new RS485Config()).Address);
 
             // Stays empty for None or any unlisted direction, and _SendData skips empty frames.
             byte[] command = new byte[0];
@@ -203,7 +203,7 @@ namespace ValriRen.NVR.UI.PTZ
         {
             _Open();
 
-            addr = Convert.ToUInt32( device.Properties.Get<int>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_ADDRESS, 1));
+            addr = Convert.ToUInt32( device.Properties.GetPrivate<RS485Config>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, new RS485Config()).Address);
 
             // Convert.ToByte throws OverflowException unless the preset number is within 0 to 255.
             byte[] command = pelco.Preset(addr, Convert.ToByte(preset_number), PelcoD.PresetAction.Set);
@@ -221,7 +221,7 @@ namespace ValriRen.NVR.UI.PTZ
         {
             _Open();
 
-            addr = Convert.ToUInt32(device.Properties.Get<int>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_ADDRESS, 1));
+            addr = Convert.ToUInt32(device.Properties.GetPrivate<RS485Config>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, new RS485Config()).Address);
 
             // The speed argument is not used for preset recall.
             byte[] command = pelco.Preset(addr, Convert.ToByte(preset_number), PelcoD.PresetAction.Goto);
