@@ -13,6 +13,7 @@ using System.Windows.Shapes;
 using System.ServiceModel;
 using System.Collections.Concurrent;
 using System.Management;
+using static ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
 using System.Runtime.CompilerServices;
 
 

@@ -1,3 +1,4 @@
+using ValriRen.NVR.VideoCapture;
 using System;
 using System.Xml.Serialization;
 using System.Windows;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using System.ServiceModel;
 using System.Collections.Concurrent;
 using System.Management;
+using static ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
 using System.Runtime.CompilerServices;
 
 namespace ValriRen.NVR.UI.ClientServerCommon

@@ -9,6 +9,7 @@ using System.Windows.Data;
 using System.Collections.ObjectModel;
 
 using Microsoft.Win32;
+using ValriRen.NVR.DeviceDiscovery;
 using ValriRen.NVR.Utilities;
 
 namespace ValriRen.NVR.UI.ClientServerCommon

@@ -9,6 +9,7 @@ using System.Windows.Shapes;
 
 using Xceed.Wpf.Toolkit;
 
+using ValriRen.NVR.DeviceDiscovery;
 using System.IO;
 using Microsoft.Win32;
 using ValriRen.NVR.Utilities;
