@@ -32,6 +32,113 @@ namespace ValriRen.Tests
             return name;
         }
 
+        [Serializable]
+        public class Note { public string Text; }
+
+        /// <summary>
+        /// A database with an empty master index of its own (the cache keeps the last database's
+        /// datapaths when a database has none on disk) and one new datapath of the minimum size.
+        /// </summary>
+        static SynchronousDatabaseHandler NewDatabase(out string datapath)
+        {
+            string database_id = "DB" + Guid.NewGuid().ToString("N").ToUpper();
+            new MasterIndexReaderWriter().Save(database_id, new List<DatapathInformation>());
+            var db = new SynchronousDatabaseHandler(new IORequestGroup(database_id));
+            db.TemporaryWorkFolder = TestFolders.NewFolder();
+            Assert.True(db.CreateDataPath(TestFolders.NewFolder(), (long)new Constants().DATABASE.DATAPATH_MINIMUM_FREE_SPACE, out datapath).IsSuccess);
+            return db;
+        }
+
+        [Fact]
+        public void L1_DatapathCreateAddFindListDeleteSpaceAndSerializedData()
+        {
+            string datapath;
+            var db = NewDatabase(out datapath);
+            long max = new Constants().DATABASE.DATAPATH_MINIMUM_FREE_SPACE;
+
+            string source = Path.Combine(db.TemporaryWorkFolder, "clip.mp4");
+            File.WriteAllBytes(source, new byte[1000]);
+            DatafileInfo clip = Info(0, DatafileTypes.Video, T0, 60);
+            clip.Datafilename = source;
+            IOResult added = db.AddData(clip);
+            Assert.True(added.IsSuccess, added.Message);
+            long data_id = added.Properties.Get<long>("data_id", 0);
+
+            DatafileInfo found;
+            Assert.True(db.FindData(data_id, out found).IsSuccess);
+            Assert.Equal(1000, found.FileSize);
+            Assert.Equal(T0, found.StartTime);
+
+            long total, free;
+            db.GetDatabaseSpaceInformation(out total, out free);
+            Assert.Equal(max, total);
+            Assert.Equal(max - 1000, free);
+
+            long note_id = db.SaveSerializedData(new Note { Text = "first" }).Properties.Get<long>("data_id", 0);
+            Note note;
+            Assert.True(db.LoadSerializedData(note_id, out note).IsSuccess);
+            Assert.Equal("first", note.Text);
+
+            DatafileInfo[] listed;
+            Assert.True(db.FindData(datapath, out listed).IsSuccess);
+            Assert.Equal(new[] { DatafileTypes.Video, DatafileTypes.Other }, listed.Select(f => f.FileType).OrderBy(t => t).ToArray());
+
+            Assert.True(db.DeleteData(data_id, true).IsSuccess);
+            Assert.False(File.Exists(Path.Combine(datapath, found.Datafilename)));
+            Assert.False(db.FindData(data_id, out found).IsSuccess);
+        }
+
+        [Fact]
+        public void L1_UpdateSerializedDataReplacesTheOldRecord()
+        {
+            string datapath;
+            var db = NewDatabase(out datapath);
+            long old_id = db.SaveSerializedData(new Note { Text = "old" }).Properties.Get<long>("data_id", 0);
+
+            IOResult updated = db.UpdateSerializedData(old_id, new Note { Text = "new" });
+            Assert.True(updated.IsSuccess);
+            Note note;
+            db.LoadSerializedData(updated.Properties.Get<long>("data_id", 0), out note);
+            Assert.Equal("new", note.Text);
+            for (int i = 0; i < 100 && Directory.GetFiles(datapath, "*.data").Length > 1; i++)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Single(Directory.GetFiles(datapath, "*.data"));
+        }
+
+        [Fact]
+        public void L2_VideoBufferAddFindNextDeleteCount()
+        {
+            string folder = TestFolders.NewFolder();
+            var keys = new Constants().DATABASE.VIDEO_BUFFERING;
+            var buffer = new FileNameIndexedVideoBuffering();
+            var ids = new List<long>();
+            for (int i = 0; i < 2; i++)
+            {
+                string recording = Path.Combine(folder, "rec" + i + ".mp4");
+                File.WriteAllBytes(recording, new byte[10]);
+                var bag = new BasicPropertyBag();
+                bag.Set(keys.OUTPUT_FILENAME, recording);
+                bag.Set(keys.STARTTIME, T0.AddMinutes(i));
+                bag.Set(keys.ENDTIME, T0.AddMinutes(i + 1));
+                bag.Set(keys.CAMERAID, 5);
+                bag.Set(keys.RESOLUTION, "640x480");
+                bag.Set(keys.CODEC, "MPEG4");
+                ids.Add(buffer.Add(bag));
+            }
+            Assert.Equal(2, buffer.GetRecordCount());
+
+            var first = buffer.FindNext();
+            var second = buffer.FindNext();
+            Assert.Equal(ids.OrderBy(i => i), new[] { first, second }.Select(b => b.Get<long>(keys.BUFFER_DB_ID, 0)).OrderBy(i => i));
+            Assert.Equal(5, first.Get<int>(keys.CAMERAID, 0));
+            Assert.Equal("MPEG4", first.Get<string>(keys.CODEC, ""));
+
+            buffer.Delete(ids[0]);
+            Assert.Equal(1, buffer.GetRecordCount());
+        }
+
         [Fact]
         public void L2_PurgeDeletesTheOldestOverTheLimit()
         {
