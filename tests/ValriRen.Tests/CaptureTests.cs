@@ -254,6 +254,31 @@ namespace ValriRen.Tests
             Assert.True(frames[6].Properties.Get<bool>("motion_detected", false));
             Assert.True(frames[6].Properties.Get<bool>("save_image", false));
             Assert.True(motion.GetHighlightedMotionImage(1).Length > 0);
+
+            // Recording: save_image switches it on, post-record keeps it on, then it ends; the
+            // second recording starts with its pre-recorded frames.
+            VideoBuildCompartment recorder = new VideoBuildCompartment { VideoOutputPath = _folder, PreRecordMilliseconds = 300, PostRecordSeconds = 5 };
+            DateTime t0 = new DateTime(2024, 3, 4, 5, 6, 7);
+            double[] times = { 0, 0.3, 0.4, 3, 20, 20.1, 20.2, 20.3, 20.4, 40 };
+            foreach (double t in times)
+            {
+                ImageData frame = new ImageData { ImageKey = 1, Data = new MemoryStream(still), TimeReceived = t0.AddSeconds(t) };
+                frame.Properties.Set("save_image", t == 0.3 || t == 0.4 || t == 20.3 || t == 20.4);
+                recorder.InputQueue.Enqueue(frame);
+            }
+            List<string> files = new List<string>();
+            Assert.True(Wait(() =>
+            {
+                ImageData d;
+                while (recorder.OutputQueue.TryDequeue(out d))
+                    if (d.Properties.Exists("vfile_outputname")) files.Add(d.Properties.Get<string>("vfile_outputname", ""));
+                return files.Count == 2;
+            }));
+            VideoFileIndexer indexer = new VideoFileIndexer();
+            Assert.True(indexer.ExtractIndex(files[0], out VideoFileFrameIndexTable first));
+            Assert.Equal(new[] { 0.3, 0.4, 3, 20 }.Select(t => t0.AddSeconds(t)), first.TimeIndex);
+            Assert.True(indexer.ExtractIndex(files[1], out VideoFileFrameIndexTable second));
+            Assert.Equal(new[] { 20.1, 20.2, 20.3, 20.4, 40 }.Select(t => t0.AddSeconds(t)), second.TimeIndex);
         }
 
         // L10
