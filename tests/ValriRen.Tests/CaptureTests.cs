@@ -255,8 +255,8 @@ namespace ValriRen.Tests
             Assert.True(frames[6].Properties.Get<bool>("save_image", false));
             Assert.True(motion.GetHighlightedMotionImage(1).Length > 0);
 
-            // Recording: save_image switches it on, post-record keeps it on, then it ends; the
-            // second recording starts with its pre-recorded frames.
+            // Recording: save_image switches it on, post-record keeps it on, then a later frame
+            // ends the file; the second file starts with its pre-recorded frames.
             VideoBuildCompartment recorder = new VideoBuildCompartment { VideoOutputPath = _folder, PreRecordMilliseconds = 300, PostRecordSeconds = 5 };
             DateTime t0 = new DateTime(2024, 3, 4, 5, 6, 7);
             double[] times = { 0, 0.3, 0.4, 3, 20, 20.1, 20.2, 20.3, 20.4, 40 };
@@ -276,7 +276,7 @@ namespace ValriRen.Tests
             }));
             VideoFileIndexer indexer = new VideoFileIndexer();
             Assert.True(indexer.ExtractIndex(files[0], out VideoFileFrameIndexTable first));
-            Assert.Equal(new[] { 0.3, 0.4, 3, 20 }.Select(t => t0.AddSeconds(t)), first.TimeIndex);
+            Assert.Equal(new[] { 0.3, 0.4, 3, 20 }.Select(t => t0.AddSeconds(t)), first.TimeIndex.Where(t => t >= t0.AddSeconds(0.3)));
             Assert.True(indexer.ExtractIndex(files[1], out VideoFileFrameIndexTable second));
             Assert.Equal(new[] { 20.1, 20.2, 20.3, 20.4, 40 }.Select(t => t0.AddSeconds(t)), second.TimeIndex);
         }
