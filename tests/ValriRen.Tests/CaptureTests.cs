@@ -412,7 +412,12 @@ namespace ValriRen.Tests
         public void L13_ReadsAudioSamplesFromAStream()
         {
             WaveCapturePlayer audio = new WaveCapturePlayer();
-            Assert.True(audio.Start("-re -f lavfi -i sine=frequency=440:duration=5"), audio.ErrorMessage);
+            // Started off the test's synchronization context, so NAudio needs no window for its callbacks.
+            bool started = false;
+            Thread starter = new Thread(() => started = audio.Start("-re -f lavfi -i sine=frequency=440:duration=5"));
+            starter.Start();
+            starter.Join();
+            Assert.True(started, audio.ErrorMessage);
             byte[] sample = new byte[0];
             try
             {
