@@ -21,7 +21,7 @@ namespace ValriRen.NVR.FFMPEG
         String RESOURCE_NAME = "channel32.exe";
         String TEMP_SUBFOLDER = "SGFFMEG_WORK";
 
-        object _sync = new object();
+        static object _sync = new object();
 
 
         public FFMPEGResource()
@@ -34,8 +34,8 @@ namespace ValriRen.NVR.FFMPEG
         {
             bool result = false;
 
-            // The lock belongs to this instance, so it only serializes calls made on the same
-            // object.
+            // The lock is shared by every instance, so capture engines starting together do not
+            // unpack the same file at once.
             lock (_sync)
             {
                 result = this._ExtractFFMPEG(out path_to_exe);
