@@ -338,5 +338,18 @@ namespace ValriRen.Tests
             Assert.False(lens.GetNextDatafile("r", CAM, vindex.TimeIndex[0], FramePlayer.PlayDirection.Reverse, out vindex, out id, out name, out dfi, out past_end));
             Assert.True(past_end);
         }
+    
+
+        // Rule: a cancel given while the fast clip is still cataloguing ends the clip there
+        [Fact]
+        public void FastClipCancelledWhileCataloguingStopsThere()
+        {
+            VideoDatabaseFastClipExtractor extractor = new VideoDatabaseFastClipExtractor("cancel", ServerDatabase.Value);
+            List<string> messages = new List<string>();
+            extractor.VideoDatabaseFastClipExtractorProgress += (s, e) => { messages.Add(e.Message); e.Cancel = true; };
+            extractor.Start(Bookmark("fast clip", T0.AddSeconds(1), T0.AddSeconds(3), TestFolders.NewFolder()));
+            Assert.DoesNotContain("Sorting Catalog..", messages);
+            Assert.Equal("Failed To Catalog Files ", messages.Last());
+        }
     }
 }

@@ -495,9 +495,8 @@ namespace ValriRen.NVR.VideoDatabase
         private void vdb_DatabaseBackupProgress(object sender, VideoDatabaseBackup.DatabaseBackupProgressEventArgs e)
         {
             e.Cancel = _DoProgress(e.Success, false, 20, e.Progress, e.Message);
-            // This assignment decides the outcome: the catalog stage is cancelled exactly when it
-            // reports failure.
-            e.Cancel = !e.Success;
+            // A catalog step that reports failure cancels as well.
+            e.Cancel = e.Cancel || !e.Success;
         }
 
 
