@@ -163,7 +163,7 @@ namespace ValriRen.NVR.VideoDatabase
                 File.Copy(item.DataFilePath, Path.Combine(destination, Path.GetFileName(item.DataFilePath)), true);
                 List<DayTable> slices;
                 DayTable dt = new DayTable();
-                dt.Add(item.CameraRecord.CameraID, item.CameraRecord.StartTime, item.CameraRecord.EndTime, item.DataID, out slices);
+                dt.Add(item.DataFileInformation.CameraNumber, item.DataFileInformation.StartTime, item.DataFileInformation.EndTime, item.DataID, out slices);
                 slices.Add(dt);
                 foreach (DayTable slice in slices)
                 {
