@@ -5,10 +5,14 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using Monitor = ValriRen.NVR.Networking.Monitor;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using ValriRen.NVR;
 using ValriRen.NVR.Networking;
+using ValriRen.NVR.Networking.FileTransfer;
+using ValriRen.NVR.Utilities;
 using ValriRen.NVR.UserAccess;
 using ValriRen.WCF.Utilities;
 using Xunit;
@@ -89,6 +93,113 @@ namespace ValriRen.Tests
                 Assert.True(client.CallProcedure(s => s.Command("", new byte[0])).IsSuccess);
             }
             finally { server.Stop(); }
+        }
+
+        // DataRequest hosted over net.tcp on 127.0.0.1 with its file events answered from a folder.
+        sealed class FileServer : IDisposable
+        {
+            public readonly string Folder = TestFolders.NewFolder();
+            public readonly WCFServerHelper<DataRequest> Host = new WCFServerHelper<DataRequest> { Port = FreePort(), ServiceName = General.WCFServiceName(), ServiceType = WCFServiceType.NetTcp };
+            readonly BinaryFileTransfer _bt = new BinaryFileTransfer();
+
+            public FileServer()
+            {
+                var dr = new DataRequest();
+                dr.SetFileTransferBufferSizeEvent += (id, size) => _bt.DefaultBufferSize = size;
+                dr.ReadFileFirstEvent += (name, id) => _bt.ReadFirst(Path.Combine(Folder, name), id);
+                dr.ReadFileNextByChunkEvent += (chunk, id) => _bt.ReadNext(id);
+                dr.CloseReadEvent += id => _bt.CloseRead(id);
+                dr.WriteFileFirstEvent += (name, data, overwrite, id, size) => _bt.WriteFirst(Path.Combine(Folder, name), data, overwrite, id);
+                dr.WriteFileNextEvent += (id, data) => _bt.WriteNext(id, data);
+                dr.IsWriteCompleteEvent += (id, size) => _bt.IsWriteComplete(id, size);
+                dr.CloseWriteEvent += (id, delete) => _bt.CloseWrite(id);
+                Assert.True(Host.Start(dr, typeof(IDataRequest)), Host.ErrorMessage);
+            }
+
+            public FileTransferDetails Details(string id, string local, string remote)
+            {
+                var client = new WCFClientHelper<IDataRequest> { IPAddress = "127.0.0.1", Port = Host.Port, ServiceName = Host.ServiceName, ServiceType = WCFServiceType.NetTcp };
+                var connection = new ConnectionInformation { Host = "127.0.0.1", Port = Host.Port, Client = client };
+                return new FileTransferDetails { Connection = connection, ID = id, LocalFilename = Path.Combine(Folder, local), RemoteFilename = remote };
+            }
+
+            public void Dispose() { Host.Stop(); }
+        }
+
+        static TransferCompleteEventArgs Run(ITransfer transfer, Action start, List<int> progress = null)
+        {
+            TransferCompleteEventArgs done = null;
+            var finished = new ManualResetEventSlim();
+            transfer.TransferProgress += (s, e) => { if (progress != null) progress.Add(e.PercentageDone); };
+            transfer.TransferComplete += (s, e) => { done = e; finished.Set(); };
+            start();
+            Assert.True(finished.Wait(10000));
+            return done;
+        }
+
+        static byte[] Bytes(int n) { var b = new byte[n]; new Random(n).NextBytes(b); return b; }
+
+        // L17: FileUpload and FileDownload move a file both ways through DataRequest, with progress.
+        [Fact]
+        public void L17_DataRequestUploadAndDownload()
+        {
+            using (var server = new FileServer())
+            {
+                var data = Bytes(300000);
+                File.WriteAllBytes(Path.Combine(server.Folder, "local.bin"), data);
+                var progress = new List<int>();
+                var up = new FileUpload();
+                var done = Run(up, () => up.Start(server.Details("u1", "local.bin", "remote.bin"), true, false), progress);
+                Assert.True(done.Success, done.ErrorMessage);
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(server.Folder, "remote.bin")));
+                Assert.Equal(100, progress[progress.Count - 1]);
+
+                var down = new FileDownload();
+                done = Run(down, () => down.Start(server.Details("d1", "back.bin", "remote.bin"), 64000, true));
+                Assert.True(done.Success, done.ErrorMessage);
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(server.Folder, "back.bin")));
+            }
+        }
+
+        // Chunked end: a file of whole chunks ends on its last chunk; a cancelled download fails and leaves no file.
+        [Fact]
+        public void ChunkedDownloadEndsAndCancels()
+        {
+            using (var server = new FileServer())
+            {
+                File.WriteAllBytes(Path.Combine(server.Folder, "r.bin"), Bytes(3000));
+                var down = new FileDownload();
+                var done = Run(down, () => down.Start(server.Details("d2", "whole.bin", "r.bin"), 1000, true));
+                Assert.True(done.Success, done.ErrorMessage);
+                Assert.Equal(3000, new FileInfo(Path.Combine(server.Folder, "whole.bin")).Length);
+
+                down = new FileDownload();
+                down.TransferProgress += (s, e) => down.Cancel();
+                done = Run(down, () => down.Start(server.Details("d3", "cut.bin", "r.bin"), 1000, true));
+                Assert.False(done.Success);
+                Assert.Equal("User Cancelled Download", done.ErrorMessage);
+                Assert.False(File.Exists(Path.Combine(server.Folder, "cut.bin")));
+            }
+        }
+
+        // FileTransferManager starts a queued transfer when due and forgets it once finished.
+        [Fact]
+        public void TransferManagerStartsAndForgetsFinished()
+        {
+            using (var server = new FileServer())
+            {
+                File.WriteAllBytes(Path.Combine(server.Folder, "m.bin"), Bytes(5000));
+                var manager = new FileTransferManager();
+                var down = new FileDownload();
+                var done = Run(down, () => { down.Start(server.Details("m1", "m-back.bin", "m.bin"), 0, false); manager.Add(down, DateTime.Now); });
+                Assert.True(done.Success, done.ErrorMessage);
+                var later = new FileDownload();
+                later.Start(server.Details("m1", "m-later.bin", "m.bin"), 0, false);
+                manager.Add(later, DateTime.Now.AddHours(1));
+                Thread.Sleep(2000);
+                Assert.True(manager.IsTransferring("m1"));
+                manager.CancelAll();
+            }
         }
 
         // L19: Monitor's registration posted to a local listener its domain setting points at.
