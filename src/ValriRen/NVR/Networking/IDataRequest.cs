@@ -3,18 +3,25 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Windows;
+using ValriRen.NVR.ActionItems;
+using static ValriRen.NVR.DeviceDiscovery.PTZCommands;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
+using ValriRen.NVR.EventItems;
+using ValriRen.NVR.LogReader;
 using ValriRen.NVR.UserAccess;
+using ValriRen.NVR.UI.FileFolderBrowser;
+using ValriRen.NVR.Utilities;
+using ValriRen.NVR.VideoDatabase;
 using ValriRen.WCF;
 
 namespace ValriRen.NVR.Networking
 {
     /// <summary>
     /// The WCF contract of DataRequest, the NVR server's service: one operation per public method
-    /// of DataRequest. Split over partial files by the areas whose types the operations carry
-    /// (IDataRequest.*.cs). Every operation is wrapped so that it also works over REST.
+    /// of DataRequest, in its order. Every operation is wrapped so that it also works over REST.
     /// </summary>
     [ServiceContract]
-    public partial interface IDataRequest : IServiceContractBase
+    public interface IDataRequest : IServiceContractBase
     {
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
@@ -138,6 +145,18 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        SearchImage PlaySingleForward(int connection_id, int speed);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        SearchImage PlaySingleReverse(int connection_id, int speed);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        SearchImage GetStartImage(int connection_id, int camera_id, DateTime selected_date);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         string GetLastSearchImageResolution(int connection_id);
 
         [OperationContract]
@@ -146,11 +165,27 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<VideoBookmark> GetBookmarks(string username);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void SaveBookmarks(List<VideoBookmark> bookmarks);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void SaveBookmark(VideoBookmark bookmark);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         void DeleteBookmark(string bookmark_id);
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         Dictionary<int, int> GetActiveDevices();
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        string QueueBookmarkForCreateVideoClip(VideoBookmark bookmark);
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
@@ -266,11 +301,31 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        VideoBookmark GetLiveViewCaptionLayout();
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void SetLiveViewCaptionLayout(VideoBookmark bookmark);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         bool PTZStartSession(int device_id);
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         void PTZEndSession(int device_id);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void PTZMoveContinous(int device_id, PTZDirection direction, int speed);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void PTZZoomContinous(int device_id, PTZDirection zoom, int speed);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void PTZFocusContinous(int device_id, PTZDirection focus, int speed);
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
@@ -342,6 +397,18 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<FolderInfo> GetApplicationLogFolderInfo();
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<FolderInfo> GetDebugLogFolderInfo();
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<LoggingBase.LogActivity> ReadParseLogFile(string full_filename);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         List<int> GetVideoLoss();
 
         [OperationContract]
@@ -370,6 +437,10 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<FileBrowserDataItem> GetItems(int item_type, string path);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         bool Delete(string path, out string message);
 
         [OperationContract]
@@ -391,6 +462,14 @@ namespace ValriRen.NVR.Networking
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         string GetDatabaseID();
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<ValriRen.NVR.Database.LowLevel.DatapathInformation> GetDatapaths();
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        SystemTable GetSystemTable(string datapath, out string error);
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
@@ -434,6 +513,10 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<LoggingBase.LogDataModel> ReadSQLiteLogs(DateTime start_time, DateTime end_time, string order_direction, string field, Dictionary<bool, List<string>> filter, string custom_query, int page_index, int page_size);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         int GetBookmarksVersion();
 
         [OperationContract]
@@ -446,7 +529,23 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        VideoBookmark GetV2Bookmark(string bookmark_id);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void AddV2Bookmark(VideoBookmark bookmark);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void UpdateV2BookmarkEndTime(string target_bookmark_id, VideoBookmark bookmark);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         List<int> GetAllCameraIDsFromDatabase(string username);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void UpdateV2BookmarkProperties(string bookmark_id, BasicPropertyBag properties);
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
@@ -542,6 +641,18 @@ namespace ValriRen.NVR.Networking
 
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        void ScheduleAddJob(EventItem item);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        ActionItem ScheduleCreateAction(string name);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        EventItem ScheduleCreateEvent(string name);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         List<string> ScheduleGetActionNames();
 
         [OperationContract]
@@ -551,5 +662,9 @@ namespace ValriRen.NVR.Networking
         [OperationContract]
         [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
         void ScheduleRemoveJob(string name);
+
+        [OperationContract]
+        [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<EventItem> ScheduleGetExistingEvents();
     }
 }
