@@ -21,9 +21,7 @@ namespace ValriRen.Tests
 {
     public class EchoService : IBasicServiceContract
     {
-        public static int Pings;
-
-        public void Ping() { Pings++; }
+        public void Ping() { }
 
         public byte[] Command(string command, byte[] data)
         {
@@ -63,19 +61,22 @@ namespace ValriRen.Tests
             finally { server.Stop(); }
         }
 
-        // L17 over REST (Mono's REST client cannot carry byte[] parameters, so the base contract's Ping is called).
+        // L17 over REST: DataRequest hosted on 127.0.0.1, a two-parameter operation answered by its event
+        // (Mono's REST client cannot carry byte[] parameters, so the file transfers below run over net.tcp).
         [Fact]
-        public void L17_ServiceHostedAndCalledOverRest()
+        public void L17_DataRequestHostedAndCalledOverRest()
         {
-            var server = new WCFServerHelper<EchoService> { Port = FreePort(), ServiceName = "echo", ServiceType = WCFServiceType.REST };
-            Assert.True(server.Start(typeof(ValriRen.WCF.IServiceContractBase)), server.ErrorMessage);
+            var service = new DataRequest();
+            service.IsAuthorizedRemoteViewEvent += (username, password) => username + "/" + password;
+            var server = new WCFServerHelper<DataRequest> { Port = FreePort(), ServiceName = General.WCFServiceName(), ServiceType = WCFServiceType.REST };
+            Assert.True(server.Start(service, typeof(IDataRequest)), server.ErrorMessage);
             try
             {
-                EchoService.Pings = 0;
-                var client = new WCFClientHelper<ValriRen.WCF.IServiceContractBase> { IPAddress = "127.0.0.1", Port = server.Port, ServiceName = "echo" };
+                var client = new WCFClientHelper<IDataRequest> { IPAddress = "127.0.0.1", Port = server.Port, ServiceName = server.ServiceName };
                 Assert.True(client.Connect(), client.ErrorMessage);
-                Assert.True(client.CallProcedure(s => s.Ping()).IsSuccess);
-                Assert.Equal(2, EchoService.Pings);
+                var r = client.CallProcedure(s => s.IsAuthorizedRemoteView("bob", "pw"));
+                Assert.True(r.IsSuccess, r.ExtendedMessage);
+                Assert.Equal("bob/pw", r.ResultData);
             }
             finally { server.Stop(); }
         }
