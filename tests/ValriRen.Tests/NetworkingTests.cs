@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using Monitor = ValriRen.NVR.Networking.Monitor;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using ValriRen.NVR;
@@ -16,6 +15,7 @@ using ValriRen.NVR.Utilities;
 using ValriRen.NVR.UserAccess;
 using ValriRen.WCF.Utilities;
 using Xunit;
+using Monitor = ValriRen.NVR.Networking.Monitor;
 
 namespace ValriRen.Tests
 {
@@ -203,7 +203,8 @@ namespace ValriRen.Tests
             }
         }
 
-        // L19: Monitor's registration posted to a local listener its domain setting points at.
+        // L19: Monitor's registration posted to a local listener; its domain (a private static field, the
+        // vendor host by default) is pointed at 127.0.0.1 for the test.
         [Fact]
         public void L19_MonitorRegistersWithLocalListener()
         {
