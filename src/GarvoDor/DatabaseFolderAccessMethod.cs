@@ -1,6 +1,6 @@
 using System;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Utilities;
 using System.IO;
 using ValriRen.NVR.VideoDatabase;

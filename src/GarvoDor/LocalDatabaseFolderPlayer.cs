@@ -2,8 +2,7 @@ namespace GarvoDor
 {
     using ValriRen.NVR.Database;
     using ValriRen.NVR.Database.LowLevel;
-    using ValriRen.NVR.Database.LowLevel.IndexIO;
-    using ValriRen.NVR.Database.LowLevel.Index_Structures;
+    using static ValriRen.NVR.Database.LowLevel.IndexIO;
     using ValriRen.NVR.FFMPEG;
     using ValriRen.NVR.Networking;
     using ValriRen.NVR.UI.ProgressUI;

@@ -83,7 +83,7 @@ namespace GarvoDor
         /// returns true to cancel. Returns false when nothing loaded, and Folder is then left
         /// unchanged.
         /// </summary>
-        public bool LoadFolder(string folder, ProgressUI.ProgressUIUpdateCallbackDelegate async_cb)
+        public bool LoadFolder(string folder, ValriRen.NVR.UI.ProgressUI.ProgressUIUpdateCallbackDelegate async_cb)
         {
 
             var is_any_success = false;

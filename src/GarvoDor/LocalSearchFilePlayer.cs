@@ -1,5 +1,4 @@
 using ValriRen.NVR.Networking;
-using ValriRen.NVR.UI.Pages.MenuPages.SearchPage;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.NVR.VideoDatabase;
 using System;

@@ -11,10 +11,9 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
-using LocalSearchFilePlayer;
+using static GarvoDor.LocalSearchFilePlayer;
 
 using ValriRen.NVR.UI;
-using ValriRen.NVR.UI.VideoPlayer;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoDatabase;
 

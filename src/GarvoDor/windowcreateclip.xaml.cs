@@ -3,7 +3,7 @@ namespace GarvoDor
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using LocalSearchFilePlayer;
+    using static GarvoDor.LocalSearchFilePlayer;
 
     /// <summary>
     /// Interaction logic for WindowCreateClip.xaml

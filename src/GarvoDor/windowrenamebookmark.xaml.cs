@@ -1,7 +1,7 @@
 namespace GarvoDor
 {
     using System.Windows;
-    using LocalSearchFilePlayer;
+    using static GarvoDor.LocalSearchFilePlayer;
 
     /// <summary>
     /// Interaction logic for WindowRenameBookmark.xaml

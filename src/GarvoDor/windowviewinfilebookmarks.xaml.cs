@@ -5,7 +5,7 @@ namespace GarvoDor
     using System.Collections.ObjectModel;
     using System.Windows;
     using System.Windows.Controls;
-    using LocalSearchFilePlayer;
+    using static GarvoDor.LocalSearchFilePlayer;
 
     /// <summary>
     /// Interaction logic for WindowViewInFileBookmarks.xaml
