@@ -195,7 +195,15 @@ namespace GarvoDor
         /// </summary>
         public void ExtractClip(Window owner_window, VideoBookmark bookmark)
         {
-            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams _p = GetClipExtractionParams(bookmark);
+            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams _p = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
+            DayTableCollection collection;
+            Dictionary<long, DayTable> records;
+            Dictionary<long, DataFileReference> references;
+            DatabaseFolderClipTables.Load(_access, bookmark.CameraID, bookmark.StartDate, bookmark.EndDate, out collection, out records, out references);
+            _p.Bookmark = bookmark;
+            _p.DaytableCollection = collection;
+            _p.DayTableRecords = records;
+            _p.DataFileReferences = references;
             _p.OwnerWindow = owner_window;
 
             PlayerClipExtractionHelper h = new PlayerClipExtractionHelper();
@@ -209,34 +217,38 @@ namespace GarvoDor
             }
         }
 
-        public PlayerClipExtractionHelper.PlayerClipExtractionHelperParams GetClipExtractionParams(VideoBookmark bookmark)
-        {
-            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams _p = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
-            _p.Bookmark = bookmark;
-            _p.DaytableCollection = _access.GetDayTableCollection();
-            _p.DayTableRecords = new Dictionary<long, DayTable>();
-            _p.DataFileReferences = new Dictionary<long, DataFileReference>();
+        #endregion // IFileOrFolderPlayerActions
+    }
 
-            for (DateTime day = bookmark.StartDate.Date; day <= bookmark.EndDate; day = day.AddDays(1))
+    /// <summary>
+    /// The day tables of a database folder's days and references to a camera's data files on them,
+    /// in the form PlayerClipExtractionHelper catalogues (as a plain folder's LocalFolderPlayer holds them).
+    /// </summary>
+    public static class DatabaseFolderClipTables
+    {
+        public static void Load(IVideoDatabaseAccess access, int camera_id, DateTime start, DateTime end, out DayTableCollection collection, out Dictionary<long, DayTable> records, out Dictionary<long, DataFileReference> references)
+        {
+            collection = access.GetDayTableCollection();
+            records = new Dictionary<long, DayTable>();
+            references = new Dictionary<long, DataFileReference>();
+            for (DateTime day = start.Date; day <= end; day = day.AddDays(1))
             {
-                List<long> ids = _p.DaytableCollection.GetDayTableID(day);
+                List<long> ids = collection.GetDayTableID(day);
                 DayTable dt;
-                if (ids.Count == 0 || !_access.LoadDayTable(ids[0], out dt) || dt == null) continue;
-                _p.DayTableRecords[ids[0]] = dt;
-                foreach (long data_id in dt.GetDataIDs(bookmark.CameraID))
+                if (ids.Count == 0 || !access.LoadDayTable(ids[0], out dt) || dt == null) continue;
+                records[ids[0]] = dt;
+                foreach (long data_id in dt.GetDataIDs(camera_id))
                 {
                     DatafileInfo info;
                     VideoFileFrameIndexTable index;
-                    IOResult result = _access.FindData(data_id, out info);
+                    IOResult result = access.FindData(data_id, out info);
                     string datapath = result.Properties.Get<string>("datapath", string.Empty);
                     if (result.IsSuccess && new VideoFileIndexer().ExtractIndex(datapath, out index))
                     {
-                        _p.DataFileReferences[data_id] = new DataFileReference() { CameraID = bookmark.CameraID, Filename = datapath, ReferenceID = data_id, Index = index };
+                        references[data_id] = new DataFileReference() { CameraID = camera_id, Filename = datapath, ReferenceID = data_id, Index = index };
                     }
                 }
             }
-            return _p;
         }
-        #endregion // IFileOrFolderPlayerActions
     }
 }

@@ -99,7 +99,7 @@ namespace GarvoDor
                 async_cb("Checking if index is current...");
                 if (_CheckForStaleIndex(folder))
                 {
-                    run_full_load = MessageBox.Show("Datafiles exist that are newer than the index.\r\nReIndex files ?", "Alert", MessageBoxButton.YesNo) == MessageBoxResult.Yes;
+                    run_full_load = _AskToReindex();
                 }
             }
 
@@ -186,6 +186,11 @@ namespace GarvoDor
             }
 
             return is_any_success;
+        }
+
+        private static bool _AskToReindex()
+        {
+            return MessageBox.Show("Datafiles exist that are newer than the index.\r\nReIndex files ?", "Alert", MessageBoxButton.YesNo) == MessageBoxResult.Yes;
         }
 
         /// <summary>
