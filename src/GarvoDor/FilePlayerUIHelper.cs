@@ -192,8 +192,8 @@ namespace GarvoDor
             // minute is derived from them.
             var segment = _file_table.GetFrames(e.ImageData.Time);
             
-            // A frame whose time is in no indexed minute is not forwarded at all. _is_busy is then
-            // left unchanged, so GotLastMinuteImage can keep returning false.
+            // A frame whose time is in no indexed minute (an Error frame carries no time) is
+            // forwarded without minute position.
             if (segment.Count > 0)
             {
                 e.MinutePositionInfo = new MinutePositionInformation();
@@ -202,13 +202,13 @@ namespace GarvoDor
                 // reports TotalFrames 29.
                 e.MinutePositionInfo.CurrentPosition = e.CurrentFramePosition - segment[0].Position + 1;
                 e.MinutePositionInfo.TotalFrames = segment.Count - 1;
+            }
 
-                if (GotFrame != null)
-                {
-                    // Cleared only when a subscriber exists, just before the frame is handed on.
-                    Interlocked.Exchange(ref _is_busy, 0);
-                    GotFrame(sender, e);
-                }
+            if (GotFrame != null)
+            {
+                // Cleared only when a subscriber exists, just before the frame is handed on.
+                Interlocked.Exchange(ref _is_busy, 0);
+                GotFrame(sender, e);
             }
         }
 

@@ -89,9 +89,12 @@ namespace GarvoDor
                 
                 success = vse.Start(extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate);
 
-                // Blocks the worker until the progress event reports Completed. The result
-                // returned is Start's, not the event's Success flag.
-                _autoreset.WaitOne();
+                // When Start began, blocks the worker until the progress event reports Completed.
+                // The result returned is Start's, not the event's Success flag.
+                if (success)
+                {
+                    _autoreset.WaitOne();
+                }
                 
             }
 

@@ -267,12 +267,7 @@ namespace ValriRen.Tests
         public void P8_ClipExtractedFromADatabaseFolderOpensInThePlayer()
         {
             DateTime start = T0.AddSeconds(1), end = T0.AddSeconds(3);
-            DayTableCollection collection; Dictionary<long, DayTable> records; Dictionary<long, DataFileReference> references;
-            DatabaseFolderClipTables.Load(new DatabaseFolderAccessMethod(new LocalDatabaseFolderPlayer(DatabaseFolder())), CAM, start, end, out collection, out records, out references);
-            Dictionary<long, CameraRecordCatalog> catalog;
-            Assert.True(new CatalogBuilder(new[] { "na" }).CreateCatalogIndex(CAM, start, end, out catalog, collection, records, references));
-
-            VideoSegmentExtractor extractor = new VideoSegmentExtractor(catalog, null);
+            VideoSegmentExtractor extractor = new VideoSegmentExtractor(DatabaseFolderCatalog(start, end), null);
             extractor.ID = "clip";
             extractor.OutputFolder = TestFolders.NewFolder();
             VideoSegmentExtractor.ExtractionProgressEventArgs done = null;
@@ -288,6 +283,16 @@ namespace ValriRen.Tests
             VideoFileFrameIndexTable index;
             Assert.True(new VideoFileIndexer().ExtractIndex(extractor.VideoOutputFile, out index));
             Assert.Equal(start, index.TimeIndex[0]);
+        }
+
+        // A database folder's span catalogued as DatabaseFolderPlayerUIHelper.ExtractClip hands it to PlayerClipExtractionHelper.
+        static Dictionary<long, CameraRecordCatalog> DatabaseFolderCatalog(DateTime start, DateTime end)
+        {
+            DayTableCollection collection; Dictionary<long, DayTable> records; Dictionary<long, DataFileReference> references;
+            DatabaseFolderClipTables.Load(new DatabaseFolderAccessMethod(new LocalDatabaseFolderPlayer(DatabaseFolder())), CAM, start, end, out collection, out records, out references);
+            Dictionary<long, CameraRecordCatalog> catalog;
+            Assert.True(new CatalogBuilder(new[] { "na" }).CreateCatalogIndex(CAM, start, end, out catalog, collection, records, references));
+            return catalog;
         }
 
         // P9: a fast clip (no re-encoding) of a plain folder's span, joined by ffmpeg with subtitles and an index
@@ -323,6 +328,40 @@ namespace ValriRen.Tests
             bookmark.Properties = new BasicPropertyBag();
             bookmark.SetImageLayoutParameters(new ImageLayoutParameters());
             return bookmark;
+        }
+
+        // Rule (PlayerClipExtractionHelper waits for the extractor's completion only when Start began): an extractor
+        // that cannot start (its output folder is missing) returns false and never reports completion
+        [Fact]
+        public void SegmentExtractorThatCannotStartNeverReportsCompletion()
+        {
+            VideoSegmentExtractor extractor = new VideoSegmentExtractor(DatabaseFolderCatalog(T0, T0.AddSeconds(1)), null);
+            extractor.ID = "clip";
+            extractor.OutputFolder = Path.Combine(TestFolders.Root, "missing");
+            bool reported = false;
+            extractor.ExtractionProgress += (s, e) => reported = true;
+            Assert.False(extractor.Start(T0, T0.AddSeconds(1)));
+            Thread.Sleep(300);
+            Assert.False(reported);
+        }
+
+        // Rule (FilePlayerUIHelper forwards frames that lie in no indexed minute, so its busy flag clears): the file
+        // player's Error frame carries no time, and the file's minute table holds no frames for it
+        [Fact]
+        public void FilePlayerErrorFrameLiesInNoIndexedMinute()
+        {
+            string file = Record(TestFolders.NewFolder(), 1, T0, 10);
+            VideoFileFrameIndexTable index;
+            Assert.True(new VideoFileIndexer().ExtractIndex(file, out index));
+            VideoFileTable table = new VideoFileTable(index.CameraID);
+            table.Convert(index.TimeIndex);
+            LocalSearchFilePlayer player = new LocalSearchFilePlayer();
+            player.SetDataFileName(file + ".gone");
+            SearchImage error = null;
+            player.GotFrame += (s, e) => error = e.ImageData;
+            player.GetStartImage(CAM, T0);
+            Assert.Equal(ImageState.Error, error.State);
+            Assert.Empty(table.GetFrames(error.Time));
         }
     }
 }
