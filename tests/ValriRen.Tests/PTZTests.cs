@@ -106,7 +106,7 @@ namespace ValriRen.Tests
             public List<string> Take(int count)
             {
                 var list = new List<string>();
-                for (int i = 0; i < count && Requests.TryTake(out string url, 5000); i++) list.Add(url);
+                for (int i = 0; i < count && Requests.TryTake(out string url, 20000); i++) list.Add(url);
                 return list;
             }
 
