@@ -203,8 +203,8 @@ namespace ValriRen.Tests
             }
         }
 
-        // L19: Monitor's registration posted to a local listener; its domain (a private static field, the
-        // vendor host by default) is pointed at 127.0.0.1 for the test.
+        // L19: Monitor's registration posted to a local listener; its domain (the vendor host by default) is
+        // pointed at 127.0.0.1 for the test.
         [Fact]
         public void L19_MonitorRegistersWithLocalListener()
         {
@@ -212,9 +212,8 @@ namespace ValriRen.Tests
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            var field = typeof(Monitor).GetField("_domain", BindingFlags.NonPublic | BindingFlags.Static);
-            var domain = field.GetValue(null);
-            field.SetValue(null, "127.0.0.1:" + port);
+            string domain = Monitor.GetDomain();
+            Monitor.SetDomain("127.0.0.1:" + port);
             try
             {
                 string path = null, body = null;
@@ -237,7 +236,7 @@ namespace ValriRen.Tests
             }
             finally
             {
-                field.SetValue(null, domain);
+                Monitor.SetDomain(domain);
                 listener.Close();
             }
         }

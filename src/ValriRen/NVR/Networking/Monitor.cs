@@ -19,6 +19,14 @@ namespace ValriRen.NVR.Networking
             return _domain;
         }
 
+        /// <summary>
+        /// Points registration at another monitor host ("host:port").
+        /// </summary>
+        public static void SetDomain(string domain)
+        {
+            _domain = domain;
+        }
+
         [Serializable]
         [DataContract]
         public class DeviceInformation
