@@ -109,6 +109,24 @@ namespace ValriRen.Tests
             }
         }
 
+        // L16 PTZ moves and presets (the PTZ channel is always secured)
+        [WindowsFact]
+        public void Ptz_MovesStopsAndPresets()
+        {
+            using (var camera = Camera("127.0.0.57"))
+            {
+                var device = Device(camera);
+                var ptz = new PTZControl();
+                Assert.True(ptz.PTZStartSession(device, 50f));
+                ptz.MoveContinous(device, PTZCommands.PTZDirection.North, PTZCommands.PTZDirection.None, 50f);
+                ptz.PTZStop();
+                ptz.SetPreset(device, 3);
+                ptz.GotoPreset(device, 50f, 3);
+                Assert.Equal(new[] { "ContinuousMove", "Stop", "SetPreset", "GotoPreset" }, camera.Calls.Where(c => c == "ContinuousMove" || c == "Stop" || c == "SetPreset" || c == "GotoPreset").ToArray());
+                Assert.Contains("preset3", camera.Presets.Values);
+            }
+        }
+
         // Rule: a stream filter asks for that scheme only; a scheme the camera refuses is skipped
         [Fact]
         public void StreamFilter_AndRefusedSchemes()
