@@ -9,17 +9,10 @@ namespace ValriRen.Tests
 {
     public class FoundationTests
     {
-        static string _TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "fnd_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public void ConfigurationStorage_SavesAndReloadsKeys_AndFallsBackToBackup()
         {
-            string folder = _TempFolder();
+            string folder = TestFolders.NewFolder();
             ConfigurationStorage cs = new ConfigurationStorage { AllUsers = true, ApplicationName = "APP", Filename = "t.cfg", AutoSave = true, BackupOnSave = true };
             cs.SetFolderName(folder);
             Assert.True(cs.SetPrivateEx("dt", new Dictionary<int, int> { { 1, 2 } }));
@@ -38,7 +31,7 @@ namespace ValriRen.Tests
         [Fact]
         public void BinaryFile_CopiesInChunksWithProgress()
         {
-            string folder = _TempFolder();
+            string folder = TestFolders.NewFolder();
             string source = Path.Combine(folder, "a.bin"), target = Path.Combine(folder, "b.bin");
             byte[] data = new byte[200000];
             new Random(1).NextBytes(data);

@@ -34,20 +34,11 @@ namespace ValriRen.Tests
 
     public class NetworkingTests
     {
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         // L17: a service hosted by WCFServerHelper, called through WCFClientHelper on 127.0.0.1 over net.tcp.
         [Fact]
         public void L17_ServiceHostedAndCalledOverNetTcp()
         {
-            var server = new WCFServerHelper<EchoService> { Port = FreePort(), ServiceName = "echo", ServiceType = WCFServiceType.NetTcp };
+            var server = new WCFServerHelper<EchoService> { Port = DiscoveryTests.FreeTcpPort(), ServiceName = "echo", ServiceType = WCFServiceType.NetTcp };
             Assert.True(server.Start(typeof(IBasicServiceContract)), server.ErrorMessage);
             try
             {
@@ -68,7 +59,7 @@ namespace ValriRen.Tests
         {
             var service = new DataRequest();
             service.IsAuthorizedRemoteViewEvent += (username, password) => username + "/" + password;
-            var server = new WCFServerHelper<DataRequest> { Port = FreePort(), ServiceName = General.WCFServiceName(), ServiceType = WCFServiceType.REST };
+            var server = new WCFServerHelper<DataRequest> { Port = DiscoveryTests.FreeTcpPort(), ServiceName = General.WCFServiceName(), ServiceType = WCFServiceType.REST };
             Assert.True(server.Start(service, typeof(IDataRequest)), server.ErrorMessage);
             try
             {
@@ -85,7 +76,7 @@ namespace ValriRen.Tests
         [Fact]
         public void AlternateEndpointAddressWins()
         {
-            var server = new WCFServerHelper<EchoService> { Port = FreePort(), ServiceName = "echo", ServiceType = WCFServiceType.NetTcp };
+            var server = new WCFServerHelper<EchoService> { Port = DiscoveryTests.FreeTcpPort(), ServiceName = "echo", ServiceType = WCFServiceType.NetTcp };
             Assert.True(server.Start(typeof(IBasicServiceContract)), server.ErrorMessage);
             try
             {
@@ -100,7 +91,7 @@ namespace ValriRen.Tests
         sealed class FileServer : IDisposable
         {
             public readonly string Folder = TestFolders.NewFolder();
-            public readonly WCFServerHelper<DataRequest> Host = new WCFServerHelper<DataRequest> { Port = FreePort(), ServiceName = General.WCFServiceName(), ServiceType = WCFServiceType.NetTcp };
+            public readonly WCFServerHelper<DataRequest> Host = new WCFServerHelper<DataRequest> { Port = DiscoveryTests.FreeTcpPort(), ServiceName = General.WCFServiceName(), ServiceType = WCFServiceType.NetTcp };
             readonly BinaryFileTransfer _bt = new BinaryFileTransfer();
 
             public FileServer()
@@ -208,7 +199,7 @@ namespace ValriRen.Tests
         [Fact]
         public void L19_MonitorRegistersWithLocalListener()
         {
-            int port = FreePort();
+            int port = DiscoveryTests.FreeTcpPort();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();

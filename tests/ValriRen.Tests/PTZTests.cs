@@ -21,15 +21,6 @@ namespace ValriRen.Tests
     {
         static readonly Constants C = new Constants();
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void PelcoD_FramesByteForByte()
         {
@@ -82,7 +73,7 @@ namespace ValriRen.Tests
         {
             readonly HttpListener _listener = new HttpListener();
             public readonly BlockingCollection<string> Requests = new BlockingCollection<string>();
-            public readonly int Port = FreePort();
+            public readonly int Port = DiscoveryTests.FreeTcpPort();
 
             public CameraListener()
             {

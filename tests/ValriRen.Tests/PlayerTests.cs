@@ -30,51 +30,16 @@ namespace ValriRen.Tests
         static readonly DateTime T0 = new DateTime(2026, 3, 4, 9, 30, 0);
         const int CAM = 3;
 
-        static byte[] Jpeg(int i)
-        {
-            using (Bitmap bm = new Bitmap(160, 120))
-            using (Graphics g = Graphics.FromImage(bm))
-            {
-                g.Clear(Color.FromArgb(20, 60, 120));
-                g.FillRectangle(Brushes.White, (i * 7) % 120, 40, 30, 30);
-                MemoryStream ms = new MemoryStream();
-                bm.Save(ms, ImageFormat.Jpeg);
-                return ms.ToArray();
-            }
-        }
-
         // A recording of CAM at 10 frames a second, named as a V2 data file in folder.
         static string Record(string folder, int record_id, DateTime start, int frames)
         {
-            VideoBuilderAndIndexer builder = new VideoBuilderAndIndexer();
-            Assert.True(builder.Start(CAM, new System.Windows.Size(160, 120), false, folder));
-            for (int i = 0; i < frames; i++)
-            {
-                int count;
-                Assert.True(builder.AddFrameToVideoBuild(Jpeg(i), start.AddMilliseconds(100 * i), out count));
-            }
-            Assert.True(builder.EndVideoBuild());
-            DatafileInfo dfi = new DatafileInfo { DBRecordID = record_id, FileType = DatafileTypes.Video, CameraNumber = CAM, Codec = 0, StartTime = start, EndTime = start.AddMilliseconds(100 * (frames - 1)), FrameSize = "160x120", TotalFrames = frames };
-            string file = Path.Combine(folder, new V2DataFileFormat().CreateDatafilename(dfi));
-            File.Move(builder.VideoFileCreatorWorkingSet.VideoFileBuilder.VideoOutputFile, file);
-            return file;
+            return Path.Combine(folder, new V2DataFileFormat().CreateDatafilename(VideoDatabaseTests.Record(folder, record_id, start, frames, CAM)));
         }
 
         // A database backup folder: two recordings back to back and their day table.
         static string DatabaseFolder()
         {
-            string folder = TestFolders.NewFolder();
-            DayTable dt = new DayTable();
-            for (int i = 0; i < 2; i++)
-            {
-                DateTime start = T0.AddSeconds(2 * i);
-                Record(folder, 7 + i, start, 20);
-                List<DayTable> remainder;
-                dt.Add(CAM, start, start.AddMilliseconds(1900), General.ConvertToDataID(1, 7 + i), out remainder);
-            }
-            dt.DataID = 1;
-            new DayTableFileManager(folder).SaveDayTable(new List<DayTable> { dt });
-            return folder;
+            return VideoDatabaseTests.DatabaseFolder(T0, CAM);
         }
 
         // The next frame a database folder player hands its GotFrame listeners after act.

@@ -28,7 +28,7 @@ namespace ValriRen.Tests
         static readonly DateTime T0 = new DateTime(2026, 2, 3, 10, 0, 0);
         const int CAM = 2;
 
-        static byte[] Jpeg(int i)
+        internal static byte[] Jpeg(int i)
         {
             using (Bitmap bm = new Bitmap(160, 120))
             using (Graphics g = Graphics.FromImage(bm))
@@ -42,17 +42,17 @@ namespace ValriRen.Tests
         }
 
         // A recording of CAM: frames at 10 a second from start, as the recorder leaves it in a datapath.
-        static DatafileInfo Record(string folder, int record_id, DateTime start, int frames)
+        internal static DatafileInfo Record(string folder, int record_id, DateTime start, int frames, int camera = CAM)
         {
             VideoBuilderAndIndexer builder = new VideoBuilderAndIndexer();
-            Assert.True(builder.Start(CAM, new System.Windows.Size(160, 120), false, folder));
+            Assert.True(builder.Start(camera, new System.Windows.Size(160, 120), false, folder));
             for (int i = 0; i < frames; i++)
             {
                 int count;
                 Assert.True(builder.AddFrameToVideoBuild(Jpeg(i), start.AddMilliseconds(100 * i), out count));
             }
             Assert.True(builder.EndVideoBuild());
-            DatafileInfo dfi = new DatafileInfo { DBRecordID = record_id, FileType = DatafileTypes.Video, CameraNumber = CAM, Codec = 0, StartTime = start, EndTime = start.AddMilliseconds(100 * (frames - 1)), FrameSize = "160x120", TotalFrames = frames };
+            DatafileInfo dfi = new DatafileInfo { DBRecordID = record_id, FileType = DatafileTypes.Video, CameraNumber = camera, Codec = 0, StartTime = start, EndTime = start.AddMilliseconds(100 * (frames - 1)), FrameSize = "160x120", TotalFrames = frames };
             File.Move(builder.VideoFileCreatorWorkingSet.VideoFileBuilder.VideoOutputFile, Path.Combine(folder, new V2DataFileFormat().CreateDatafilename(dfi)));
             return dfi;
         }
@@ -60,12 +60,17 @@ namespace ValriRen.Tests
         // A database folder (the layout of a backup): two recordings back to back and their day table.
         static string DatabaseFolder()
         {
+            return DatabaseFolder(T0, CAM);
+        }
+
+        internal static string DatabaseFolder(DateTime start, int camera)
+        {
             string folder = TestFolders.NewFolder();
             DayTable dt = new DayTable();
-            foreach (DatafileInfo f in new[] { Record(folder, 7, T0, 20), Record(folder, 8, T0.AddSeconds(2), 20) })
+            foreach (DatafileInfo f in new[] { Record(folder, 7, start, 20, camera), Record(folder, 8, start.AddSeconds(2), 20, camera) })
             {
                 List<DayTable> remainder;
-                dt.Add(CAM, f.StartTime, f.EndTime, General.ConvertToDataID(1, f.DBRecordID), out remainder);
+                dt.Add(camera, f.StartTime, f.EndTime, General.ConvertToDataID(1, f.DBRecordID), out remainder);
             }
             dt.DataID = 1;
             new DayTableFileManager(folder).SaveDayTable(new List<DayTable> { dt });
