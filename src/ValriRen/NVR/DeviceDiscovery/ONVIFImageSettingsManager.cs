@@ -10,7 +10,7 @@ namespace ValriRen.NVR.DeviceDiscovery
     /// Holds a device's imaging options (allowed values per setting name) and its current settings.
     /// Unless both are given to the constructor, they are loaded from the device on first use.
     /// </summary>
-    public class ONVIFImageSettingsManager
+    public class ONVIFImageSettingsManager : ValriRen.NVR.UI.ImageSourceSettings.IImageSourceSettingsUIHelper
     {
         private CaptureDevice _device;
         private List<Dictionary<string, List<int>>> _image_options;
