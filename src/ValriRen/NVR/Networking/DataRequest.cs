@@ -19,7 +19,7 @@ namespace ValriRen.NVR.Networking
     using System.Threading.Tasks;
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true, AddressFilterMode = AddressFilterMode.Any)]
-    public class DataRequest : IDataRequest, IServiceContractBase
+    public class DataRequest : IDataRequest, IServiceContractBase, Logging.ILogSQLReader
     {
         public event GetUserDelegate GetUserEvent;
         async Task<UserInformation> AsyncGetUserEvent(string username)
@@ -1013,6 +1013,11 @@ namespace ValriRen.NVR.Networking
             var logs = ReadSQLiteLogsEvent(start_time, end_time, order_direction, field, filter, custom_query, page_index, page_size);
 
             return logs;
+        }
+
+        List<LoggingBase.LogDataModel> Logging.ILogSQLReader.Find(DateTime start_time, DateTime end_time, string order_direction, string field, Dictionary<bool, List<string>> filter, string custom_query, int page_index, int page_size)
+        {
+            return ReadSQLiteLogs(start_time, end_time, order_direction, field, filter, custom_query, page_index, page_size);
         }
 
         #region V2 Network API
