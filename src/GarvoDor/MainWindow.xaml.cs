@@ -380,6 +380,8 @@ namespace GarvoDor
                 }
                 // Indexing [0] requires the file to report at least one camera ID.
                 SearchUI.InitSearch((SearchUI.Player as FilePlayerUIHelper).GetFirstDay(), (SearchUI.Player as FilePlayerUIHelper).GetAllCameraIDs(string.Empty)[0]);
+                // Shown for a loaded file however it was opened: Open button, drop or command line.
+                SearchUI.ShowCreateClipButton = true;
                 _DoNotesPopup();
             }
             else

@@ -36,7 +36,7 @@ namespace GarvoDor
             {
                 cmbHours.Items.Add(i);
             }
-            for (int i = 0; i < 59; i++)
+            for (int i = 0; i < 60; i++)
             {
                 cmbMinutes.Items.Add(i);
                 cmbSeconds.Items.Add(i);
