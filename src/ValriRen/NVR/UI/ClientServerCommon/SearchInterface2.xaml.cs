@@ -40,6 +40,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
         private int _camera_id;
         private DateTime? _current_time;
         private bool _setting_seconds;
+        // True once InitSearch was given a camera: the player then has recordings to ask about.
+        private bool _searching;
 
         public SearchInterface2()
         {
@@ -124,6 +126,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
         /// </summary>
         public void InitSearch(DateTime date)
         {
+            _searching = false;
             _NewTimeChart();
             _ClearImage();
             Calendar.UpdateDates(date, new bool[31], false);
@@ -136,6 +139,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
         /// </summary>
         public void InitSearch(DateTime date, int camera_id)
         {
+            _searching = true;
             _camera_id = camera_id;
             _NewTimeChart();
             _ClearImage();
@@ -169,6 +173,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         public void ClearInterface()
         {
+            _searching = false;
             _NewTimeChart();
             _ClearImage();
             Calendar.UpdateDates(DateTime.Now, new bool[31], false);
@@ -224,7 +229,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         private void Calendar_DateSelected(object sender, BasicCalendar.DateSelectionChangedEventArgs e)
         {
-            if (_player != null)
+            if (_searching)
             {
                 _ShowDay(e.Date.Date);
             }
@@ -232,7 +237,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         private void Calendar_MonthChanged(object sender, BasicCalendar.DateSelectionChangedEventArgs e)
         {
-            if (_player != null)
+            if (_searching)
             {
                 Calendar.UpdateDates(e.Date, _player.GetDays(string.Empty, e.Date), false);
             }
@@ -240,6 +245,10 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         private void _time_chart_TimeChartClicked(object sender, TimeChart.TimeChartClickedEventArgs e)
         {
+            if (!_searching)
+            {
+                return;
+            }
             _camera_id = e.CameraID;
             if (e.SelectedChart == TimeChart.ChartType.HourChart)
             {
