@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ValriRen.NVR;
+using ValriRen.NVR.Utilities;
 using ValriRen.Utilities;
 using ValriRen.Utilities.StringManipulation;
 using Xunit;
@@ -26,6 +28,23 @@ namespace ValriRen.Tests
             File.WriteAllText(Path.Combine(again.GetFolderName(), "t.cfg"), "broken");
             again.SetFolderName(folder);
             Assert.True(again.Exists("dt"));
+        }
+
+        enum Section { Display }
+
+        // L27: a setting stored through ApplicationConfigurationStorage is in SystemStorage's file, read anew.
+        [Fact]
+        public void ApplicationConfigurationStorage_SettingIsThereAfterAReload()
+        {
+            ApplicationConfigurationStorage<Section> settings = new ApplicationConfigurationStorage<Section>();
+            settings.Set(Section.Display, "columns", 4);
+            settings.Commit();
+
+            ConfigurationStorage reloaded = new ConfigurationStorage { AllUsers = true, Filename = "application.cfg" };
+            reloaded.SetFolderName(settings.GetFolderName());
+            Assert.True(reloaded.Load());
+            Assert.Equal(4, reloaded.GetPrivate<BasicPropertyBag>("Display", null).Get<int>("columns", 0));
+            Assert.Equal(4, settings.Get<int>(Section.Display, "columns", 0));
         }
 
         [Fact]
