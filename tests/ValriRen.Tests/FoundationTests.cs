@@ -48,7 +48,7 @@ namespace ValriRen.Tests
         }
 
         [Fact]
-        public void BinaryFile_CopiesInChunksWithProgress()
+        public void BinaryFile_CopiesInChunksWithProgressAndStopsOnCancel()
         {
             string folder = TestFolders.NewFolder();
             string source = Path.Combine(folder, "a.bin"), target = Path.Combine(folder, "b.bin");
@@ -62,6 +62,12 @@ namespace ValriRen.Tests
             Assert.True(copier.CopyFile(source, target, true));
             Assert.Equal(data, File.ReadAllBytes(target));
             Assert.Equal(100, percents[percents.Count - 1]);
+
+            // A handler that cancels stops the copy after its first chunk, and the copy reports failure.
+            ValriRen.Utilities.File.BinaryFile cancelled = new ValriRen.Utilities.File.BinaryFile();
+            cancelled.CopyProgress += (int percent, long size, long copied, byte[] buffer, ref bool cancel) => cancel = true;
+            Assert.False(cancelled.CopyFile(source, Path.Combine(folder, "c.bin"), true));
+            Assert.True(new FileInfo(Path.Combine(folder, "c.bin")).Length < data.Length);
             Assert.Equal("195 KB", ((long)data.Length).FileSizeToString());
         }
     }
