@@ -188,8 +188,8 @@ namespace ValriRen.Tests
                 var later = new FileDownload();
                 later.Start(server.Details("m1", "m-later.bin", "m.bin"), 0, false);
                 manager.Add(later, DateTime.Now.AddHours(1));
-                Thread.Sleep(2000);
-                Assert.True(manager.IsTransferring("m1"));
+                // The manager's timer drops the finished transfer within a few ticks; the queued one then answers.
+                Assert.True(SpinWait.SpinUntil(() => manager.IsTransferring("m1"), 10000));
                 manager.CancelAll();
             }
         }
