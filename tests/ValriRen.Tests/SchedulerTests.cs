@@ -6,8 +6,6 @@ using System.Runtime.Serialization;
 using System.Threading;
 using ValriRen.NVR.ActionItems;
 using ValriRen.NVR.ActionItems.Implementations;
-using ValriRen.NVR.ActionsEvents;
-using ValriRen.NVR.EventItems;
 using ValriRen.NVR.EventItems.Implementations;
 using ValriRen.NVR.UI.InternalScheduler;
 using ValriRen.NVR.Utilities;
@@ -18,9 +16,9 @@ namespace ValriRen.Tests
 {
     public class SchedulerTests
     {
-        static T RoundTrip<T>(T obj, IEnumerable<Type> known = null)
+        static T RoundTrip<T>(T obj)
         {
-            var ser = new DataContractSerializer(typeof(T), known);
+            var ser = new DataContractSerializer(typeof(T));
             using (var ms = new MemoryStream())
             {
                 ser.WriteObject(ms, obj);
