@@ -38,10 +38,10 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
     internal PropertyItem(object instance, PropertyDescriptor descriptor)
     {
       Instance = instance;
-      Descriptor = descriptor;
       DisplayName = descriptor.DisplayName;
       Description = descriptor.Description;
       Value = descriptor.GetValue(instance);
+      Descriptor = descriptor; // set after Value, so the first value is not written back
     }
 
     private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
