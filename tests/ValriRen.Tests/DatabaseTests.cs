@@ -16,6 +16,9 @@ namespace ValriRen.Tests
     /// The database jobs (L1, L2, L3) and the rules they rest on, on temp folders (TestFolders points
     /// the folders of Constants that the static caches read at the run's own folder).
     /// </summary>
+    // The database caches (master index, system table, record ids) are process-wide: the two database
+    // classes take turns.
+    [Collection("database")]
     public class DatabaseTests
     {
         static readonly DateTime T0 = new DateTime(2026, 3, 4, 10, 15, 0);

@@ -23,6 +23,7 @@ namespace ValriRen.Tests
     /// made by the project's own writers: VideoBuilderAndIndexer builds an indexed video, named as a
     /// V2 data file by V2DataFileFormat; day tables are saved by DayTableFileManager.
     /// </summary>
+    [Collection("database")]
     public class VideoDatabaseTests
     {
         static readonly DateTime T0 = new DateTime(2026, 2, 3, 10, 0, 0);
