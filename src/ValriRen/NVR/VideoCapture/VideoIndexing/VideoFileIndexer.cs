@@ -137,7 +137,7 @@ namespace ValriRen.NVR.VideoCapture.VideoIndexing
                     out_ms.Write(buffer, 0, read_length);
                 }
             }
-            while ((read_length > 0) && (read_length == buffer.Length));
+            while (read_length > 0);
 
             deflateStream.Close();
 
