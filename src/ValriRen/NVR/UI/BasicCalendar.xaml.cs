@@ -160,12 +160,10 @@ namespace ValriRen.NVR.UI {
         }
 
         private void _SetDayUIHighlight(DateTime date, bool highlight) {
-            for (int i = 0; i < _highlighted_days.Count; i++) {
-                if (IsDisplayed(_highlighted_days[i])) {
-                    ContentControl element = _GetDayElement(_highlighted_days[i]);
-                    if (element != null)
-                        _ApplyHighightDecoration(element, true);
-                }
+            if (IsDisplayed(date)) {
+                ContentControl element = _GetDayElement(date);
+                if (element != null)
+                    _ApplyHighightDecoration(element, highlight);
             }
         }
 

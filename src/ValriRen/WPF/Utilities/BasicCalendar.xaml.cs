@@ -182,20 +182,17 @@ namespace ValriRen.WPF.Utilities
 
 
         /// <summary>
-        /// Repaints every stored highlighted day that lies in the displayed month.
+        /// Paints the day highlighted or normal when it lies in the displayed month.
         /// </summary>
         void _SetDayUIHighlight(DateTime date, bool highlight)
         {
-            for (int i = 0; i < _highlighted_days.Count; i++)
+            if (IsDisplayed(date))
             {
-                if (IsDisplayed(_highlighted_days[i]))
-                {
-                    ContentControl element =  _GetDayElement(_highlighted_days[i]);
+                ContentControl element =  _GetDayElement(date);
 
-                    if (element != null)
-                    {
-                        _ApplyHighightDecoration(element, true);
-                    }
+                if (element != null)
+                {
+                    _ApplyHighightDecoration(element, highlight);
                 }
             }
         }
