@@ -324,14 +324,15 @@ namespace ValriRen.NVR.FFMPEG
             _WriteToLog(LogActivityType.DebugData, "Stop() called, sending quit command q");
             // "q" asks ffmpeg to quit and finish its output. After 50 ms, up to five more attempts
             // are made 500 ms apart, about 2.55 s in all. When all five retries are used, the
-            // process is killed.
-            _nprocess.StandardInput.WriteLine("q\n");
+            // process is killed. A write that finds ffmpeg's input already closed (it has quit) is
+            // ignored.
+            try { _nprocess.StandardInput.WriteLine("q\n"); } catch (IOException) { }
             int tryNumber = 0;
             Thread.Sleep(50);
             while (!_nprocess.HasExited && tryNumber < 5)
             {
                 tryNumber++;
-                _nprocess.StandardInput.WriteLine("q\n");
+                try { _nprocess.StandardInput.WriteLine("q\n"); } catch (IOException) { }
                 Thread.Sleep(500);
             }
             if ( tryNumber >= 5)
