@@ -125,24 +125,29 @@ namespace ValriRen.Tests
             string datapath;
             Assert.True(new SynchronousDatabaseHandler(io).CreateDataPath(TestFolders.NewFolder(), 500L * 1024 * 1024, out datapath).IsSuccess);
             VideoDatabaseHandler handler = new VideoDatabaseHandler(io);
-            ValriRen.NVR.Constants c = new ValriRen.NVR.Constants();
-            string work = TestFolders.NewFolder();
             for (int i = 0; i < starts.Length; i++)
             {
-                DatafileInfo made = Record(work, 100 + i, starts[i], 20);
-                string file = Path.Combine(work, new V2DataFileFormat().CreateDatafilename(made));
-                BasicPropertyBag bag = new BasicPropertyBag();
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, file);
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.STARTTIME, made.StartTime);
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.ENDTIME, made.EndTime);
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.TOTAL_FRAMES, made.TotalFrames);
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.RESOLUTION, made.FrameSize);
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.CAMERAID, CAM);
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.CODEC, "mpeg4");
-                bag.Set(c.DATABASE.VIDEO_BUFFERING.FILESIZE, new FileInfo(file).Length);
-                Assert.True(handler.Add(bag).IsSuccess);
+                Add(handler, 100 + i, starts[i]);
             }
             return io;
+        }
+
+        static void Add(VideoDatabaseHandler handler, int record_id, DateTime start)
+        {
+            ValriRen.NVR.Constants c = new ValriRen.NVR.Constants();
+            string work = TestFolders.NewFolder();
+            DatafileInfo made = Record(work, record_id, start, 20);
+            string file = Path.Combine(work, new V2DataFileFormat().CreateDatafilename(made));
+            BasicPropertyBag bag = new BasicPropertyBag();
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, file);
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.STARTTIME, made.StartTime);
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.ENDTIME, made.EndTime);
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.TOTAL_FRAMES, made.TotalFrames);
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.RESOLUTION, made.FrameSize);
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.CAMERAID, CAM);
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.CODEC, "mpeg4");
+            bag.Set(c.DATABASE.VIDEO_BUFFERING.FILESIZE, new FileInfo(file).Length);
+            Assert.True(handler.Add(bag).IsSuccess);
         }
 
         static string Ffmpeg()
@@ -272,6 +277,21 @@ namespace ValriRen.Tests
             Assert.Equal(21, index.TotalFrames);
         }
     
+
+        // L3: Commit hands the cache's busy flags back: a recording added after it still reaches its day-table file, and a second Commit returns
+        [Fact]
+        public void L3_RecordingAddedAfterACommitReachesItsDayTableFile()
+        {
+            IORequestGroup io = ServerDatabase.Value;
+            DayTableCache.Commit();
+            DateTime day = T0.AddDays(3);
+            Add(new VideoDatabaseHandler(io), 200, day);
+
+            DayTableFileManager files = new DayTableFileManager(Path.Combine(new ValriRen.NVR.Constants().DATABASE.FILENAMES.VIDEO_DATABASE_FOLDER, io.DatabaseID));
+            DayTableCollection collection = null;
+            Assert.True(Wait(() => files.LoadDayTableCollection(out collection) && collection.HasDayTableID(day.Date)), "no day-table file for the new day");
+            Assert.True(System.Threading.Tasks.Task.Run(() => DayTableCache.Commit()).Wait(10000), "a second Commit never returned");
+        }
 
         // L14: a database backed up to a folder by the backup bookmark handler; the player opens that folder
         [Fact]

@@ -344,8 +344,10 @@ namespace ValriRen.NVR.VideoDatabase
             // so it may write nothing.
             SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref _save_is_busy, 1, 0) == 0);
             _save_cb();
+            _save_is_busy = 0;
             SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref _dfiadd_is_busy, 1, 0) == 0);
             _dfi_add_cb();            
+            _dfiadd_is_busy = 0;
             return;            
         }
 
