@@ -16,13 +16,14 @@ namespace ValriRen.Tests
 {
     public class LoggingTests
     {
+        // L4; a message keeps the field separator it holds
         [Fact]
         public void ApplicationAndDebugEntriesAreWrittenAndReadBackFromTheFolderStructure()
         {
             Log.AddWriter(new LogFolderStructureWriter());
             Log.EnableLog(LoggingBase.LogActivityType.Error, true);
             string key = Guid.NewGuid().ToString("N");
-            Log.WriteToApplicationLog("LoggingTests", key, "application entry");
+            Log.WriteToApplicationLog("LoggingTests", key, "application | entry");
             Log.WriteToLog("LoggingTests", LoggingBase.LogActivityType.Error, key, "debug entry");
 
             LogFolderStructureReader reader = new LogFolderStructureReader();
@@ -34,8 +35,8 @@ namespace ValriRen.Tests
                 debug = _Entries(reader, reader.GetDebugLogFolderInfo(), key);
             }
 
-            Assert.Equal(new[] { "application entry" }, app.Select(a => a.ActivityMessage));
-            Assert.Equal(new[] { "application entry", "debug entry" }, debug.Select(a => a.ActivityMessage).OrderBy(m => m));
+            Assert.Equal(new[] { "application | entry" }, app.Select(a => a.ActivityMessage));
+            Assert.Equal(new[] { "application | entry", "debug entry" }, debug.Select(a => a.ActivityMessage).OrderBy(m => m));
             Assert.Equal("Error", debug.Single(a => a.ActivityMessage == "debug entry").ActivityType);
         }
 

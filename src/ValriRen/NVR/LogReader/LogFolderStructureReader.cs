@@ -176,7 +176,7 @@ namespace ValriRen.NVR.LogReader
             {
                 if( string.IsNullOrWhiteSpace( lines[i] ) == false )
                 {
-                    string[] cols = lines[i].Split('|');
+                    string[] cols = lines[i].Split(new[] { '|' }, 5);
                     if( cols.Length >= 5 )
                     {
                         LoggingBase.LogActivity la = new LoggingBase.LogActivity(cols[2], DateTime.Parse(cols[1]), cols[0], cols[3], cols[4]);
