@@ -185,7 +185,6 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
 
             _datagridview.AllowDrop = true;
             _datagridview.AllowUserToResizeRows = false;
-            _datagridview.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
             dataGridViewCellStyle1.Alignment = DataGridViewContentAlignment.MiddleLeft;
             dataGridViewCellStyle1.BackColor = SystemColors.Control;
             dataGridViewCellStyle1.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular,GraphicsUnit.Point, ((byte)(0)));
@@ -200,6 +199,7 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
             dataGridViewComboBoxColumn,
             dataGridViewTextBoxColumn,
             dataGridViewTextBoxColumn2});
+            _datagridview.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
             dataGridViewCellStyle2.Alignment = DataGridViewContentAlignment.MiddleLeft;
             dataGridViewCellStyle2.BackColor = SystemColors.Window;
             dataGridViewCellStyle2.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
