@@ -562,16 +562,18 @@ namespace ValriRen.Utilities.UI
             // An unknown index does nothing and keeps the current selection.
             if (_panel.Controls.ContainsKey(index.ToString()) == true)
             {
-                ClearSelected();
                 Control c = _panel.Controls[index.ToString()];
-
-                _selected = index;
-
-                _SetColours(c, true);
 
                 if (raise_event == true)
                 {
+                    // _DoBlockClicked selects and colours the block, and reports the one selected before.
                     _DoBlockClicked(c);
+                }
+                else
+                {
+                    ClearSelected();
+                    _selected = index;
+                    _SetColours(c, true);
                 }
             }
         }
