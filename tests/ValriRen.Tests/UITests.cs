@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ValriRen.NVR.UI.FileFolderBrowser;
+using ValriRen.Utilities.StringManipulation.Parsing;
 using ValriRen.Utilities.UI;
 using Xunit;
 
@@ -96,6 +97,11 @@ namespace ValriRen.Tests
                 Assert.Equal(4, events[1].SelectedBlockIndex);
                 Assert.Equal(bar.SelectedColour, bar.GetBlock(4).BackColor);
                 Assert.Equal(bar.BlockColour, bar.GetBlock(2).BackColor);
+
+                bar.SelectBlock(5, true);
+                Assert.Equal(4, events[2].PreviousSelectedBlockIndex);
+                Assert.Equal(5, events[2].SelectedBlockIndex);
+                Assert.Equal(bar.BlockColour, bar.GetBlock(4).BackColor);
             }
         }
 
@@ -119,6 +125,23 @@ namespace ValriRen.Tests
                 Assert.Equal(3, raised);
                 Assert.False(bar.SelectNearestBlockGreaterThan(9, false));
             }
+        }
+
+        // L25: the rules DataParsingUI is shown come back, in grid order, when Apply is pressed
+        [Fact]
+        public void DataParsingUI_AppliesTheRulesItShows()
+        {
+            var ui = new DataParsingUI();
+            var form = (Form)typeof(DataParsingUI).GetField("_form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
+            form.Shown += (s, e) => ((Button)form.Controls["_button_apply"]).PerformClick();
+            var rules = new[]
+            {
+                new DataParsingCriteria { Enabled = true, ParseAction = DataParseActions.SplitAt, Value1 = "[:44]", Value2 = "" },
+                new DataParsingCriteria { Enabled = false, ParseAction = DataParseActions.ReplaceWith, Value1 = "b", Value2 = "B" },
+            };
+
+            Assert.Equal(DialogResult.OK, ui.Show(rules));
+            Assert.Equal(rules.Select(r => r.Enabled + " " + r.ParseAction + " " + r.Value1 + " " + r.Value2), ui.Criteria.Select(r => r.Enabled + " " + r.ParseAction + " " + r.Value1 + " " + r.Value2));
         }
 
         [Fact]
