@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -135,7 +136,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         /// <summary>
         /// Shows the days of the date's month that hold video for the camera, selects the date and
-        /// shows its first frame.
+        /// shows its first frame; the first camera with video that day stands in for one without.
         /// </summary>
         public void InitSearch(DateTime date, int camera_id)
         {
@@ -147,6 +148,21 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             Calendar.DisplayDate(date);
             Calendar.SelectDateWithoutEventTrigger(date);
             int? hour = _FirstTrue(_ShowDay(date.Date), _camera_id);
+            if (!hour.HasValue)
+            {
+                // The camera has no video that day (a folder names none): show the first camera that has,
+                // on a new chart, since the chart may have a row for one camera only.
+                foreach (var camera in _player.GetHours(string.Empty, -1, date.Date).OrderBy(c => c.Key))
+                {
+                    if (Array.IndexOf(camera.Value, true) >= 0)
+                    {
+                        _camera_id = camera.Key;
+                        _NewTimeChart();
+                        hour = _FirstTrue(_ShowDay(date.Date), _camera_id);
+                        break;
+                    }
+                }
+            }
             if (hour.HasValue)
             {
                 DateTime hour_time = date.Date.AddHours(hour.Value);
