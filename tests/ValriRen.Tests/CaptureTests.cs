@@ -319,7 +319,7 @@ namespace ValriRen.Tests
             byte[] header = new byte[0];
             List<byte[]> vops = new List<byte[]>();
             int id = -2, other = -2;
-            for (int i = 0; i < 80 && vops.Count < 16; i++)
+            for (int i = 0; i < 400 && (vops.Count < 16 || other <= 0); i++)
             {
                 if (header.Length == 0) id = -2;
                 List<byte[]> got = server.GetNextVOPs("viewer1", Jpeg(i), ref id, 3);

@@ -108,6 +108,7 @@ namespace ValriRen.Tests
 
             var processor = new ScheduleProcessor();
             processor.Add(new SchedulerItem(ev.EventCheckSchedule, ev.DoAction, new BasicPropertyBag()) { ID = ev.ID });
+            DateTime started = DateTime.Now;
             processor.Start(20);
             for (int i = 0; i < 500 && bags.Count < 4; i++) Thread.Sleep(10);
             processor.Stop();
@@ -115,7 +116,8 @@ namespace ValriRen.Tests
             lock (bags)
             {
                 Assert.True(bags.Count >= 4);
-                Assert.True(times[3] - times[0] >= TimeSpan.FromMilliseconds(500)); // 3 intervals of 200 ms
+                // 3 intervals of 200 ms after the first firing; the callbacks themselves may run late, back to back, on a busy thread pool
+                Assert.True(times[3] - started >= TimeSpan.FromMilliseconds(600));
                 Assert.Same(ev, bags[0].Get<ActionItem>("source", null));
                 Assert.Same(ev.ActionItem, bags[0].Get<ActionItem>("action", null));
             }

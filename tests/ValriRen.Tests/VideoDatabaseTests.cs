@@ -129,6 +129,8 @@ namespace ValriRen.Tests
             {
                 Add(handler, 100 + i, starts[i]);
             }
+            // Add only queues a recording for the day tables; Commit merges the queue, as a reader needs.
+            DayTableCache.Commit();
             return io;
         }
 
@@ -278,12 +280,11 @@ namespace ValriRen.Tests
         }
     
 
-        // L3: Commit hands the cache's busy flags back: a recording added after it still reaches its day-table file, and a second Commit returns
+        // L3: Commit hands the cache's busy flags back: a recording added after one (the server database's) still reaches its day-table file, and a second Commit returns
         [Fact]
         public void L3_RecordingAddedAfterACommitReachesItsDayTableFile()
         {
             IORequestGroup io = ServerDatabase.Value;
-            DayTableCache.Commit();
             DateTime day = T0.AddDays(3);
             Add(new VideoDatabaseHandler(io), 200, day);
 
