@@ -141,7 +141,8 @@ namespace ValriRen.Tests
             };
 
             Assert.Equal(DialogResult.OK, ui.Show(rules));
-            Assert.Equal(rules.Select(r => r.Enabled + " " + r.ParseAction + " " + r.Value1 + " " + r.Value2), ui.Criteria.Select(r => r.Enabled + " " + r.ParseAction + " " + r.Value1 + " " + r.Value2));
+            Func<DataParsingCriteria, string> text = r => r.Enabled + " " + r.ParseAction + " " + r.Value1 + " " + r.Value2;
+            Assert.Equal(rules.Select(text), ui.Criteria.Select(text));
         }
 
         [Fact]
