@@ -109,6 +109,9 @@ namespace GarvoDor
 
                 // Reset so the result reflects the rebuild alone, not the stale index.
                 is_any_success = false;
+                _dfr_manager = new DatafileReferenceManager();
+                _daytable_collection = new DayTableCollection();
+                _daytable_record = new Dictionary<long, DayTable>();
 
                 List<string> files = _GetDBFiles(folder);
 
@@ -158,6 +161,7 @@ namespace GarvoDor
                 var reference_ids = _dfr_manager.GetIDs();
 
                 var num_of_references = reference_ids.Count;
+                var is_cancelled = false;
                 // Day tables are built one reference at a time after the parallel pass. Cancelling
                 // stops after the current reference, which leaves later ones out of the day
                 // tables.
@@ -168,13 +172,14 @@ namespace GarvoDor
 
                     if (user_cancelled)
                     {
+                        is_cancelled = true;
                         break;
                     }
                 }
 
-                // Saved only when at least one file was read, so a folder with no readable
-                // datafiles gets no index file.
-                if (is_any_success)
+                // Saved only when at least one file was read and the day tables were not cut
+                // short, so a folder with no readable datafiles gets no index file.
+                if (is_any_success && !is_cancelled)
                 {
                     _SaveIndex(folder);
                 }
