@@ -782,8 +782,8 @@ namespace ValriRen.Database
 
                                 // The search parameter is added last because its placeholder comes
                                 // last and parameters bind by position.
-                                command.Parameters.Add(new OleDbParameter("@" + search_field, schema[search_field]));
-                                command.Parameters["@" + search_field].Value = search_value;
+                                OleDbParameter search_parameter = command.Parameters.Add(new OleDbParameter("@" + search_field, schema[search_field]));
+                                search_parameter.Value = search_value;
 
                                 command.ExecuteNonQuery();
                                 command.Dispose();
