@@ -724,8 +724,7 @@ namespace ValriRen.Database {
                                     throw new SystemException("A field name not found, check spelling.");
                                 }
 
-                                cmd.Parameters.Add(new OleDbParameter("@" + (string)item.Key, fields_schema[(string)item.Key]));
-                                cmd.Parameters["@" + (string)item.Key].Value = item.Value;
+                                cmd.Parameters.Add(new OleDbParameter("@" + (string)item.Key, fields_schema[(string)item.Key])).Value = item.Value;
                             }
 
                             //search field
@@ -733,8 +732,7 @@ namespace ValriRen.Database {
                                 throw new SystemException("A field name not found, check spelling.");
                             }
 
-                            cmd.Parameters.Add(new OleDbParameter("@" + search_field, fields_schema[search_field]));
-                            cmd.Parameters["@" + search_field].Value = search_value;
+                            cmd.Parameters.Add(new OleDbParameter("@" + search_field, fields_schema[search_field])).Value = search_value;
                             // end Search field
 
                             cmd.ExecuteNonQuery();
@@ -743,6 +741,7 @@ namespace ValriRen.Database {
                             success = true;
                         }
                         catch (Exception ex) {
+                            success = false;
                             _ErrorMessage = ex.Message;
                         }
                     }
