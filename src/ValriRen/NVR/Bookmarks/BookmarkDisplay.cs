@@ -499,7 +499,7 @@ namespace ValriRen.NVR.Bookmarks
             // order wins; with none, the type is left as it was.
             foreach (var a in this._adorners)
             {
-                if (a.IsDefault)
+                if (reset_adorner_to_default && a.IsDefault)
                 {
                     this.Bookmark.Properties.Set(this._constants.BOOKMARKING.HANDLER_TYPE, a.HandlerType.ToLower());
                 }
