@@ -87,6 +87,7 @@ namespace ValriRen.NVR
             {
                 lock (_sync)
                 {
+                    if (_initialized) return;
                     var constants = new Constants();
                     _storage.AutoSave = false;
                     _storage.AllUsers = true;
@@ -312,6 +313,7 @@ namespace ValriRen.NVR
                     {
 
                         bResult = iofs.CopyFile( filename, System.IO.Path.Combine(GetFolderName(),_storage.Filename),true); //No Wait
+                        if (bResult) _storage.Load();
                     }
                 }
             }
@@ -320,6 +322,7 @@ namespace ValriRen.NVR
                 lock (_sync)
                 {
                     bResult = iofs.CopyFile(path, System.IO.Path.Combine(GetFolderName(), _storage.Filename), true); //No Wait
+                    if (bResult) _storage.Load();
                 }
             }
             return bResult;
