@@ -31,10 +31,9 @@ namespace ValriRen.NVR.Database
             public string Filename { get; set; }
             public IOResult Result { get; set; }
             /// <summary>
-            /// Only Result and Message are copied into a new IOResult, so these args always carry
-            /// an empty property bag.
+            /// Result, Message and the property bag are copied into a new IOResult.
             /// </summary>
-            public AddCompletedEventArgs(string filename, IOResult result) { Filename = filename; Result = new IOResult(result.Result, result.Message); }
+            public AddCompletedEventArgs(string filename, IOResult result) { Filename = filename; Result = new IOResult(result.Result, result.Message); Result.Properties.Add(result.Properties); }
         }
 
         public event EventHandler<AddCompletedEventArgs> AddCompleted;
@@ -569,12 +568,15 @@ namespace ValriRen.NVR.Database
                 request.WillWaitForResult = true;
                 _index_io_request.AddRequest(request);
 
-                // Waits a fixed 60 s. If EndAddDataFile fails, Result stays Success and only the
-                // missing "datafile" property shows it.
+                // Waits a fixed 60 s. If EndAddDataFile fails, Result is set to failure and no
+                // "datafile" property is added.
                 IOResult result = request.WaitForResult(60000);
 
                 if (result.IsSuccess == true) {
                     args.Result.Properties.Set("datafile", filename);
+                } else {
+                    args.Result.Set(false);
+                    args.Result.Message = result.Message;
                 }
             } else {
                 _WriteToLog(LoggingBase.LogActivityType.Error, "BeginAddADataFile, RequestCompleted Event, Copy failed, source : " + args.DataFileInformation.Datafilename + ", destination : " + dest_pathname);
