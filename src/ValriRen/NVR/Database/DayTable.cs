@@ -113,6 +113,10 @@ namespace ValriRen.NVR.Database
                 {
                     dt = EndTime;
                 }
+                else if (spec >= StartTime)
+                {
+                    dt = spec;
+                }
 
                 return dt;
             }
