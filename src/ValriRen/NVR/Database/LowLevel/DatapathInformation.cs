@@ -38,7 +38,7 @@ namespace ValriRen.NVR.Database.LowLevel
 
         public override string ToString()
         {
-            return "ID : " + ID.ToString() + ", " + DatapathName + ", Last Result : " + LastResult.Result.ToString();
+            return "ID : " + ID.ToString() + ", " + DatapathName + ", Last Result : " + (LastResult == null ? string.Empty : LastResult.Result.ToString());
         }
     }
 }
