@@ -256,6 +256,7 @@ namespace ValriRen.NVR.Database.LowLevel
                     else
                     {
                         _WriteToLog(LogActivityType.Error, "_OpenDataPathConnection, Index file not found.");
+                        db = null;
                     }
                 }
                 else
@@ -322,7 +323,7 @@ namespace ValriRen.NVR.Database.LowLevel
                         _query_cache[key] = new OleDBAddQueryCache(string.Empty,
                             new Dictionary<string, OleDbType>());
                     }
-                    else
+                    else if (ret)
                     {
                         _query_cache[key] = new OleDBAddQueryCache(cached_conn.QueryString, cached_conn.FieldsSchema);
                     }
