@@ -146,6 +146,8 @@ namespace ValriRen.NVR.Database.LowLevel
         {
             if (Interlocked.CompareExchange(ref this._is_busy, 1, 0) == 0)
             {
+                try
+                {
                 List<IndexIORequest> l_requests = new List<IndexIORequest>();
                 int l_count;
                 lock (_sync)
@@ -482,7 +484,15 @@ namespace ValriRen.NVR.Database.LowLevel
                 // Runs once per tick, after the batch, so a path used in this batch is never
                 // closed as idle here.
                 CloseDormantDataPaths();
-                this._is_busy = 0;
+                }
+                catch (Exception ex)
+                {
+                    _WriteToLog(LogActivityType.Error, "_t_cb", "Request failed : " + ex.Message);
+                }
+                finally
+                {
+                    this._is_busy = 0;
+                }
             }
         }
 
