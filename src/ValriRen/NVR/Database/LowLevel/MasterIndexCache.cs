@@ -78,7 +78,10 @@ namespace ValriRen.NVR.Database.LowLevel
                         {
                             // The save uses _database_id as the file key, so the old list must be
                             // written before that field changes.
-                            Commit();
+                            if (_isdirty && _readwrite.Save(_database_id, _datapaths))
+                            {
+                                _isdirty = false;
+                            }
                         }
 
                         _database_id = database_id;
@@ -104,10 +107,11 @@ namespace ValriRen.NVR.Database.LowLevel
                 {
                     List<DatapathInformation> data = new List<DatapathInformation>();
                     var res = _readwrite.Load(_database_id, out data);
+                    _datapaths.Clear();
                     if (res)
                     {
-                        // A failed load leaves _datapaths as it was.
-                        _datapaths = data;
+                        // A failed load leaves _datapaths empty.
+                        _datapaths.AddRange(data);
                     }
 
                     _ClearLastResults();
@@ -122,7 +126,7 @@ namespace ValriRen.NVR.Database.LowLevel
             {
                 lock (_datapaths)
                 {
-                    if (!string.IsNullOrEmpty(_database_id))
+                    if (_isdirty && !string.IsNullOrEmpty(_database_id))
                     {
                         // A failed save leaves _isdirty set, so the next tick tries again.
                         if (_readwrite.Save(_database_id, _datapaths))
@@ -288,6 +292,7 @@ namespace ValriRen.NVR.Database.LowLevel
                         bool done = false;
                         do
                         {
+                            dpi = null;
                             for (int i = 0; i < _datapaths.Count; i++)
                             {
                                 if (!usedids.Contains(_datapaths[i].ID))
