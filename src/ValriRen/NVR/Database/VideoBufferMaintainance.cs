@@ -99,6 +99,9 @@ namespace ValriRen.NVR.Database
                                 over_space_deleted++;
                             }
                         }
+                        if (cancelled) {
+                            break;
+                        }
                         // we couldnt clear a big enough space so dump like - possibly another process has last locked on to this index...
                     }
                 }
