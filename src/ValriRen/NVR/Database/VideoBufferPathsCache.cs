@@ -67,11 +67,19 @@ namespace ValriRen.NVR.Database
             //guard against multiple calls into this function. at the end of the function.
             if (Interlocked.CompareExchange(ref _is_busy, 1, 0) == 0)
             {
-                if (_isdirty)
+                List<string> snapshot = null;
+                lock (_sync)
                 {
-                    _Save(GetPaths());
-                    _isdirty = false;
-                } //endif
+                    if (_isdirty)
+                    {
+                        snapshot = new List<string>(_paths);
+                        _isdirty = false;
+                    } //endif
+                }
+                if (snapshot != null)
+                {
+                    _Save(snapshot);
+                }
 
                 _is_busy = 0;
             } //endif
