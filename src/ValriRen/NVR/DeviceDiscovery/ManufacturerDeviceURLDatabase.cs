@@ -107,9 +107,10 @@ namespace ValriRen.NVR.DeviceDiscovery
                     builder.Scheme = SourceType == SOURCETYPE_SNAPSHOT ? (Prefix = SOURCETYPE_SNAPSHOT) : Prefix;
                     if (!string.IsNullOrWhiteSpace(URL))
                     {
+                        string path = URL;
                         if (URL.Contains(TAG_USERNAME) || URL.Contains(TAG_PASSWORD))
                         {
-                            URL = URL.Replace(TAG_USERNAME, _user).Replace(TAG_PASSWORD, _pass).Trim();
+                            path = URL.Replace(TAG_USERNAME, _user).Replace(TAG_PASSWORD, _pass).Trim();
                         }
                         else
                         {
@@ -119,7 +120,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                                 builder.Password = _pass;
                             }
                         }
-                        builder.Path = URL.Trim();
+                        builder.Path = path.Trim();
                     }
                     if (builder.Scheme.ToLower() == "rtsp")
                     {
