@@ -79,19 +79,19 @@ namespace ValriRen.NVR.DeviceDiscovery
         {
             Constants constants = new Constants();
 
-            // ListenUris and ContractTypeNames are paired by index. A listen address with no name
-            // at the same index is logged and skipped.
+            // Each listen address is checked against all contract type names. An endpoint with no
+            // contract type names is logged and skipped.
             for (int i = 0; i < e.EndpointDiscoveryMetadata.ListenUris.Count; i++)
             {
-                if (i < e.EndpointDiscoveryMetadata.ContractTypeNames.Count)
+                if (e.EndpointDiscoveryMetadata.ContractTypeNames.Count > 0)
                 {
                     _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, "Device discovered : Contract Type Name : " +
-                        e.EndpointDiscoveryMetadata.ContractTypeNames[i] + ", Device URI : " + e.EndpointDiscoveryMetadata.ListenUris[i].AbsoluteUri);
+                        string.Join(", ", e.EndpointDiscoveryMetadata.ContractTypeNames) + ", Device URI : " + e.EndpointDiscoveryMetadata.ListenUris[i].AbsoluteUri);
 
                     // Case-insensitive substring match on the full address.
                     if (e.EndpointDiscoveryMetadata.ListenUris[i].AbsoluteUri.ToLower().Contains(ONVIF_STANDARD_URI))
                     {
-                        if (e.EndpointDiscoveryMetadata.ContractTypeNames[i].Name.ToLower() == ONVIF_STANDARD_NVT_NAME)
+                        if (e.EndpointDiscoveryMetadata.ContractTypeNames.Any(n => n.Name.ToLower() == ONVIF_STANDARD_NVT_NAME))
                         {
                             // Duplicates are judged by listen address.
                             if (IsDeviceAlreadyFound(e.EndpointDiscoveryMetadata.ListenUris[i]) == false)
