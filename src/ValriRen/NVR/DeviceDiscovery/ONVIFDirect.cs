@@ -65,7 +65,22 @@ namespace ValriRen.NVR.DeviceDiscovery
             bool ret = base.Start();
             if (ret)
             {
-                _pinged_devices.Clear();
+                lock (_sync_completed)
+                {
+                    _pinged_devices.Clear();
+                    _pings.Clear();
+                    _completed_count = 0;
+                    _none_waiting_count = 0;
+                    _completed = false;
+                }
+                if (_t != null)
+                {
+                    _t.Dispose();
+                }
+                if (_t_timerout != null)
+                {
+                    _t_timerout.Dispose();
+                }
       
                 if (IPAddresses.Count == 0)
                 {
