@@ -38,7 +38,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 this._SetIsRunning(true);
 
                 _index_position = 0;
-                _ipaddresses.Clear();
+                _ipaddresses = new List<IPAddress>();
 
                 if (IPAddresses != null)
                 {
