@@ -71,6 +71,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 }
 
                 _broadcast_ips.Clear();
+                _udp_announce.Clear();
                 _broadcast_ips = BroadcastIPAddresses != null ? new List<IPAddress>(BroadcastIPAddresses) : UDPBroadcast.GetHostBroadcastIPAddresses();
 
                 // One announce sender per broadcast address of the host.
