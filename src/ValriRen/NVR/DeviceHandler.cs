@@ -50,6 +50,7 @@ namespace ValriRen.NVR
                 // ID.
                 capture_engine.CaptureEngineKey = device.ID;
 
+                Stop(device.ID);
                 _capture_engines[device.ID] = capture_engine;
             }
         }
