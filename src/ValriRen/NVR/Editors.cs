@@ -452,6 +452,7 @@ namespace ValriRen.NVR
             if (data == null)
             {
                 data = new List<string>();
+                _comboboxKey.Tag = data;
             }
 
             if (data.Count == 0)
