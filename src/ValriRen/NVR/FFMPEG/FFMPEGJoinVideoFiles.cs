@@ -84,7 +84,7 @@ namespace ValriRen.NVR.FFMPEG
             if (!_this_instance_busy)
             {
                 // Set before validation so a second call meanwhile is refused. Cleared again if
-                // validation fails.
+                // validation or start fails.
                 _this_instance_busy = true;
 
                 success = _Validate();
@@ -95,6 +95,11 @@ namespace ValriRen.NVR.FFMPEG
                     _request_id = Guid.NewGuid().ToString().Substring(0,8);
                     requstid = _request_id;
                     success = _BeginJoin();
+
+                    if (!success)
+                    {
+                        _this_instance_busy = false;
+                    }
                 }
                 else
                 {
@@ -245,6 +250,7 @@ namespace ValriRen.NVR.FFMPEG
                 catch (Exception ex)
                 {
                     ErrorMessage = ex.Message;
+                    success = false;
                 }
             }
             else
