@@ -133,6 +133,10 @@ namespace ValriRen.NVR.FFMPEG
                     _request_id = Guid.NewGuid().ToString().Substring(0, 8);
                     requstid = _request_id;
                     result = _BeginSplit();
+                    if (!result)
+                    {
+                        _this_instance_busy = false;
+                    }
                 }
                 else
                 {
@@ -232,6 +236,7 @@ namespace ValriRen.NVR.FFMPEG
                 catch (Exception ex)
                 {
                     ErrorMessage = (ex.Message);
+                    result = false;
                 }
             }
             else
