@@ -29,7 +29,8 @@ namespace ValriRen.NVR.FFMPEG
             result = memstream != null;
             if (result)
             {
-                bitmap = (Bitmap)Image.FromStream((Stream)memstream);
+                using (Image image = Image.FromStream((Stream)memstream))
+                    bitmap = new Bitmap(image);
 
                 memstream.Close();
 
