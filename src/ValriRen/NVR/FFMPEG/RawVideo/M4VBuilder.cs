@@ -102,7 +102,10 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                     // Input is a stream of concatenated JPEGs on stdin. Output is a bare MPEG-4
                     // stream with no container on stdout. -q:v 2 fixes quality rather than
                     // bitrate, and -g sets the GOP length.
-                    _nprocess.StartInfo.Arguments = "-f image2pipe -vcodec mjpeg -i pipe: -f rawvideo -vcodec mpeg4 -q:v 2 -g "+ GOPlength.ToString() +" -";
+                    _nprocess.StartInfo.Arguments = (FrameRate > 0 ? "-r " + FrameRate.ToString() + " " : "") +
+                        "-f image2pipe -vcodec mjpeg -i pipe: -f rawvideo -vcodec mpeg4 -q:v 2 -g "+ GOPlength.ToString() +
+                        ((OutputSize.Width > 0 && OutputSize.Height > 0) ? " -s " + OutputSize.Width.ToString() + "x" + OutputSize.Height.ToString() : "") +
+                        " -";
                     Debug.WriteLine(_nprocess.StartInfo.Arguments);
                     _nprocess.EnableRaisingEvents = false;
                     _nprocess.StartInfo.UseShellExecute = false;
@@ -276,9 +279,12 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                     if (remaining_bytes.Length > 0)
                         memory_stream.Write(remaining_bytes, 0, remaining_bytes.Length);
 
-                    // ReadBytes returns fewer than 2000 bytes only at end of stream. A zero-length
+                    // Read returns whatever bytes are available, up to 2000. A zero-length
                     // result ends the loop.
-                    incoming = stream.ReadBytes(2000);
+                    byte[] buffer = new byte[2000];
+                    int count = stream.BaseStream.Read(buffer, 0, buffer.Length);
+                    incoming = new byte[count];
+                    Array.Copy(buffer, incoming, count);
 
                     memory_stream.Write(incoming, 0, incoming.Length);
 
