@@ -113,6 +113,7 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                 // Reset before writing so a signal left from an earlier frame does not end this
                 // wait.
                 _auto_reset_data.BinaryAutoReset.Reset();
+                _auto_reset_data.DataResult = false;
 
                 _auto_reset_data.BinaryInputStream.Write(data);
                 _auto_reset_data.BinaryInputStream.Flush();
@@ -211,7 +212,9 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
 
                 do
                 {
-                    incoming = stream.ReadBytes(2000);
+                    incoming = new byte[2000];
+                    int read_count = stream.Read(incoming, 0, incoming.Length);
+                    Array.Resize(ref incoming, read_count);
 
                     memory_stream.Write(incoming, 0, incoming.Length);
 
@@ -276,6 +279,10 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                         }
                     }
 
+
+                    // A trailing FF outside a frame may begin a start marker split across reads.
+                    if (!found_start_marker && read_count > 0 && incoming[incoming.Length - 1] == 0xff)
+                        memory_stream.WriteByte(0xff);
 
                 } while (incoming.Length != 0 && !_stop_called);
             }
