@@ -223,6 +223,11 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                             }
 
                         }
+                        else if (!found_start_marker && incoming[i] == 0xff)
+                        {
+                            // Keep a trailing 0xff so a start marker split across reads is still found.
+                            memory_stream.WriteByte(incoming[i]);
+                        }
 
                         if (found_start_marker)
                         {
