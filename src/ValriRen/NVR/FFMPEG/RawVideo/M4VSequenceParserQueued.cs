@@ -115,7 +115,13 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
             // Stops further ticks before the parser's streams are closed.
             _t_incoming.Change(-1, -1);
 
+            // Waits for a tick that is already inside the parser to finish.
+            while (Interlocked.CompareExchange(ref this._is_busy, 1, 0) != 0)
+                Thread.Sleep(1);
+
             _parser.Close();
+
+            this._is_busy = 0;
         }
 
     }
