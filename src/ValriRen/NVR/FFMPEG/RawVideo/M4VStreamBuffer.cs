@@ -199,6 +199,11 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
         public void Close()
         {
             string debug = string.Empty;
+            if (_t != null)
+            {
+                _t.Dispose();
+                _t = null;
+            }
             if (_vb != null)
             {                
                 _vb.StreamBuildComplete(out debug);
