@@ -379,10 +379,13 @@ namespace ValriRen.NVR.FFMPEG
                 {
                     message = "StreamBuildComplete, Timeout";
                 }
-                // The result is the reader thread's comparison of frames encoded against frames
-                // piped.
-                result = _auto_reset_data_result;
-                message = "StreamBuildComplete , " + this._auto_reset_data_string;
+                else
+                {
+                    // The result is the reader thread's comparison of frames encoded against frames
+                    // piped.
+                    result = _auto_reset_data_result;
+                    message = "StreamBuildComplete , " + this._auto_reset_data_string;
+                }
                 // The busy flag is cleared only here, and only when a writer exists.
                 _this_instance_busy = false;
 
