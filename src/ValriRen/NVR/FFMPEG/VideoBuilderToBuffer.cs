@@ -221,8 +221,9 @@ namespace ValriRen.NVR.FFMPEG
                                                             " -an" +
                                                             " -f rawvideo" +
                                                             " -vcodec mpeg4" +
-                                                            " -b:v 1k" +
-                                                            " -q:v 0" +
+                                                            (manual_quality_test ? string.Empty : " -b:v " + this.BitRate.ToString() + "k") +
+                                                            " -qmin " + this.QualityMaximum.ToString() +
+                                                            " -qmax " + this.QualityMinimum.ToString() +
 
                                                             " -g " + this.GOPlength.ToString() +
 
