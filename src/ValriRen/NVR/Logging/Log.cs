@@ -118,9 +118,12 @@ namespace ValriRen.NVR.Logging
             if (Interlocked.CompareExchange(ref _activity_isbusy, 1, 0) == 0)
             {
                 Queue<LoggingBase.LogActivity> to_commit = new Queue<LoggingBase.LogActivity>();
+                List<ILogWriter> writers = new List<ILogWriter>();
 
 			    lock (_activity_save_sync)
 			    {
+                    writers = new List<ILogWriter>(_writers);
+
                     // More than 5000 waiting entries means writing has fallen behind. The whole
                     // backlog is discarded, not just the excess.
                     if (_activity_to_save.Count > 5000)
@@ -140,10 +143,16 @@ namespace ValriRen.NVR.Logging
 
                 if (to_commit.Count > 0)
                 {
-                    foreach (ILogWriter writer in _writers)
+                    foreach (ILogWriter writer in writers)
                     {
                         try
                         {
+                            bool writer_enabled;
+                            if (!_enable_writers.TryGetValue(writer.GetName(), out writer_enabled) || !writer_enabled)
+                            {
+                                continue;
+                            }
+
                             // Each writer gets the full batch in the debug folder. Application
                             // entries also go to the application folder.
                             Queue<LoggingBase.LogActivity> to_commit_app = new Queue<LoggingBase.LogActivity>(to_commit.Where(a => a.ActivityType == LoggingBase.LogActivityType.Application.ToString()));
@@ -170,7 +179,7 @@ namespace ValriRen.NVR.Logging
                 // by 5 minutes or more trigger it too.
                 if (Math.Abs(DateTime.Now.Subtract(_activity_last_delete).TotalMinutes) >= 5)
                 {
-                    foreach (ILogWriter writer in _writers)
+                    foreach (ILogWriter writer in writers)
                     {
             		    // An exception from one writer's Delete does not stop the remaining
             		    // writers from being pruned.
