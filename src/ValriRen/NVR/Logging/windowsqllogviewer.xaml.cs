@@ -309,15 +309,15 @@ namespace ValriRen.NVR.Logging
 		/// <returns>The start date.</returns>
 		private DateTime _GetStartDate()
 		{
-			// Takes the date from the date picker and the time of day from the time picker. Both
-			// must hold a value, because .Value on an empty nullable throws.
+			// Takes the date from the date picker and the time of day from the time picker. An
+			// empty picker falls back to the start date of the last search.
 			var startDate = new DateTime(
-									StartDatePicker.SelectedDate.Value.Year,
-									StartDatePicker.SelectedDate.Value.Month,
-									StartDatePicker.SelectedDate.Value.Day,
-									StartTimePicker.Value.Value.Hour,
-									StartTimePicker.Value.Value.Minute,
-									StartTimePicker.Value.Value.Second);
+									(StartDatePicker.SelectedDate ?? _search.StartDate).Year,
+									(StartDatePicker.SelectedDate ?? _search.StartDate).Month,
+									(StartDatePicker.SelectedDate ?? _search.StartDate).Day,
+									(StartTimePicker.Value ?? _search.StartDate).Hour,
+									(StartTimePicker.Value ?? _search.StartDate).Minute,
+									(StartTimePicker.Value ?? _search.StartDate).Second);
 			return startDate;
 		}
 
@@ -452,7 +452,7 @@ namespace ValriRen.NVR.Logging
 		void exclude_menu_item_Click(object sender, RoutedEventArgs e)
 		{
 			// just append the query into the filter text box
-			TextBoxFilter.Text += (string.IsNullOrEmpty(TextBoxFilter.Text) ? string.Empty : " ") + (((MenuItem)sender).Name == "menuInclude" ? "+" : "-") + (string)((MenuItem)sender).Tag;
+			TextBoxFilter.Text += (string.IsNullOrEmpty(TextBoxFilter.Text) ? string.Empty : " ") + (((MenuItem)sender).Name == "menuInclude" ? "+" : "-") + "\"" + (string)((MenuItem)sender).Tag + "\"";
 		}
 
 		/// <summary>
