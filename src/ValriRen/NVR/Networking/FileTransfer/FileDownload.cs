@@ -75,8 +75,10 @@ namespace ValriRen.NVR.Networking.FileTransfer {
                 state.BufferSize = buffer_size;
 
                 if (state.FileDetail != null && !String.IsNullOrEmpty(state.FileDetail.RemoteFilename)) {
-                    if (start_immediately)
+                    if (start_immediately) {
+                        _download_in_progress = true;
                         ThreadPool.QueueUserWorkItem(_ThreadProcDownloadFile, state);
+                    }
                     else
                         _queued_state = state;
                 }
@@ -235,15 +237,23 @@ namespace ValriRen.NVR.Networking.FileTransfer {
         }
 
         /// <summary>
-        /// Exceptions are swallowed here. Such an exit raises no TransferComplete and leaves
-        /// IsTransferring true.
+        /// Exceptions end the download as failed. TransferComplete is raised and IsTransferring
+        /// becomes false.
         /// </summary>
         private void _ThreadProcDownloadFile(object state) {
 
             try {
                 _DownloadFile(state);
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                try {
+                    _DoDownloadComplete(false, "Download ERROR : " + ex.Message, String.Empty, ReferenceID);
+                }
+                catch (Exception) {
+                }
+                finally {
+                    _download_in_progress = false;
+                }
             }
         }
 
