@@ -524,7 +524,7 @@ namespace ValriRen.NVR.ONVIF
                         }
 
                         capabilities = this._GetDeviceCapabilities(device_channel, WebServices.CapabilityCategory.PTZ);
-                        ptz = capabilities.PTZ;
+                        ptz = capabilities != null ? capabilities.PTZ : null;
                     }
                     result = media != null;
                 }
@@ -535,7 +535,7 @@ namespace ValriRen.NVR.ONVIF
                     this._WriteToLog(LoggingBase.LogActivityType.Information, device.DeviceURI.ToString() + ", Device media service uri : " + media.XAddr);
 
                     // attempt to get the media stream from the profile
-                    device.Properties.Set("ptz_service", ptz.XAddr);
+                    if (ptz != null) { device.Properties.Set("ptz_service", ptz.XAddr); }
                     device.Properties.Set("media_service", media.XAddr);
                     WebServices.Media media_channel = null;
                     Boolean profile_fail = false;
