@@ -253,9 +253,8 @@ namespace ValriRen.NVR.ONVIF
                 }
                 try
                 {
-                    // A null token asks the camera to assign one; the value it returns is not
-                    // kept.
-                    token = null;
+                    // The prefixed token is sent so the preset can later be found by its number.
+                    token = PRESET_IDENT_PREFIX + preset_number.ToString();
                     PTZChannel.SetPreset(PTZProfile.token, name, ref token);
                 }
                 catch (Exception)
@@ -727,11 +726,12 @@ namespace ValriRen.NVR.ONVIF
                 var ranges = new PtzVec<FloatRange>();
                 try
                 {
-                    // Only the first advertised space of each kind is used. Any exception here,
-                    // such as a null Spaces or an empty array, leaves all three axes null, since
-                    // ranges is assigned only after both lookups succeed.
-                    var panTilt = options.Spaces.ContinuousPanTiltVelocitySpace[0];
-                    var zoomSpace = options.Spaces.ContinuousZoomVelocitySpace[0];
+                    // Only the first advertised space of each kind is used. A missing or empty
+                    // array leaves only its own axes null. Any exception here, such as a null
+                    // Spaces, leaves all three axes null, since ranges is assigned only after both
+                    // lookups succeed.
+                    var panTilt = (options.Spaces.ContinuousPanTiltVelocitySpace != null) ? options.Spaces.ContinuousPanTiltVelocitySpace.FirstOrDefault() : null;
+                    var zoomSpace = (options.Spaces.ContinuousZoomVelocitySpace != null) ? options.Spaces.ContinuousZoomVelocitySpace.FirstOrDefault() : null;
 
                     FloatRange panTiltXRange, panTiltYRange;
                     if (panTilt != null)
