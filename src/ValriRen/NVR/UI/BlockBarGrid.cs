@@ -1179,12 +1179,15 @@ namespace ValriRen.NVR.UI
                     l.BringIntoView();
 
                     // The background rectangle with this name is created by _DrawRows only when
-                    // GridLinesStyle.Visible was set at Draw; this lookup expects it to exist.
+                    // GridLinesStyle.Visible was set at Draw; otherwise this lookup returns null.
                     string g = _GetNamePrefix() + "BKR" + c.Row.ToString();
 
                     System.Windows.Shapes.Rectangle r = (System.Windows.Shapes.Rectangle)_grid.FindName(g);
 
-                    r.Fill = this.GridLinesStyle.HighLightSelectedRowColour;
+                    if (r != null)
+                    {
+                        r.Fill = this.GridLinesStyle.HighLightSelectedRowColour;
+                    }
 
                     _last_selected_row_label = l;
                     _last_selected_row_r = r;
