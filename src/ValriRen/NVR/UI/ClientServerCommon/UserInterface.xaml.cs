@@ -211,6 +211,10 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 user.CameraAccess = new Dictionary<int, bool>();
             }// if()
 
+            // All camera rows are cleared first, so ticks from the previously shown account do not
+            // carry over. A camera missing from the map is refused, as GetCameraAccess treats it.
+            _SetAllCameraPermission(false);
+
             foreach (KeyValuePair<int, bool> entry in user.CameraAccess)
             {
                 _UpdateCameraPermission(entry.Key, entry.Value);
