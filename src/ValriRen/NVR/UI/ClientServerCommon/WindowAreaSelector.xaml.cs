@@ -273,6 +273,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 CropRectangle = scaled;
             }
 
+            SourceSize = imageDisplay.RenderSize;
+
             // In single mode the list is emptied after drawing. From here only the canvas carries
             // the crop, and OK rebuilds the list from it.
             if (!AllowMultipleRectangles)
