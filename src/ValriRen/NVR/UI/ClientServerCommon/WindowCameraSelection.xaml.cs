@@ -162,7 +162,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 else
                 {
                     SelectedImageIDs.Clear();
-                    foreach (var item in _bookmarks)
+                    foreach (var item in _bookmarks_start)
                     {
                         if (item.IsSelected)
                         {
