@@ -1980,6 +1980,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                             }
                             else
                             {
+                                _ClearDevices();
                                 DevicesToEdit = capture_devices;
                                 // Restored devices are placed by their stored camera number and
                                 // have no snapshots.
