@@ -136,9 +136,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             // does nothing.
             if (Interlocked.CompareExchange(ref _is_busy, 1, 0) == 0)
             {
-
-
-
+                try
+                {
                 string camera_id = _GetCameraID();
 
                 // An id of "0" or an empty id is never polled.
@@ -154,7 +153,15 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 }
 
 
-                _is_busy = 0;
+                }
+                catch (Exception)
+                {
+                    // A failed poll is skipped, and the next tick tries again.
+                }
+                finally
+                {
+                    _is_busy = 0;
+                }
             }
 
 
