@@ -74,6 +74,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 labelDate.Content = this.Bookmark.StartDate.ToString("ddd, MMM dd, yyyy") +", "+ this.Bookmark.StartDate.ToString("HH:mm:ss.fff");
                 labelCreatedBy.Content = this.Bookmark.CreatedbyUsername;
                 CheckBoxPrivate.IsChecked = this.Bookmark.PrivateView;
+                textBoxNotes.Text = this.Bookmark.Notes;
 
             }
             else
