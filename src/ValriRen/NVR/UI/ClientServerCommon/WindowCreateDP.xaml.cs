@@ -57,8 +57,11 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 SelectedPath = DatabaseManagementUIHelper.GetFirstAvailableNonOSFixedDrive();
             }
 
-            // Any percentage set by the caller is replaced, so the dialog always opens at 95%.
-            SelectedPercentage = 95;
+            // A percentage set by the caller is kept. The dialog opens at 95% only when none was given.
+            if (SelectedPercentage == 0)
+            {
+                SelectedPercentage = 95;
+            }
 
             TextBlockAvailableSpace.Text = "0 bytes";
             TextBlockSpaceToUse.Text = "0 bytes";
@@ -67,10 +70,15 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             // space at the path.
             sliderSize.IsEnabled = false;
 
-            // The value is applied only if it lies within the slider range, so a narrower range
-            // from the caller does not get an out-of-range start.
+            // A value outside the slider range is moved to the nearest end of the range, so a
+            // narrower range from the caller does not get an out-of-range start.
             if ((SelectedPercentage >= MinimumPercentage) && (SelectedPercentage <= MaximumPercentage))
             {
+                sliderSize.Value = SelectedPercentage;
+            }
+            else
+            {
+                SelectedPercentage = Math.Min(Math.Max(SelectedPercentage, MinimumPercentage), MaximumPercentage);
                 sliderSize.Value = SelectedPercentage;
             }
 
