@@ -114,6 +114,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             // dialog closes only when nothing failed.
             bool cancel_add = false;
 
+            this.CreateParameters.Remove(this._constants.BOOKMARKING.CREATE_DELAY);
+            this.CreateParameters.Remove(this._constants.BOOKMARKING.DOWNLOAD_DELAY);
+
             // create
             if (RadioCreateLater.IsChecked.Value)
             {
