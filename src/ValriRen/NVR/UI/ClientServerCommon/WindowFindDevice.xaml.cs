@@ -91,7 +91,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                     _StopDiscovery();
                 }
                 
-                _MarkAlreadyInstalledDevices();
+                this.Dispatcher.BeginInvoke((System.Windows.Forms.MethodInvoker)_MarkAlreadyInstalledDevices, null);
 
                 // Cleared last, so the next tick cannot start until this one has finished.
                 _is_busy = 0;
@@ -149,8 +149,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 }
             }
 
-            _GetDiscoveryCache(FindDevicesOfType);
             _t = new System.Threading.Timer(_t_cb);
+            _GetDiscoveryCache(FindDevicesOfType);
         }
         
         /// <summary>
