@@ -49,6 +49,7 @@ namespace ValriRen.NVR.UI
 
             // Define the rows
             RowDefinition g_row_def_label = new RowDefinition();
+            g_row_def_label.Height = GridLength.Auto;
             // Row 0 holds the hour header and row 1 the scrolling hour grid. The passed grid
             // should have no row definitions yet, since both are placed by index and
             // grid_SizeChanged resizes row 0.
