@@ -131,6 +131,12 @@ namespace ValriRen.NVR.UI.InternalScheduler
         /// </summary>
         private bool _initial_start = true;
 
+        [System.Runtime.Serialization.OnDeserializing]
+        private void OnDeserializing(System.Runtime.Serialization.StreamingContext context)
+        {
+            _initial_start = true;
+        }
+
         #endregion
 
 
