@@ -97,6 +97,7 @@ namespace ValriRen.NVR.UI.LiveView
         }
 
         System.Windows.Point _mouseLeftDownPoint;
+        System.Windows.Point _selectionOrigin;
         /// <summary>
         /// A right-button press either starts a selection drag or, when already zoomed, zooms
         /// straight back out without starting a drag.
@@ -113,6 +114,7 @@ namespace ValriRen.NVR.UI.LiveView
                     // Positions are measured relative to this element, which is the visible area,
                     // not the scrolled content.
                     _mouseLeftDownPoint = e.GetPosition(_scrollviewer.Parent as Grid);
+                    _selectionOrigin = _mouseLeftDownPoint;
                     _r.Margin = new System.Windows.Thickness(_mouseLeftDownPoint.X, _mouseLeftDownPoint.Y, 0, 0);
 
                     _r.Visibility = System.Windows.Visibility.Visible;
@@ -136,10 +138,12 @@ namespace ValriRen.NVR.UI.LiveView
             {
                 System.Diagnostics.Debug.WriteLine("image width before : " + _scrollviewer.ViewportWidth.ToString());
                 var p = e.GetPosition(_scrollviewer.Parent as Grid);
-                // The rectangle stays anchored at the press point and is sized by the absolute
-                // distance, so it always extends right and down from there.
+                // The rectangle spans the press point and the pointer, placed at their top-left
+                // corner and sized by the absolute distance.
                 var w = Math.Abs(_mouseLeftDownPoint.X - p.X);
                 var h = Math.Abs(_mouseLeftDownPoint.Y - p.Y);
+                _selectionOrigin = new System.Windows.Point(Math.Min(_mouseLeftDownPoint.X, p.X), Math.Min(_mouseLeftDownPoint.Y, p.Y));
+                _r.Margin = new System.Windows.Thickness(_selectionOrigin.X, _selectionOrigin.Y, 0, 0);
                 _r.Width = w;
                 _r.Height = h;
 
@@ -172,7 +176,7 @@ namespace ValriRen.NVR.UI.LiveView
                 {
                     if (_r.ActualWidth > 10 && _r.ActualHeight > 10)
                     {
-                        RectangleZoomMaintainAspect(_mouseLeftDownPoint.X, _mouseLeftDownPoint.Y, _r.ActualWidth, _r.ActualHeight, _scrollviewer, tr);
+                        RectangleZoomMaintainAspect(_selectionOrigin.X, _selectionOrigin.Y, _r.ActualWidth, _r.ActualHeight, _scrollviewer, tr);
                     }
                     else
                     {
