@@ -86,7 +86,7 @@ namespace ValriRen.NVR.UI.PTZ
             // make sure that the server is running
             bool result = false;
 
-            string exe_path = @"C:\Users\devuser\Documents\visual studio 2013\Projects\ACTiOCXWrapper\ACTiOCXWrapper\bin\Debug\ACTiOCXWrapper.exe";
+            string exe_path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ACTiOCXWrapper.exe");
 
             // check process if running
             ValriRen.Utilities.Windows windows = new ValriRen.Utilities.Windows();
