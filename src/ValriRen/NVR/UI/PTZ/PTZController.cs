@@ -242,7 +242,7 @@ namespace ValriRen.NVR.UI.PTZ
         /// <returns></returns>
         public bool IsOpen()
         {
-            return (_fptz != null);
+            return (_fptz != null && !_fptz.IsDisposed);
         }
 
         /// <summary>
