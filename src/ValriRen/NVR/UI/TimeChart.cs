@@ -433,9 +433,8 @@ public class TimeChart {
                 case ChartType.MinuteChart:
                     _minute_chart.SelectMinute(column, 0, select_next_visible);
                     if (_minute_chart.GetSelectedBlock() != null) {
-                        // GetSelectedBlock on the hour chart is dereferenced here without a check,
-                        // so an hour block must already be selected.
-                        SelectedDate = new DateTime(SelectedDate.Year, SelectedDate.Month, SelectedDate.Day, _hour_chart.GetSelectedBlock().Column, _minute_chart.GetSelectedBlock().Column, 0);
+                        // With no hour block selected, the hour of SelectedDate is kept.
+                        SelectedDate = new DateTime(SelectedDate.Year, SelectedDate.Month, SelectedDate.Day, _hour_chart.GetSelectedBlock() != null ? _hour_chart.GetSelectedBlock().Column : SelectedDate.Hour, _minute_chart.GetSelectedBlock().Column, 0);
                     }
                     break;
             }
