@@ -378,7 +378,7 @@ namespace ValriRen.NVR.Utilities
                 {
                     text += line_seperator;
                 }
-                text += key + delimiter + this.Get(key).ToString();
+                text += key + delimiter + (this.Get(key) ?? string.Empty).ToString();
             }
             return text;
         }
