@@ -528,12 +528,18 @@ namespace ValriRen.NVR.Utilities.UI
                 }
                 else
                 {
-                    bm = IC.CaptionAppend(bm, captionText);
+                    var appended = IC.CaptionAppend(bm, captionText);
+                    if (!ReferenceEquals(appended, bm))
+                    {
+                        bm.Dispose();
+                    }
+                    bm = appended;
                 }
                 Graphics graphics = new Graphics();
                 // The preview is JPEG-encoded at the chosen quality, so what is shown, copied and
                 // saved carries that compression.
                 this.imageStill.Source = ImageFromBuffer(graphics.BitmapToJpegToBuffer(bm,ilp.ImageQuality));
+                bm.Dispose();
             }
         }
 
@@ -610,7 +616,12 @@ namespace ValriRen.NVR.Utilities.UI
             if (new_size.Height != bm.Height || new_size.Width != bm.Width)
             {
                 var ipf = new ValriRen.Utilities.UI.Graphics();
-                bm = ipf.ResizeImage(bm, new_size);
+                var resized = ipf.ResizeImage(bm, new_size);
+                if (!ReferenceEquals(resized, bm))
+                {
+                    bm.Dispose();
+                }
+                bm = resized;
             }
 
              return bm;
