@@ -338,11 +338,15 @@ namespace ValriRen.NVR.VideoCapture
                 // resolution_display to the rendered size.
                 image_data.Properties.Set("displayed", true);
                 image_data.Properties.Set("resolution_display", display_resolution);
-                if (this._DisplaySurfaces.ContainsKey(image_data.ImageKey))
+                Image surface = null;
+                lock(_sync){
+                    this._DisplaySurfaces.TryGetValue(image_data.ImageKey, out surface);
+                }
+                if (surface != null)
                 {
                     // Dispatcher.Invoke is synchronous, so this filter waits until the UI thread
                     // has drawn the frame. A busy UI thread therefore holds up the pipeline.
-                    this._DisplaySurfaces[image_data.ImageKey].Dispatcher.Invoke(new _DrawImageDelegate(_DrawImage), DispatcherPriority.Input , new object[]{this._DisplaySurfaces[image_data.ImageKey],image_data,display_resolution, false});
+                    surface.Dispatcher.Invoke(new _DrawImageDelegate(_DrawImage), DispatcherPriority.Input , new object[]{surface,image_data,display_resolution, false});
                 }
             }
             else
