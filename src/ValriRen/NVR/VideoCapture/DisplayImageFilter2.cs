@@ -269,9 +269,12 @@ namespace ValriRen.NVR.VideoCapture
         /// </summary>
         private void _InitializeCompartment(int image_key)
         {
-            if (!_display_compartments.Keys.Contains(image_key))
+            lock (_sync)
             {
-                _display_compartments[image_key] = new DisplayImageFilter2Compartment();
+                if (!_display_compartments.Keys.Contains(image_key))
+                {
+                    _display_compartments[image_key] = new DisplayImageFilter2Compartment();
+                }
             }
         }
 
