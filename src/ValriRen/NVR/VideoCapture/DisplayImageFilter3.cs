@@ -341,13 +341,16 @@ namespace ValriRen.NVR.VideoCapture
         {
             ImageSource result = null;
             // Returns null until a highlighted frame has been drawn for the id.
-            if (!_highlightedimage_writable_bm.ContainsKey(id))
+            lock (_sync)
             {
-                _highlightedimage_writable_bm[id] = null;
-            }
-            if (_highlightedimage_writable_bm.ContainsKey(id))
-            {
-                result = _highlightedimage_writable_bm[id];
+                if (!_highlightedimage_writable_bm.ContainsKey(id))
+                {
+                    _highlightedimage_writable_bm[id] = null;
+                }
+                if (_highlightedimage_writable_bm.ContainsKey(id))
+                {
+                    result = _highlightedimage_writable_bm[id];
+                }
             }
             return result;
         }
@@ -356,13 +359,16 @@ namespace ValriRen.NVR.VideoCapture
         {
             // The surface gets null until a frame has been drawn for the id. _DrawImage assigns
             // the new bitmap to the surface it is drawing on.
-            if (!_writable_bm.ContainsKey(id))
+            lock (_sync)
             {
-                _writable_bm[id] = null;
-            }
-            if (_writable_bm.ContainsKey(id))
-            {
-                surface.Source = _writable_bm[id];
+                if (!_writable_bm.ContainsKey(id))
+                {
+                    _writable_bm[id] = null;
+                }
+                if (_writable_bm.ContainsKey(id))
+                {
+                    surface.Source = _writable_bm[id];
+                }
             }
         }
 
@@ -414,9 +420,16 @@ namespace ValriRen.NVR.VideoCapture
                 image_data.Properties.Set("fps_display", _fps_calc.LogActivity(image_data.ImageKey));
                 _DisplayTheImage(image_data);
 
+                Image hooked_target = null;
                 lock (_sync)
                 {
                     if (_HookedPreMaskedImageToDisplay.ContainsKey(image_data.ImageKey) && _HookedPreMaskedImageToDisplay[image_data.ImageKey].Active)
+                    {
+                        hooked_target = _HookedPreMaskedImageToDisplay[image_data.ImageKey].ImageTarget;
+                    }
+                }
+                {
+                    if (hooked_target != null)
                     {
                         BitmapImage bi = new BitmapImage();
                         bi.BeginInit();
@@ -426,12 +439,12 @@ namespace ValriRen.NVR.VideoCapture
                         // Frozen so the bitmap built on this thread can be assigned on the UI
                         // thread.
                         bi.Freeze();
-                        // This UI thread call runs while _sync is held, so the calling thread
-                        // waits here with the lock taken until the dispatcher runs it.
-                        _HookedPreMaskedImageToDisplay[image_data.ImageKey].ImageTarget.Dispatcher.Invoke(
+                        // This UI thread call runs after _sync is released, so the calling thread
+                        // waits here without the lock until the dispatcher runs it.
+                        hooked_target.Dispatcher.Invoke(
                             new Action(() =>
                             {
-                                _HookedPreMaskedImageToDisplay[image_data.ImageKey].ImageTarget.Source = bi;
+                                hooked_target.Source = bi;
                             }), DispatcherPriority.Input
                             );
                     }
@@ -546,11 +559,14 @@ namespace ValriRen.NVR.VideoCapture
 
             if (is_highlightedmotion_image)
             {
-                if (!_highlightedimage_writable_bm.ContainsKey(image_data.ImageKey))
+                lock (_sync)
                 {
-                    _highlightedimage_writable_bm[image_data.ImageKey] = null;
+                    if (!_highlightedimage_writable_bm.ContainsKey(image_data.ImageKey))
+                    {
+                        _highlightedimage_writable_bm[image_data.ImageKey] = null;
+                    }
+                    writable_bm = _highlightedimage_writable_bm[image_data.ImageKey];
                 }
-                writable_bm = _highlightedimage_writable_bm[image_data.ImageKey];
             }
             else
             {
@@ -566,11 +582,14 @@ namespace ValriRen.NVR.VideoCapture
                     }
                 }
 
-                if (!_writable_bm.ContainsKey(image_data.ImageKey))
+                lock (_sync)
                 {
-                    _writable_bm[image_data.ImageKey] = null;
+                    if (!_writable_bm.ContainsKey(image_data.ImageKey))
+                    {
+                        _writable_bm[image_data.ImageKey] = null;
+                    }
+                    writable_bm = _writable_bm[image_data.ImageKey];
                 }
-                writable_bm = _writable_bm[image_data.ImageKey];
             }
 
             BitmapImage bi = new BitmapImage();
@@ -679,7 +698,10 @@ namespace ValriRen.NVR.VideoCapture
 
             if (is_highlightedmotion_image)
             {
-                _highlightedimage_writable_bm[image_data.ImageKey] = writable_bm;
+                lock (_sync)
+                {
+                    _highlightedimage_writable_bm[image_data.ImageKey] = writable_bm;
+                }
             }
             else
             {
@@ -693,7 +715,13 @@ namespace ValriRen.NVR.VideoCapture
                     }, DispatcherPriority.Input);
                 }
 
-                _writable_bm[image_data.ImageKey] = writable_bm;
+                lock (_sync)
+                {
+                    if (!_hidden_display.ContainsKey(image_data.ImageKey) || !_hidden_display[image_data.ImageKey])
+                    {
+                        _writable_bm[image_data.ImageKey] = writable_bm;
+                    }
+                }
             }
             sw.Stop();
 
