@@ -196,7 +196,8 @@ namespace ValriRen.NVR.VideoCapture
 							j = _job_bag[keys[i]];
 							_job_bag.Remove(keys[i]);
 						}
-						_GrabImage(j.Client, _Split, j);
+						if (j.DeviceID.Count > 0)
+							_GrabImage(j.Client, _Split, j);
 					}
 				}
 				_is_busy = 0;
@@ -216,12 +217,15 @@ namespace ValriRen.NVR.VideoCapture
 			{
 				// Any exception ends this pass over the decoders. The next tick starts again from
 				// the first one.
-				foreach (string key in _mp4_decoder.Keys)
+				Dictionary<string, MP4StreamDecoderSet> decoders;
+				lock (_mp4_decoder)
+					decoders = new Dictionary<string, MP4StreamDecoderSet>(_mp4_decoder);
+				foreach (string key in decoders.Keys)
 				{
-					if (_mp4_decoder[key].Capture != null)
+					if (decoders[key].Capture != null)
 					{
 						bool b = false;
-						ImageData img = _mp4_decoder[key].Capture.GetImageThreadSafe();
+						ImageData img = decoders[key].Capture.GetImageThreadSafe();
 						b = img != null && img.Data != null;
 						if (b)
 						{
@@ -265,8 +269,9 @@ namespace ValriRen.NVR.VideoCapture
 			// -1 asks for the next frame from the start. -2 marks a newly built decoder.
 			if (_last_packet_id.ContainsKey(key) == false)
 				_last_packet_id[key] = -1;
-			if (_mp4_decoder.ContainsKey(key) == false)
-				_mp4_decoder[key] = new MP4StreamDecoderSet();
+			lock (_mp4_decoder)
+				if (_mp4_decoder.ContainsKey(key) == false)
+					_mp4_decoder[key] = new MP4StreamDecoderSet();
 			FrameData fd = null;
 			ServiceResult<FrameData> res = null;
 			List<byte[]> mp4_dump = new List<byte[]>();
@@ -425,8 +430,9 @@ namespace ValriRen.NVR.VideoCapture
 			List<FrameData> list = new List<FrameData>();
 			if (!string.IsNullOrWhiteSpace(metadata))
 			{
-				MemoryStream ls = new MemoryStream(image_data);
-				Bitmap bmp = new Bitmap(ls);
+				using (MemoryStream ls = new MemoryStream(image_data))
+				using (Bitmap bmp = new Bitmap(ls))
+				{
 
 				FrameMetaData fm = ParseFrameMetaData(metadata);
 
@@ -435,7 +441,7 @@ namespace ValriRen.NVR.VideoCapture
 					foreach (int i in fm.Frames.Keys)
 					{
 						ValriRen.Utilities.UI.Graphics g = new ValriRen.Utilities.UI.Graphics();
-						Bitmap bmp2 = g.CreateImage(fm.Frames[i].Size, Color.Green);
+						using (Bitmap bmp2 = g.CreateImage(fm.Frames[i].Size, Color.Green))
 						using (Graphics gr2 = Graphics.FromImage(bmp2))
 						{
 							gr2.DrawImage(bmp,
@@ -450,11 +456,13 @@ namespace ValriRen.NVR.VideoCapture
 							FrameData fd = new FrameData();
 							fd.PacketID = i;
 							fd.Data.Add(ms.ToArray());
+							ms.Dispose();
 							fd.Width = fm.Frames[i].Width;
 							fd.Height = fm.Frames[i].Height;
 							list.Add(fd);
 						}
 					}
+				}
 				}
 			}
 			return list;
