@@ -274,7 +274,11 @@ namespace ValriRen.NVR.VideoCapture
                                             _last_error = "Camera #" + _remote_camera_no.ToString() + " Not Active";
                                         }
                                         else
+                                        {
+                                            _RemoteDeviceID = _device_id;
+
                                             _last_error = "Connected Successfully";
+                                        }
                                     }
                                     else
                                     {
