@@ -330,15 +330,25 @@ namespace ValriRen.NVR.VideoCapture
 
         private void _t_cb(object state)
         {
-            if (!ExternalStopCalled())
-            {
-                _SignalGrabImage();
+            if (System.Threading.Interlocked.CompareExchange(ref _is_busy, 1, 0) != 0)
+                return;
 
-                _GrabWaitingImage();
-            }
-            else
+            try
             {
-                base.Stop();
+                if (!ExternalStopCalled())
+                {
+                    _SignalGrabImage();
+
+                    _GrabWaitingImage();
+                }
+                else
+                {
+                    base.Stop();
+                }
+            }
+            finally
+            {
+                System.Threading.Interlocked.CompareExchange(ref _is_busy, 0, 1);
             }
         }
 
