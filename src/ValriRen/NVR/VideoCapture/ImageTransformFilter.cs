@@ -664,7 +664,7 @@ namespace ValriRen.NVR.VideoCapture
 
                 try
                 {
-                    var current_img_size = new size ( bmp.Width , bmp.Height ) ;
+                    var current_img_size = new size ( bmp.PixelWidth , bmp.PixelHeight ) ;
                     // Stored so the emitted virtual frame can report the size of the image the
                     // crop was cut from.
                     ts.Properties.Set ( "resolution_source" , current_img_size ) ;
@@ -681,9 +681,10 @@ namespace ValriRen.NVR.VideoCapture
                     JpegBitmapEncoder jpgEncoder = new JpegBitmapEncoder ( ) ;
                     jpgEncoder.Frames.Add ( BitmapFrame.Create ( bmp_cropped ) ) ; 
                         
-                    using ( ret = new MemoryStream() )
+                    ret = new MemoryStream() ;
                     {
                         jpgEncoder.Save( ret );
+                        ret.Position = 0 ;
 
                         ts.Properties.Set ( 
                             _constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.FRAMESIZE , Convert.ToInt32 ( ret.Length ) ) ;
@@ -709,6 +710,7 @@ namespace ValriRen.NVR.VideoCapture
                 }
                 catch ( Exception )
                 {
+                    ret = null ;
                 }
             }
             return ret  ;
@@ -865,11 +867,13 @@ namespace ValriRen.NVR.VideoCapture
 
                     // draws image upon the bitmap container
                     img_helper.CopyImage ( thumbnail , mask_shape , new System.Drawing.Point( (int)mask_rect.X , (int)mask_rect.Y )) ;
+                    mask_shape.Dispose ( ) ;
                     
                 }
             }            
 
             ret = new MemoryStream(img_helper.BitmapToJpegToBuffer ( thumbnail ) ) ; 
+            thumbnail.Dispose ( ) ;
                 
             image_data.Properties.Set ( _constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.PRE_MASKED_IMAGE , image_data.Data ) ;
             image_data.Data = ret ;  
@@ -953,9 +957,10 @@ namespace ValriRen.NVR.VideoCapture
             JpegBitmapEncoder jpgEncoder = new JpegBitmapEncoder();
             jpgEncoder.Frames.Add( BitmapFrame.Create ( image ) ) ; 
 
-            using ( ret = new MemoryStream() )
+            ret = new MemoryStream() ;
             {
                 jpgEncoder.Save ( ret ) ; 
+                ret.Position = 0 ;
             }
 
             return ret ; 
