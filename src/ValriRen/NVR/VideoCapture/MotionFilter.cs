@@ -140,7 +140,10 @@ namespace ValriRen.NVR.VideoCapture
         {
             _InitializeCompartment(image_data.ImageKey);
 
-            _motion_compartment[image_data.ImageKey].InputQueue.Enqueue(image_data);
+            lock(_sync)
+            {
+                _motion_compartment[image_data.ImageKey].InputQueue.Enqueue(image_data);
+            }
 
             lock(_sync)
             {
