@@ -564,7 +564,12 @@ namespace ValriRen.NVR.VideoCapture
                             // unscaled.
                             double divider = ( BM.Width / (double)new_width );
                             int new_height = Convert.ToInt32( Math.Round( ( BM.Height / divider ) ) );
-                            BM = helper.ResizeImage( BM, new Size( new_width, new_height ) );
+                            Bitmap resized = helper.ResizeImage( BM, new Size( new_width, new_height ) );
+                            if ( !ReferenceEquals( resized, BM ) )
+                            {
+                                BM.Dispose();
+                            }
+                            BM = resized;
                         }
 
                         // get motion amount
@@ -658,6 +663,9 @@ namespace ValriRen.NVR.VideoCapture
 
                             OutputQueue.Enqueue( highlighted_image );
                         }
+
+                        BM.Dispose();
+                        ms.Dispose();
                     }
                 }
                 catch ( Exception )
