@@ -164,8 +164,9 @@ namespace ValriRen.NVR.VideoCapture
 
         public void Stop()
         {
-            // Suspends both timers without disposing them. _started stays true.
+            // Suspends both timers without disposing them. _started is cleared so Start can run again.
             _t_imagesource.Change(-1, -1);
+            _started = false;
             PipelineEvents.Stop();
         }
 
