@@ -98,6 +98,8 @@ namespace ValriRen.NVR.VideoCapture
                     {
                         _persistant[item.Item1].Remove( item.Item2 );
                     }
+
+                    _persistant_expiry.Remove( item.Item1 );
                 }
             }
         }
