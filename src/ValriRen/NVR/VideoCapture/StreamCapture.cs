@@ -134,9 +134,11 @@ namespace ValriRen.NVR.VideoCapture {
                 bool jpegStart = false;
                 bool jpegEnd = false;
                 do {
-                    // A read returns up to 200000 bytes and fewer near the end. A zero-length read
+                    // A read returns up to 200000 bytes, as many as are available. A zero-length read
                     // means the stream closed and ends the loop.
-                    data = binary_reader.ReadBytes(200000);
+                    data = new byte[200000];
+                    int read_count = binary_reader.Read(data, 0, data.Length);
+                    Array.Resize(ref data, read_count);
                     for (int i = 0; i < data.Length; i++) {
                         bool has_next = data.Length > i + 1;
                         if (has_next) {
@@ -334,7 +336,7 @@ namespace ValriRen.NVR.VideoCapture {
                     if (has_end_marker) {
                         stop_index = line.IndexOf(end_marker, start_index);
                     } else {
-                        stop_index = line.Length - 1;
+                        stop_index = line.Length;
                     }
                     bool has_text = stop_index > start_index;
                     if (has_text) {
