@@ -18,33 +18,40 @@ namespace ValriRen.NVR.VideoCapture
         int _is_busy = 0;
         object _sync_started = new object();
         bool _started = false;
+        int _start_gen = 0;
 
         public override bool Start()
         {
             // Returns at once, and the real start runs on the thread pool. Chunks that arrive
             // before then wait in the queue.
-            ThreadPool.QueueUserWorkItem(_Start);
+            int gen = Interlocked.Increment(ref _start_gen);
+            ThreadPool.QueueUserWorkItem(_Start, gen);
             
             return true;
         }
 
         void _Start(object state)
         {
-            base.Start();
-            AlwaysGetlastImageAdded = true;
-            // A restart stops any earlier timer before creating a new one.
-            if (_t_incoming != null) { _t_incoming.Change(-1, -1); _t_incoming = null; }
-            if (_t_incoming == null)
+            lock (_sync_started)
             {
-                _t_incoming = new Timer(_t_cb, null, 50, 50);
-            }
+                // A stop or a newer start since this one was queued makes it obsolete.
+                if ((int)state != _start_gen) { return; }
+                base.Start();
+                AlwaysGetlastImageAdded = true;
+                // A restart stops any earlier timer before creating a new one.
+                if (_t_incoming != null) { _t_incoming.Change(-1, -1); _t_incoming = null; }
+                if (_t_incoming == null)
+                {
+                    _t_incoming = new Timer(_t_cb, null, 50, 50);
+                }
 
-            if(_parser!=null) { _parser.Close(); }
-            // A new parser on each start leaves no data from an earlier run.
-            _parser = new M4VSequenceParser();
-            _parser.ParseTimeout = 50;
-            _parser.Initialize(string.Empty);
-            _SetStarted();
+                if(_parser!=null) { _parser.Close(); }
+                // A new parser on each start leaves no data from an earlier run.
+                _parser = new M4VSequenceParser();
+                _parser.ParseTimeout = 50;
+                _parser.Initialize(string.Empty);
+                _SetStarted();
+            }
 
         }
 
@@ -122,13 +129,17 @@ namespace ValriRen.NVR.VideoCapture
 
         public override void Stop()
         {
+            lock (_sync_started) { Interlocked.Increment(ref _start_gen); }
             base.Stop();
             // Exceptions during shutdown are swallowed, so Stop always returns after the base
             // stop.
             try
             {
-                _t_incoming.Change(-1, -1);
-                _t_incoming = null;
+                if (_t_incoming != null)
+                {
+                    _t_incoming.Change(-1, -1);
+                    _t_incoming = null;
+                }
 
                 _parser.Close();
                 _WriteToLog(LoggingBase.LogActivityType.Information, this.CaptureEngineKey.ToString(), "Stop() Called, FFMPEG Process Terminated.");
