@@ -107,7 +107,7 @@ namespace ValriRen.NVR.VideoCapture
                     b = _video_filecreator.Start(image_data.ImageKey,_GetSize(image_data,_video_filecreator.OutputSize), AllowUpscaling, VideoOutputPath, "");
                     _WriteToLog(LoggingBase.LogActivityType.DebugData, "ProcessImage", image_data.ImageKey.ToString() + " , Video file creator Started");
                     _WriteToLog(LoggingBase.LogActivityType.DebugData, "ProcessImage", image_data.ImageKey.ToString() + " , Prerecord :" + _internal_prerecordmilliseconds.ToString() + " , PostRecord :" + _internal_postrecordseconds.ToString());
-                    if (b) { _video_stoptime.AddSeconds(VideoDurationSeconds); }
+                    if (b) { _video_stoptime = DateTime.Now.AddSeconds(VideoDurationSeconds); }
                     else { _WriteToLog(LoggingBase.LogActivityType.Error, "ProcessImage", image_data.ImageKey.ToString() + " , Video file creator failed to start"); }
                 }
 
