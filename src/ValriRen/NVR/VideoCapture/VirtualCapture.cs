@@ -88,7 +88,10 @@ namespace ValriRen.NVR.VideoCapture
             {
                 _WriteToLog(LoggingBase.LogActivityType.DebugData, CaptureEngineKey.ToString(), "Stopping Timer");
 
-                _t.Change(-1, -1);
+                Timer _timer = _t;
+
+                if (_timer != null)
+                    _timer.Change(-1, -1);
             }
             else
             {
