@@ -171,9 +171,11 @@ namespace ValriRen.NVR.VideoDatabase
                             if (merged_daytable != null)
                             {
                                 merged_daytable.DataID = id_master;
-                                _dt_readerwriter.SaveDayTable(CreateDayTableFilename(merged_daytable), merged_daytable);
+                                if (_dt_readerwriter.SaveDayTable(CreateDayTableFilename(merged_daytable), merged_daytable))
+                                {
+                                    _dt_readerwriter.DeleteDayTable(dt_file.Name);
+                                }
                             }
-                            _dt_readerwriter.DeleteDayTable(dt_file.Name);
                         }
                     }
                 }
