@@ -330,7 +330,8 @@ namespace ValriRen.NVR.VideoDatabase
     {
       if (Interlocked.CompareExchange(ref _is_busy,1,0) == 0)
       {
-
+        try
+        {
         int count = _info_to_add.Count;
         for (int i = 0; i < count; i++)
         {
@@ -345,8 +346,15 @@ namespace ValriRen.NVR.VideoDatabase
           if (_info_to_remove.TryDequeue(out kvp))
             _RemoveDatapathDaytable(kvp.Key, kvp.Value);
         }
-
-        _is_busy = 0;
+        }
+        catch (Exception ex)
+        {
+          Log.WriteToDebugErrorLog(_classname, "_Process", ex.Message);
+        }
+        finally
+        {
+          _is_busy = 0;
+        }
       }
     }
 
