@@ -59,11 +59,10 @@ namespace ValriRen.NVR.VideoDatabase
                 // handler is ignored, with no status message and no log entry.
                 if (bookmark.GetHandlerType().ToLower() == this.Adorner.HandlerType.ToLower())
                 {
-                    _bookmark = bookmark;
-                    _progress = progress;
-
                     if (!_busy)
                     {
+                        _bookmark = bookmark;
+                        _progress = progress;
                         _busy = true;
                         _progress.IsCompleted = false;
                         _progress.IsBusy = true;
@@ -91,7 +90,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
