@@ -168,17 +168,26 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
                 // cache end in the play direction.
                 if (balance <= this.MinimumFramesInCache)
                 {
+                    // Example: minimum 5, read-ahead 60, balance 3 gives 62 frames, starting at
+                    // last_in_cache + 1, or in reverse ending at first_in_cache - 1.
+                    int rah = this.MinimumFramesInCache - balance + this.ReadAheadFrames;
+
                     #region fix position
-                    if (direction == PlayDirection.Forward || direction == PlayDirection.SingleForward)
+                    if (direction == PlayDirection.Reverse || direction == PlayDirection.SingleReverse)
+                    {
+                        position = Math.Max(1, first_in_cache - rah);
+                        rah = first_in_cache - position;
+                    }
+                    else
                         position = last_in_cache + 1;
                     #endregion
 
-                    // Example: minimum 5, read-ahead 60, balance 3 gives 62 frames, starting at
-                    // last_in_cache + 1.
-                    int rah = this.MinimumFramesInCache - balance + this.ReadAheadFrames;
-                    ExtractionParams eparams = new ExtractionParams(request_id, camera_id, ffmpeg_exe_path, video_filename, vindex, direction, framerate, codec, last_in_cache + 1, width, height, rah);
-                    Debug.WriteLine(string.Format("cachingframeextractor read ahead requested{0}, balance : {1}", rah, balance));
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(this._ReadAhead), eparams);
+                    if (rah > 0)
+                    {
+                        ExtractionParams eparams = new ExtractionParams(request_id, camera_id, ffmpeg_exe_path, video_filename, vindex, direction, framerate, codec, position, width, height, rah);
+                        Debug.WriteLine(string.Format("cachingframeextractor read ahead requested{0}, balance : {1}", rah, balance));
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(this._ReadAhead), eparams);
+                    }
                 }
             }
 
