@@ -28,7 +28,7 @@ namespace ValriRen.NVR.VideoDatabase
     /// </summary>
     private const int MAX_PLAY_SPEED = 30;
     
-    private AutoResetEvent _signal;
+    private AutoResetEvent _signal = new AutoResetEvent(false);
 
     public bool ServingToRemote { get; set; }
 
@@ -97,7 +97,7 @@ namespace ValriRen.NVR.VideoDatabase
     {
       // The position is stored even when out of range; in that case no event is raised.
       _last_position = (int)state;
-      if (FrameIndextable.TimeIndex.Count > 0 && _last_position < FrameIndextable.TimeIndex.Count)
+      if (FrameIndextable.TimeIndex.Count > 0 && _last_position >= 0 && _last_position < FrameIndextable.TimeIndex.Count)
       {
         if (GotFrame != null)
         {
@@ -175,7 +175,7 @@ namespace ValriRen.NVR.VideoDatabase
       }
       else
       {
-        if (GetPlaySpeed() > 0 && !_read_past_end)
+        if (GetPlaySpeed() > 0 && !_read_past_end && FrameIndextable.TimeIndex.Count > 0)
         {
           if (direction_enum == PlayDirection.Forward || direction_enum == PlayDirection.Reverse)
           {
@@ -190,7 +190,7 @@ namespace ValriRen.NVR.VideoDatabase
       
       // The event carries the nearest end frame's time but the out-of-range position. Cancel stops
       // the play loop, and leaving Cancel unset keeps it stepping. With no handler the loop stops.
-      if (_last_position >= FrameIndextable.TimeIndex.Count || _last_position < 0)
+      if (FrameIndextable.TimeIndex.Count > 0 && (_last_position >= FrameIndextable.TimeIndex.Count || _last_position < 0))
       {
         if (AttemptToReadPast != null)
         {
@@ -245,13 +245,13 @@ namespace ValriRen.NVR.VideoDatabase
     /// </summary>
     private void _Stop()
     {
+      _signal.Reset();
       lock (_sync_stop)
       {
         _stop_play = true;
       }
       if (_GetIsPlaying())
       {
-        _signal = new AutoResetEvent(false);
         _signal.WaitOne();
         _signal.Reset();
       }
@@ -429,6 +429,7 @@ namespace ValriRen.NVR.VideoDatabase
         if (!stop_request)
         {
           _SetIsPlaying(false);
+          _signal.Set();
         }
       }
       // A single step moves one frame. Only when serving a remote does it also add the fast speed.
