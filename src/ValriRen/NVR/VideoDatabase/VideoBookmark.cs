@@ -112,7 +112,7 @@ namespace ValriRen.NVR.VideoDatabase
 			CameraNumber = 0;
 			CameraID = 0;
 			StartDate = DateTime.Now;
-			EndDate = DateTime.Now;
+			EndDate = StartDate;
 			ImageLayoutData = new byte[0];
 			var layout = new ImageLayoutParameters();
 			SetImageLayoutParameters(layout);
