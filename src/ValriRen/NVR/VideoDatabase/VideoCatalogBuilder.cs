@@ -129,6 +129,7 @@ namespace ValriRen.NVR.VideoDatabase
                 }
 
                 bool table_matched = false;
+                DateTime day_date = current_date.Date;
 
                 // DatabaseAccessMethod must be set before this point. The constructor only creates
                 // it when an IO request group is given.
@@ -150,9 +151,8 @@ namespace ValriRen.NVR.VideoDatabase
                         List<long> data_ids = new List<long>();
                         //daytable queried using the specific start point
                         bool use_specific_query = false;
-                        // current_date never falls before start, so each day is first queried at
-                        // the exact time in current_date.
-                        if(current_date.Date >= start.Date)
+                        // Only the start day is first queried at the exact time in current_date.
+                        if(current_date.Date == start.Date)
                         {
                             use_specific_query = !table_matched;
                             table_matched = true;
@@ -287,7 +287,7 @@ namespace ValriRen.NVR.VideoDatabase
 
                 // Moves to midnight of the next calendar day, whatever time the inner loop
                 // reached.
-                current_date = current_date.Date.AddDays( 1 );
+                current_date = day_date.AddDays( 1 );
             }
 
             //result should be true if at least one daytable query contained data/catalogs
