@@ -123,7 +123,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                 }
 
-                // A failure is treated as completion. The file move, the logging and the busy
+                // A failure is treated as completion. The cleanup, the logging and the busy
                 // reset below then run for failed jobs as well.
                 if (!e.Success)
                 {
@@ -142,13 +142,16 @@ namespace ValriRen.NVR.VideoDatabase
                             {
                                 // The existing target is deleted first because File.Move throws
                                 // when the destination already exists.
-                                if (System.IO.File.Exists(_bookmark.OutputFilename))
+                                if (e.Success && System.IO.File.Exists(_bookmark.OutputFilename))
                                 {
                                     System.IO.File.Delete(_bookmark.OutputFilename);
                                 }
                                 // The sender must be the VideoSectionExtractionHelper that raised
                                 // this event, since its VideoOutputFile is the source of the move.
-                                System.IO.File.Move(((VideoSectionExtractionHelper)sender).VideoOutputFile, _bookmark.OutputFilename);
+                                if (e.Success)
+                                {
+                                    System.IO.File.Move(((VideoSectionExtractionHelper)sender).VideoOutputFile, _bookmark.OutputFilename);
+                                }
                                 // Removes the extractor's file if it is still there after the
                                 // move.
                                 if (System.IO.File.Exists(((VideoSectionExtractionHelper)sender).VideoOutputFile))
@@ -158,8 +161,7 @@ namespace ValriRen.NVR.VideoDatabase
                             }
                             catch (Exception ex) { _WriteToLog(LogActivityType.Error, ex.Message); }
                         }
-                        // The move above runs before this check, whether or not the extraction
-                        // succeeded.
+                        // The move above runs only when the extraction succeeded.
                         if (e.Success)
                         {
                             _progress.IsCompleted = true; //only clears it once, then it will be cleared by the client
