@@ -60,8 +60,6 @@ namespace ValriRen.NVR.VideoDatabase
             {
                 if (bookmark.GetHandlerType().ToLower() == this.Adorner.HandlerType.ToLower())
                 {
-                    _bookmark = bookmark;
-                    _progress = progress;
                     // Created on the first accepted Start. Later jobs reuse this instance and its
                     // settings.
                     if (_vdbackup == null)
@@ -79,6 +77,8 @@ namespace ValriRen.NVR.VideoDatabase
                     // rely on IsRunning.
                     if (!_vdbackup.IsRunning())
                     {
+                        _bookmark = bookmark;
+                        _progress = progress;
                         _cancel = false;
                         _progress.IsCompleted = false;
                         _progress.IsBusy = true;
@@ -92,7 +92,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
