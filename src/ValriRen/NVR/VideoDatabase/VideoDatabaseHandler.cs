@@ -481,10 +481,12 @@ namespace ValriRen.NVR.VideoDatabase
 
             dfi.FileSize = properties.Get<long>(constants.DATABASE.VIDEO_BUFFERING.FILESIZE, 0);
             dfi.FileType = DatafileTypes.Video;
-            // does_exist holds only the last check, so the result reports whether the codec value
-            // was present. Fields whose keys are absent keep the DatafileInfo defaults, and
+            // The result reports whether the start time, end time and camera id values were
+            // present. Other fields whose keys are absent keep the DatafileInfo defaults, and
             // FileSize falls back to 0.
-            return does_exist;
+            return properties.ValueExists(constants.DATABASE.VIDEO_BUFFERING.STARTTIME)
+                && properties.ValueExists(constants.DATABASE.VIDEO_BUFFERING.ENDTIME)
+                && properties.ValueExists(constants.DATABASE.VIDEO_BUFFERING.CAMERAID);
         }
 
         public List<int> GetAllCameraIDs()
