@@ -195,7 +195,7 @@ namespace ValriRen.NVR.VideoDatabase
                     if (key.Length == FORMAT_DATE.Length)
                     {
                         years.Add(key.Substring(0, 4));
-                        months.Add(key.Substring(4, 2));
+                        months.Add(key);
                     }
                 }
 
@@ -226,7 +226,7 @@ namespace ValriRen.NVR.VideoDatabase
                         // Pads to two digits to match the month part of the key, so 3 becomes
                         // "03".
                         month_text = month.ToString().Length < 2 ? "0" + month.ToString() : month.ToString();
-                    } while (!months.Contains(month_text) && !not_found);
+                    } while (!months.Contains(year.ToString() + month_text) && !not_found);
 
                     if (!not_found)
                     {
