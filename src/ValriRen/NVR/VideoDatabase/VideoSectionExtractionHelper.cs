@@ -181,10 +181,11 @@ namespace ValriRen.NVR.VideoDatabase
             v.StartTime = e.StartTime;
             v.Success = e.Success;
             v.Total = e.Total;
+            v.Completed = e.Completed;
 
             if (e.Success)
             {
-                e.Completed = false;
+                v.Completed = false;
             }
 
             vse_ExtractionProgress(this, v);
