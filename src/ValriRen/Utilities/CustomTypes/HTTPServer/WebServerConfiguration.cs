@@ -79,7 +79,7 @@ namespace ValriRen.Utilities.CustomTypes.HTTPServer
                 {
                     for (int i = 0; i < FolderParameters.Count; i++)
                     {
-                        if (FolderParameters[i].Name.ToLower() == ROOT_FOLDER_NAME)
+                        if (FolderParameters[i] != null && FolderParameters[i].Name.ToLower() == ROOT_FOLDER_NAME)
                         {
                             root_folder = FolderParameters[i].Path;
                         }
