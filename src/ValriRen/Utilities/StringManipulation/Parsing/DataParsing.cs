@@ -197,6 +197,7 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
                                     if(parsed.Length == 1 && parsed[0] == string.Empty)
                                     {
                                         str_list.RemoveAt(str_list_index);
+                                        str_list_index--;
                                     }
                                     
                                     int additional_count = 0;
@@ -209,6 +210,7 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
                                         {
                                             str_list.Insert(str_list_index + additional_count, parsed[additional_count]);
                                         }
+                                        str_list_index--;
                                     }
                                     //Index to the last element that is added due to the split or continue on the next
                                     str_list_index += additional_count;
@@ -343,7 +345,7 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
                 {
                     // With no end_with after this start_with, skip past start_with and keep
                     // looking.
-                    end_with_int = start_with_int + start_with.Length; //Increment the string
+                    end_with_int = start_with_int + System.Math.Max(start_with.Length, 1); //Increment the string
                 }
 
                 source_string = source_string.Substring(end_with_int);
@@ -437,7 +439,7 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
                 start_with_int = source_string.IndexOf(start_with, 0);
                 // A match too short for the length ends the search, and later matches are not
                 // tried.
-                if (extract_length <= source_string.Length - start_with_int)
+                if (extract_length > 0 && extract_length <= source_string.Length - start_with_int)
                 {
                     str_list.Add(source_string.Substring(start_with_int, extract_length));
 
