@@ -48,7 +48,7 @@ namespace ValriRen.Utilities.UI
                     tempcount = _data_grid_view.Rows.Count - 1;
                 }
                 //If the drop location and the initial dragged row from location are valid...
-                if (rowIndexOfItemUnderMouseToDrop > -1 && rowIndexOfItemUnderMouseToDrop < tempcount && rowIndexFromMouseDown < tempcount)
+                if (rowToMove != null && rowIndexFromMouseDown > -1 && rowIndexOfItemUnderMouseToDrop > -1 && rowIndexOfItemUnderMouseToDrop < tempcount && rowIndexFromMouseDown < tempcount)
                 {
                     //remove the row from it's current location and insert it into the drop location instead.
                     _data_grid_view.Rows.RemoveAt(rowIndexFromMouseDown);
