@@ -263,6 +263,13 @@ namespace ValriRen.WCF.Utilities
                 if (cm.Success)
                 {
                     this.factory_cb = new DuplexChannelFactory<T>(context, cm.Binding, cm.Address);
+
+                    //Add and custom behaviors
+                    foreach (IEndpointBehavior behavior in this.CustomBehaviors)
+                    {
+                        this.factory_cb.Endpoint.EndpointBehaviors.Add(behavior);
+                    }
+
                     this.mysvc = this.factory_cb.CreateChannel();
                     ((IContextChannel)this.mysvc).OperationTimeout = this.ConnectionTimeout;
                     ((ICommunicationObject)this.mysvc).Faulted += new EventHandler(factory_Faulted);
