@@ -158,7 +158,8 @@ namespace ValriRen.WCF.Utilities
                             {
                             
                                 endpoint.Behaviors.Add(behaviour);
-                                endpoint.EndpointBehaviors.Add(behaviour);
+                                if (!endpoint.EndpointBehaviors.Contains(behaviour))
+                                    endpoint.EndpointBehaviors.Add(behaviour);
                             }                        
                         }
                         catch (Exception ex)
@@ -227,8 +228,15 @@ namespace ValriRen.WCF.Utilities
             {                
                 // Close lets pending work finish, and Abort then releases whatever is left. Any
                 // exception is swallowed, including a null _host when Stop runs before Start or
-                // twice. If Close throws, Abort is skipped and _host stays set.
-                _host.Close();
+                // twice. If Close throws, the host is aborted and _host is cleared.
+                try
+                {
+                    _host.Close();
+                }
+                catch (Exception)
+                {
+                    _host.Abort();
+                }
                 _host.Abort();
                 _host = null;
             }
