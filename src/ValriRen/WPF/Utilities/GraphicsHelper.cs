@@ -131,7 +131,7 @@ namespace ValriRen.WPF.Utilities
         // ********************************************************************************
         public RenderTargetBitmap ResizeBitmapSource(BitmapSource bms, Size new_size)
         {            
-            var rect = new Rect(0, 0, new_size.Width, new_size.Height);
+            var rect = new Rect(0, 0, new_size.Width * 96.0d / bms.DpiX, new_size.Height * 96.0d / bms.DpiY);
             var drawing_visual = new DrawingVisual();
 
             // The single statement below is the using body. Disposing the context closes it before
@@ -140,10 +140,10 @@ namespace ValriRen.WPF.Utilities
 
                 dcontext.DrawImage(bms, rect);
 
-            // new_size serves as both the DIP rectangle and the pixel count, and the source DPI is
-            // kept. A 96 dpi source with new_size 50x40 gives a 50x40 pixel image with the whole
-            // source scaled into it.
-            RenderTargetBitmap image = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, bms.DpiX, bms.DpiY, System.Windows.Media.PixelFormats.Default);
+            // new_size is the pixel count, the DIP rectangle is scaled to match it, and the source
+            // DPI is kept. A 96 dpi source with new_size 50x40 gives a 50x40 pixel image with the
+            // whole source scaled into it.
+            RenderTargetBitmap image = new RenderTargetBitmap((int)new_size.Width, (int)new_size.Height, bms.DpiX, bms.DpiY, System.Windows.Media.PixelFormats.Default);
 
             image.Render(drawing_visual);
 
@@ -194,7 +194,10 @@ namespace ValriRen.WPF.Utilities
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                image = new System.Drawing.Bitmap(outStream);
+                using (System.Drawing.Bitmap stream_image = new System.Drawing.Bitmap(outStream))
+                {
+                    image = new System.Drawing.Bitmap(stream_image);
+                }
             }
 
             return image;
