@@ -219,6 +219,12 @@ namespace ValriRen.Tests
                 Assert.Equal(1, sink.Frames.Count(f => f.Properties.Exists("note")));
                 Assert.True(frames.Last().Properties.Get<float>("fps", 0) > 0);
                 Assert.True(frames.All(f => f.Properties.Exists("buffercount_StatisticsFilter")));
+
+                // Started again after a stop, the pipeline passes frames on again
+                pipeline.Stop();
+                int stopped = sink.Frames.Count;
+                pipeline.Start();
+                Assert.True(Wait(() => sink.Frames.Count > stopped + 2, 10000));
             }
             finally
             {

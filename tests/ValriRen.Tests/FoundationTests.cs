@@ -45,6 +45,16 @@ namespace ValriRen.Tests
             Assert.True(reloaded.Load());
             Assert.Equal(4, reloaded.GetPrivate<BasicPropertyBag>("Display", null).Get<int>("columns", 0));
             Assert.Equal(4, settings.Get<int>(Section.Display, "columns", 0));
+
+            // A copy put back as the current settings is what is read from then on
+            string copy = Path.Combine(TestFolders.NewFolder(), "copy.cfg");
+            SystemStorage.SetPrivate("restored", 1);
+            SystemStorage.Commit();
+            Assert.True(SystemStorage.CopyTo(copy));
+            SystemStorage.SetPrivate("restored", 2);
+            SystemStorage.Commit();
+            Assert.True(SystemStorage.CopyToCurrent(copy));
+            Assert.Equal(1, SystemStorage.GetPrivate<int>("restored", 0));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ValriRen.NVR;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.LogReader;
@@ -74,6 +75,17 @@ namespace ValriRen.Tests
             Assert.Equal(new object[] { "aB", "cd", "BB" }, result.ToArray());
             Assert.Equal(new[] { "aB->alarm", "BB->alarm" }, sent);
             Assert.Equal(DataParseActions.ReplaceWith, parsing.GetParseAction(parsing.GetText(DataParseActions.ReplaceWith)));
+
+            // A second split reaches every piece of the first
+            DataParsingCriteria[] splits =
+            {
+                new DataParsingCriteria { Enabled = true, ParseAction = DataParseActions.SplitAt, Value1 = "[:44]" },
+                new DataParsingCriteria { Enabled = true, ParseAction = DataParseActions.SplitAt, Value1 = ";" },
+            };
+            Assert.Equal(new object[] { "a", "b", "c", "d" }, parsing.Parse(splits, "a;b,c;d").ToArray());
+            // An empty start marker ends the extraction
+            DataParsingCriteria[] extract = { new DataParsingCriteria { Enabled = true, ParseAction = DataParseActions.ExtractWithEndWith, Value1 = "", Value2 = "x" } };
+            Assert.True(Task.Run(() => parsing.Parse(extract, "xabc")).Wait(5000));
         }
 
         [Fact]

@@ -97,6 +97,12 @@ namespace ValriRen.Tests
             Assert.Equal(new[] { 9 }, Enumerable.Range(0, 24).Where(h => table.GetHours(T0)[h]));
             Assert.Equal(new[] { 30, 31 }, Enumerable.Range(0, 60).Where(m => table.GetMinutes(T0)[m]));
             Assert.Equal("160x120", index.ExtendedData[new ValriRen.NVR.Constants().PLAYER.EXTENDEDDATAKEYS.RESOLUTION]);
+
+            // Video over a new year: the first and last days are found in the months of their own years
+            VideoFileTable years = new VideoFileTable(CAM);
+            years.Convert(new List<DateTime> { new DateTime(2025, 12, 31, 23, 59, 0), new DateTime(2026, 1, 1, 0, 1, 0) });
+            Assert.Equal(new DateTime(2025, 12, 31), years.GetFirstDay().Date);
+            Assert.Equal(new DateTime(2026, 1, 1), years.GetLastDay().Date);
         }
 
         // P3: the frame at a chosen time through ffmpeg (FramePlayer and FrameExtractor as the database folder player

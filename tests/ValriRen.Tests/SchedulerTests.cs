@@ -74,6 +74,7 @@ namespace ValriRen.Tests
             Assert.Equal(sp.ToString(), copy.ToString());
             Assert.Equal("repeat every 90 minutes", copy.Interval.ToString());
             Assert.True(copy.IsValid());
+            Assert.True(copy.InitialStart());
         }
 
         [Fact] // L20

@@ -191,6 +191,10 @@ namespace ValriRen.Tests
             bool[] minutes = loaded.GetMinutes(CAM, 10);
             Assert.Equal(new[] { 5, 6, 7 }, Enumerable.Range(0, 60).Where(m => minutes[m]));
             Assert.Equal(new List<long> { 11 }, loaded.GetDataIDs(CAM, 10, 6));
+
+            // A recording that ends where the next begins is the one before the next
+            first.Add(CAM, T0.AddMinutes(7), T0.AddMinutes(9), 13, out remainder);
+            Assert.Equal(new List<long> { 11 }, first.GetPreviousDataID(CAM, T0.AddMinutes(7)));
         }
 
         // Rule: two day table files of one date are merged into the one listed first on load; the other file goes
