@@ -793,6 +793,7 @@ namespace ValriRen.Database
                             }
                             catch (Exception x)
                             {
+                                success = false;
                                 _ErrorMessage = x.Message;
                             }
                         }
