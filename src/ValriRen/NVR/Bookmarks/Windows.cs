@@ -162,6 +162,8 @@ namespace ValriRen.NVR.Bookmarks
 
             // Bookmark Creation Date
 
+            CreateParameters.Remove(_constants.BOOKMARKING.CREATE_DELAY);
+
             if (RadioCreateLater.IsChecked.Value)
             {
                 // An empty picker falls back to the current time. The check below will then fail,
