@@ -85,6 +85,10 @@ namespace ValriRen.NVR.DeviceDiscovery
 
                 _ping.Start();
 
+                if (_t_timerout != null)
+                {
+                    _t_timerout.Dispose();
+                }
                 _t_timerout = new Timer(_t_timeout_cb, null, (long)TimeOut.TotalMilliseconds, -1);
             }
             else
