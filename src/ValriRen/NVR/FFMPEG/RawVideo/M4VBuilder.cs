@@ -175,6 +175,7 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                 // Reset before writing so a signal left from an earlier plane does not end this
                 // wait.
                 _auto_reset_data.BinaryAutoReset.Reset();
+                _auto_reset_data.DataResult = false;
 
                 _binary_writer.Write(image_data);
                 _binary_writer.Flush();
@@ -201,8 +202,8 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
             if (result == FFMPEGResult.Success)
             {
 
-                // DataResult stays false until the reader stores its first plane. An empty plane
-                // is reported as NoFrameParsed, not Success.
+                // DataResult is cleared before each write and stays false until the reader stores a
+                // plane. An empty plane is reported as NoFrameParsed, not Success.
                 if (!_auto_reset_data.DataResult)
                     result = FFMPEGResult.Error;
                 else
@@ -415,7 +416,7 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                         length = line.IndexOf(end_marker, index);
                     }
                     else
-                        length = line.Length - 1;
+                        length = line.Length;
 
                     if (length > index)
                     {
