@@ -192,7 +192,9 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
 
                 do
                 {
-                    incoming = stream.ReadBytes(2000);
+                    incoming = new byte[2000];
+                    int read_count = stream.Read(incoming, 0, incoming.Length);
+                    Array.Resize(ref incoming, read_count);
 
                     memory_stream.Write(incoming, 0, incoming.Length);
 
