@@ -185,6 +185,10 @@ namespace ValriRen.NVR.FFMPEG
                     _request_id = Guid.NewGuid().ToString().Substring(0, 8);
                     requstid = _request_id;
                     result = _BeginStreamBuild();
+                    if (!result)
+                    {
+                        _this_instance_busy = false;
+                    }
                 }
                 else
                 {
@@ -302,6 +306,15 @@ namespace ValriRen.NVR.FFMPEG
                 catch (Exception ex)
                 {
                     ErrorMessage = (ex.Message);
+                    result = false;
+                    // If the exception came after Start, stop ffmpeg rather than leave it running.
+                    try
+                    {
+                        _nprocess01.Kill();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             else
@@ -386,7 +399,8 @@ namespace ValriRen.NVR.FFMPEG
                     result = _auto_reset_data_result;
                     message = "StreamBuildComplete , " + this._auto_reset_data_string;
                 }
-                // The busy flag is cleared only here, and only when a writer exists.
+                // After a successful start, the busy flag is cleared only here, and only when a
+                // writer exists.
                 _this_instance_busy = false;
 
             }
