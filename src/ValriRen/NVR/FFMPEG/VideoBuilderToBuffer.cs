@@ -93,7 +93,7 @@ namespace ValriRen.NVR.FFMPEG
             this.OutputLog = string.Empty;
 
             bool result = false;
-            // The flag is set before validation and cleared on validation failure or by
+            // The flag is set before validation and cleared on validation or start failure or by
             // StreamBuildComplete.
             if (this._this_instance_busy == false)
             {
@@ -108,6 +108,10 @@ namespace ValriRen.NVR.FFMPEG
                     requstid = _request_id;
 
                     result = this._BeginStreamBuild();
+                    if (!result)
+                    {
+                        this._this_instance_busy = false;
+                    }
                 }
                 else
                 {
@@ -270,6 +274,15 @@ namespace ValriRen.NVR.FFMPEG
                 catch (Exception ex)
                 {
                     this.ErrorMessage = ex.Message;
+                    result = false;
+                    // If the exception came after Start, stop ffmpeg rather than leave it running.
+                    try
+                    {
+                        _nprocess01.Kill();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             else
@@ -327,10 +340,17 @@ namespace ValriRen.NVR.FFMPEG
 
                 //wait for the event to signal completion
                 result = this._auto_reset_error.WaitOne(10000);
-                // The value comes from _StreamBuildReadERROR, which sets it before signalling the
-                // event.
-                result = this._auto_reset_data_result;
-                message = this._auto_reset_data_string;
+                if (!result)
+                {
+                    message = "StreamBuildComplete, Timeout";
+                }
+                else
+                {
+                    // The value comes from _StreamBuildReadERROR, which sets it before signalling the
+                    // event.
+                    result = this._auto_reset_data_result;
+                    message = this._auto_reset_data_string;
+                }
 
                 // Clearing the flag lets this instance take another request.
                 this._this_instance_busy = false;
@@ -347,9 +367,9 @@ namespace ValriRen.NVR.FFMPEG
             return result;
         }
         /// <summary>
-        /// Reads the encoder output in 2000-byte chunks. Bytes ReadM4VData leaves unparsed come
-        /// back in vop_raw_overflow and are placed ahead of the next chunk, so a unit split across
-        /// reads is finished on a later pass. The loop ends when a read returns 0 bytes.
+        /// Reads the encoder output in chunks of up to 2000 bytes. Bytes ReadM4VData leaves
+        /// unparsed come back in vop_raw_overflow and are placed ahead of the next chunk, so a unit
+        /// split across reads is finished on a later pass. The loop ends when a read returns 0 bytes.
         /// </summary>
         private void _ReadBinaryData(Object state)
         {
@@ -373,7 +393,9 @@ namespace ValriRen.NVR.FFMPEG
                     }
 
 
-                    data = _s.ReadBytes(2000); //read chunks to get around hanging
+                    data = new byte[2000]; //read chunks to get around hanging
+                    int read_count = _s.Read(data, 0, data.Length);
+                    Array.Resize(ref data, read_count);
 
                     accumulate_stream.Write(data, 0, data.Length);
 
