@@ -329,13 +329,14 @@ namespace ValriRen.NVR.Logging
 		/// <returns>The end date.</returns>
 		private DateTime _GetEndDate()
 		{
+			// An empty picker falls back to the end date of the last search.
 			var endDate = new DateTime(
-									EndDatePicker.SelectedDate.Value.Year,
-									EndDatePicker.SelectedDate.Value.Month,
-									EndDatePicker.SelectedDate.Value.Day,
-									EndTimePicker.Value.Value.Hour,
-									EndTimePicker.Value.Value.Minute,
-									EndTimePicker.Value.Value.Second);
+									(EndDatePicker.SelectedDate ?? _search.EndDate).Year,
+									(EndDatePicker.SelectedDate ?? _search.EndDate).Month,
+									(EndDatePicker.SelectedDate ?? _search.EndDate).Day,
+									(EndTimePicker.Value ?? _search.EndDate).Hour,
+									(EndTimePicker.Value ?? _search.EndDate).Minute,
+									(EndTimePicker.Value ?? _search.EndDate).Second);
 			return endDate;
 		}
 
