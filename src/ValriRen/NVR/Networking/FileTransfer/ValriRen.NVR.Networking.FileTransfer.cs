@@ -150,8 +150,7 @@ namespace ValriRen.NVR.Networking.FileTransfer
                     ReferenceID = state.FileDetail.ID;
                     if (start_upload_immediately == true)
                     {
-                        // This path does not set _upload_in_progress; the thread procedure sets it
-                        // when it begins.
+                        _upload_in_progress = true;
                         ThreadPool.QueueUserWorkItem(new WaitCallback(_ThreadProcUploadFile), state);
                     }
                     else
