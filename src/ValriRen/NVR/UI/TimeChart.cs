@@ -18,6 +18,7 @@ namespace ValriRen.NVR.UI {
             _label_grid = new Grid();
             _minute_grid = new Grid();
             RowDefinition rd = new RowDefinition();
+            rd.Height = System.Windows.GridLength.Auto;
             grid.RowDefinitions.Add(rd);
             rd = new RowDefinition();
             grid.RowDefinitions.Add(rd);
