@@ -948,7 +948,7 @@ namespace ValriRen.NVR.VideoCapture
             image = bmp ;
 
             // width and height 
-            ts.Properties.Set ( "resolution_decoded" , image.Width.ToString() + "x" + image.Height.ToString() ) ;
+            ts.Properties.Set ( "resolution_decoded" , image.PixelWidth.ToString() + "x" + image.PixelHeight.ToString() ) ;
             
             // prepare memory object 
             MemoryStream ret = null ;
