@@ -170,12 +170,20 @@ namespace ValriRen.NVR.VideoCapture
             {
                 bool img_start = false;
                 bool img_end = false;
+                int carried = 0;
                 do
                 {
                     int pos = 0;
-                    bitsread = reader.ReadBytes(30000);
+                    // A trailing FF from the last read may begin a marker split across reads, so
+                    // it is placed ahead of the new bytes and scanned with them. With nothing
+                    // carried, the read overwrites that first byte.
+                    bitsread = new byte[carried + 30000];
+                    bitsread[0] = 0xFF;
+                    int read_count = reader.Read(bitsread, carried, 30000);
+                    Array.Resize(ref bitsread, carried + read_count);
+                    carried = (read_count > 0 && bitsread[bitsread.Length - 1] == 0xFF) ? 1 : 0;
 
-                    while (pos < bitsread.Length)
+                    while (pos < bitsread.Length - carried)
                     {
                         if (bitsread.Length > pos + 1)
                         {
@@ -356,7 +364,7 @@ namespace ValriRen.NVR.VideoCapture
                     }
                     else
                     {
-                        end = line.Length - 1;
+                        end = line.Length;
                     }
                     if (end > start)
                     {
