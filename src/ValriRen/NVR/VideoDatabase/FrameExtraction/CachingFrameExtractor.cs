@@ -329,6 +329,8 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
         {
             if (Interlocked.CompareExchange(ref _is_busy2, 1, 0) == 0)
             {
+                try
+                {
                 Debug.WriteLine("cachingframeextractor reading ahead");
                 Interlocked.Exchange(ref _is_busy, 1);
 
@@ -465,10 +467,17 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
 
 
                 } while (loopback);
-
-                _is_busy2 = 0;
-                Debug.WriteLine("cachingframeextractor DONE reading ahead");
-                Interlocked.Exchange(ref _is_busy, 0);
+                }
+                catch (Exception ex)
+                {
+                    ValriRen.NVR.Logging.Log.WriteToDebugErrorLog("CachingFrameExtractor", "_ReadAhead", ex.Message);
+                }
+                finally
+                {
+                    _is_busy2 = 0;
+                    Debug.WriteLine("cachingframeextractor DONE reading ahead");
+                    Interlocked.Exchange(ref _is_busy, 0);
+                }
             }
             else
             {
