@@ -58,9 +58,18 @@ namespace ValriRen.NVR.Utilities
                 }
                 else
                 {
-                    image = ic.CaptionAppend(image, captions);
+                    Bitmap appended = ic.CaptionAppend(image, captions);
+                    if (!ReferenceEquals(image, source))
+                    {
+                        image.Dispose();
+                    }
+                    image = appended;
                 }
                 image_data = graphics.BitmapToJpegToBuffer(image, ImageQuality);
+                if (!ReferenceEquals(image, source))
+                {
+                    image.Dispose();
+                }
             }
         }
     }
