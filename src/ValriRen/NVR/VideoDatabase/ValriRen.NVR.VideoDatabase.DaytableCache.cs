@@ -396,8 +396,18 @@ namespace ValriRen.NVR.VideoDatabase
             }
             if (Interlocked.CompareExchange(ref _dfiadd_is_busy, 1, 0) == 0)
             {
+                try
+                {
                 _dfi_add_cb();                
-                _dfiadd_is_busy = 0;
+                }
+                catch (Exception ex)
+                {
+                    ValriRen.NVR.Logging.Log.WriteToDebugErrorLog("DayTableCache", "_t_save_cb", ex.Message);
+                }
+                finally
+                {
+                    _dfiadd_is_busy = 0;
+                }
             }
             if( _datapath_daytable_manager != null)
             {
