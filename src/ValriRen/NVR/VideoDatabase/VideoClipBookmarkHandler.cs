@@ -86,7 +86,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
