@@ -27,8 +27,8 @@ namespace ValriRen.WPF.Utilities
         public RenderTargetBitmap CreateImageSource(Size size, double dpiX, double dpiY, Brush fill_colour, Brush border_colour, double border_thickness)
         {            
             // size is truncated to whole pixels, so 100.7 becomes 100. The rectangle is laid out
-            // in DIPs, so it fills the bitmap exactly only at 96 dpi. At 192 dpi a 100x100 pixel
-            // bitmap holds only the top-left 50x50 DIPs of it.
+            // in DIPs scaled from size, so it fills the bitmap at any dpi. At 192 dpi a 100x100
+            // pixel bitmap holds a 50x50 DIP rectangle.
             RenderTargetBitmap bmp = new RenderTargetBitmap((int)size.Width, (int)size.Height, dpiX, dpiY, System.Windows.Media.PixelFormats.Default);
                         
             Rectangle rect = new Rectangle();
@@ -38,7 +38,7 @@ namespace ValriRen.WPF.Utilities
 
             // Arrange gives the shape a render size without any parent panel. An unarranged
             // rectangle has zero size and draws nothing.
-            rect.Arrange(new Rect(size));
+            rect.Arrange(new Rect(0, 0, size.Width * 96.0d / dpiX, size.Height * 96.0d / dpiY));
             bmp.Render(rect);
             return bmp;
         }
