@@ -166,7 +166,7 @@ namespace ValriRen.NVR.Database
 
 
         /// <summary>
-        /// solve issue, 700, master index doesnt get updated after upgrade.
+        /// Adds a datapath that already exists again, so the master index is updated after an upgrade.
         /// </summary>
         /// <param name="datapath_name"></param>
         /// <returns></returns>

@@ -271,7 +271,7 @@ namespace ValriRen.NVR.Utilities
     {
         public string ErrorMessage { get; set; }
 
-        #region BUGFIX_#1119
+        #region VNC start
 
         /// <summary>
         /// Starts the selected VNC program to connect to this host.
@@ -301,7 +301,7 @@ namespace ValriRen.NVR.Utilities
             return ret_val;
         }
 
-        #endregion BUGFIX_#1119
+        #endregion VNC start
 
         private bool _StartVNC(string ipaddress, int port)
         {
