@@ -20,7 +20,7 @@ using ValriRen.NVR.VideoDatabase;
 using ValriRen.Utilities;
 
 using vd = ValriRen.NVR.VideoDatabase;
-using wpf = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 
 namespace GarvoDor
 {
@@ -325,12 +325,12 @@ namespace GarvoDor
                 string selection = (string)menu.Selection;
                 if (selection == "file")
                 {
-                    var openFileDialog = new wpf.OpenFileDialog();
+                    var openFileDialog = new WinForms.OpenFileDialog();
                     openFileDialog.InitialDirectory = string.IsNullOrEmpty(_last_filesfolder) ? General.GetServerMyDocumentsFolder() : _last_filesfolder;
                     openFileDialog.Filter = "MP4 files (*.mp4)|*.mp4|Data files (*.data)|*.data";
                     // Reopens with the filter type used last time.
                     openFileDialog.FilterIndex = _last_filter;
-                    if (openFileDialog.ShowDialog() == wpf.DialogResult.OK)
+                    if (openFileDialog.ShowDialog() == WinForms.DialogResult.OK)
                     {
                         // The folder and filter are remembered before loading, so they are kept
                         // even if the load fails.
@@ -344,10 +344,10 @@ namespace GarvoDor
                 }
                 else if (selection == "folder")
                 {
-                    var openFolderDialog = new wpf.FolderBrowserDialog();
+                    var openFolderDialog = new WinForms.FolderBrowserDialog();
                     openFolderDialog.SelectedPath = string.IsNullOrEmpty(_last_folderfolder) ? General.GetServerMyDocumentsFolder() : _last_folderfolder;
                     // Any result other than Cancel is treated as accepted.
-                    if (openFolderDialog.ShowDialog() != wpf.DialogResult.Cancel)
+                    if (openFolderDialog.ShowDialog() != WinForms.DialogResult.Cancel)
                     {
                         SearchUI.ShowCreateClipButton = true;
                         _last_folderfolder = openFolderDialog.SelectedPath;

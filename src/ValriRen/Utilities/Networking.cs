@@ -57,11 +57,11 @@ namespace ValriRen.Utilities
         {
             if (_IsWindows)
             {
-                ulong a, b, c;
-                bool ok = GetDiskFreeSpaceEx(path, out a, out b, out c);
-                free_to_caller = (long)a;
-                total = (long)b;
-                total_free = (long)c;
+                ulong free_to_caller_bytes, total_bytes, total_free_bytes;
+                bool ok = GetDiskFreeSpaceEx(path, out free_to_caller_bytes, out total_bytes, out total_free_bytes);
+                free_to_caller = (long)free_to_caller_bytes;
+                total = (long)total_bytes;
+                total_free = (long)total_free_bytes;
                 return ok;
             }
             string full = Path.GetFullPath(path);

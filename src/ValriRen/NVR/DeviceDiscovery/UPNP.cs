@@ -136,7 +136,7 @@ namespace ValriRen.NVR.DeviceDiscovery
         {
             // Proceeds only if the search was still live; a second Stop, or one after the timeout,
             // does nothing.
-            if (_IsDiscoveryObjectNulled() == false)
+            if (_ReleaseDiscovery() == false)
             {
                 this._WriteToLog(LoggingBase.LogActivityType.Information, "User Cancelled Device Discovery");
 
@@ -150,7 +150,7 @@ namespace ValriRen.NVR.DeviceDiscovery
         void _t_timeout_cb(object state)
         {
             // Completion is raised here only if Stop has not already ended the search.
-            if (_IsDiscoveryObjectNulled() == false)
+            if (_ReleaseDiscovery() == false)
             {
                 this._WriteToLog(LoggingBase.LogActivityType.Information, "Device Discovery Timed Out, " + TimeOut.ToString());
 
@@ -161,19 +161,19 @@ namespace ValriRen.NVR.DeviceDiscovery
 
 
         /// <summary>
-        /// Despite the name, this also tears the search down: under the lock it stops, unhooks and
-        /// disposes the discovery object and clears it. Only the first caller sees false, so Stop
-        /// and the timeout never both run their shutdown work.
+        /// Tears the search down: under the lock it stops, unhooks and disposes the discovery object
+        /// and clears it. It returns true when that was already done, so only the first caller sees
+        /// false, and Stop and the timeout never both run their shutdown work.
         /// </summary>
-        bool _IsDiscoveryObjectNulled()
+        bool _ReleaseDiscovery()
         {
-            bool isnull = false;
+            bool already_released = false;
 
             lock (_sync2)
             {
-                isnull = (discovery == null);
+                already_released = (discovery == null);
 
-                if (!isnull)
+                if (!already_released)
                 {
                     discovery.Stop();
                     discovery.DeviceAdded -= discovery_DeviceAdded;
@@ -183,7 +183,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 }
             }
 
-            return isnull;
+            return already_released;
         }
 
 

@@ -78,10 +78,10 @@ namespace ValriRen.NVR.UI.PTZ
         }
 
         /// <summary>
-        /// Despite the name, this also starts the helper when its window is not found. It returns
-        /// true if the helper was already running or was just started.
+        /// Starts the helper when its window is not found. It returns true if the helper was
+        /// already running or was just started.
         /// </summary>
-        private bool _IsOCXServerRunning()
+        private bool _EnsureOCXServerRunning()
         {
             // make sure that the server is running
             bool result = false;
@@ -105,18 +105,18 @@ namespace ValriRen.NVR.UI.PTZ
                     // Process.Start returns true when a new process was started. If starting
                     // throws, the error is logged and result stays false.
                     result = myProc.Start();
-                    WriteToDebugLog("ACTi _IsOCXServerRunning", "OCX Server Started : " + result.ToString());
+                    WriteToDebugLog("ACTi _EnsureOCXServerRunning", "OCX Server Started : " + result.ToString());
                     // Gives the newly started helper a second before the caller sends its session
                     // command.
                     System.Threading.Thread.Sleep(1000);
                 }
                 catch (Exception ex)
                 {
-                    WriteToDebugErrorLog("ACTi _IsOCXServerRunning", ex.Message);
+                    WriteToDebugErrorLog("ACTi _EnsureOCXServerRunning", ex.Message);
                 }
             }
             else
-                WriteToDebugLog("ACTi _IsOCXServerRunning", "OCX Server Is Already Running");
+                WriteToDebugLog("ACTi _EnsureOCXServerRunning", "OCX Server Is Already Running");
 
             return result;
         }
@@ -131,7 +131,7 @@ namespace ValriRen.NVR.UI.PTZ
             // same ID.
             _device = device;
 
-            bool result = _IsOCXServerRunning();
+            bool result = _EnsureOCXServerRunning();
             
             // check if protocol config is available
             if (result) {
