@@ -534,21 +534,21 @@ namespace ValriRen.Database {
             bool success = false;
 
             string query = "DELETE FROM [" + table + "] WHERE ";
-            string qyerys = string.Empty;
+            string queries = string.Empty;
             string field_name = string.Empty;
 
             foreach (DictionaryEntry item in dbparameters) {
                 field_name = (string)item.Key;
-                qyerys += "[" + field_name + "]=@" + field_name + " AND ";
+                queries += "[" + field_name + "]=@" + field_name + " AND ";
             }
-            if (!string.IsNullOrEmpty(qyerys)) {
+            if (!string.IsNullOrEmpty(queries)) {
                 // Strips the trailing " AND " (5 characters). Keys Camera and Date give
                 // "[Camera]=@Camera AND [Date]=@Date". An empty Hashtable leaves a bare WHERE, so
                 // the statement fails and returns false.
-                qyerys = qyerys.Substring(0, qyerys.Length - 5);
+                queries = queries.Substring(0, queries.Length - 5);
             }
 
-            query += qyerys;
+            query += queries;
 
             success = _Delete(query, dbparameters);
 
@@ -881,15 +881,15 @@ namespace ValriRen.Database {
 
             recordcount = 0;
 
-            string qyerys = string.Empty;
+            string queries = string.Empty;
             foreach (DictionaryEntry item in dbparameters) {
-                qyerys += "[" + (string)item.Key + "]=@" + (string)item.Key + " AND ";
+                queries += "[" + (string)item.Key + "]=@" + (string)item.Key + " AND ";
             }
 
-            if (!string.IsNullOrEmpty(qyerys)) {
+            if (!string.IsNullOrEmpty(queries)) {
                 // With no parameters the WHERE is omitted and every row is counted.
-                qyerys = qyerys.Substring(0, qyerys.Length - 5);
-                query += " WHERE " + qyerys;
+                queries = queries.Substring(0, queries.Length - 5);
+                query += " WHERE " + queries;
             }
 
             _QueryString = query;

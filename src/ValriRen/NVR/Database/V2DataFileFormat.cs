@@ -331,10 +331,10 @@ namespace ValriRen.NVR.Database
             return (results);
         }
 
-        public List<GetFilesInterhop.BasicFileInfo> FindDataFileBFI(string datapath, DatafileTypes datafileytpe)
+        public List<GetFilesInterhop.BasicFileInfo> FindDataFileBFI(string datapath, DatafileTypes datafiletype)
         {
             List<GetFilesInterhop.BasicFileInfo> result_as_list = new List<GetFilesInterhop.BasicFileInfo>();
-            string search_pattern = _GetMaskForDatafileType(datafileytpe);
+            string search_pattern = _GetMaskForDatafileType(datafiletype);
             if (!string.IsNullOrEmpty(search_pattern))
             {
                 result_as_list = GetFilesInterhop.GetFiles(datapath, search_pattern);
@@ -342,16 +342,16 @@ namespace ValriRen.NVR.Database
             return (result_as_list);
         }
 
-        private string _GetMaskForDatafileType(DatafileTypes datafileytpe)
+        private string _GetMaskForDatafileType(DatafileTypes datafiletype)
         {
             string file_mask = string.Empty;
-            if ((byte)datafileytpe >= 0 && (byte)datafileytpe <= 9)
+            if ((byte)datafiletype >= 0 && (byte)datafiletype <= 9)
             {
                 // 43 wildcards skip id, start, end and camera (10 + 15 + 15 + 3). The type digit
                 // follows, and 14 more wildcards cover codec, resolution and frames (1 + 8 + 5).
                 // Types above 9 do not fit one digit and get an empty mask, for which
                 // FindDataFileBFI lists nothing.
-                file_mask = new Constants().DATABASE.FILENAMES.DATAFILENAMEMASK.Replace("*", new string('?', 43) + ((byte)datafileytpe).ToString() + new string('?', 14));
+                file_mask = new Constants().DATABASE.FILENAMES.DATAFILENAMEMASK.Replace("*", new string('?', 43) + ((byte)datafiletype).ToString() + new string('?', 14));
             }
             return (file_mask);
         }
@@ -421,10 +421,10 @@ namespace ValriRen.NVR.Database
         /// <summary>
         /// Results are concatenated per type, so a type listed twice contributes its ids twice.
         /// </summary>
-        public List<int> FindDataFileID(string datapath, DatafileTypes[] datafileytpe)
+        public List<int> FindDataFileID(string datapath, DatafileTypes[] datafiletype)
         {
             List<int> ids = new List<int>();
-            foreach(var type in datafileytpe)
+            foreach(var type in datafiletype)
             {
                 List<GetFilesInterhop.BasicFileInfo> files = FindDataFileBFI(datapath, type);
                 List<int> temp = files.Select((s, r) => (ParseID(s.Name))).ToList();
@@ -433,10 +433,10 @@ namespace ValriRen.NVR.Database
             return (ids);
         }
 
-        public string[] FindDataFile(string datapath, DatafileTypes datafileytpe)
+        public string[] FindDataFile(string datapath, DatafileTypes datafiletype)
         {
             string[] df_filenames_as_array = new string[] { };
-            List<GetFilesInterhop.BasicFileInfo> files = FindDataFileBFI(datapath, datafileytpe);
+            List<GetFilesInterhop.BasicFileInfo> files = FindDataFileBFI(datapath, datafiletype);
             if (files.Count > 0)
             {
                 df_filenames_as_array = files.Select(f => f.Name).ToArray();
@@ -469,10 +469,10 @@ namespace ValriRen.NVR.Database
         /// Files of each type are parsed in parallel, so the array order is not defined. The parse
         /// result is not checked: every matched file yields an entry with its size.
         /// </summary>
-        public void FindDataFile(string datapath, DatafileTypes[] datafileytpe, out DatafileInfo[] dfi)
+        public void FindDataFile(string datapath, DatafileTypes[] datafiletype, out DatafileInfo[] dfi)
         {
             ConcurrentBag<DatafileInfo> dfi_bag = new ConcurrentBag<DatafileInfo>();
-            foreach(DatafileTypes value in datafileytpe)
+            foreach(DatafileTypes value in datafiletype)
             {
                 List<GetFilesInterhop.BasicFileInfo> files = FindDataFileBFI(datapath, value);
                 Parallel.ForEach(files, new Action<GetFilesInterhop.BasicFileInfo>((GetFilesInterhop.BasicFileInfo file) =>

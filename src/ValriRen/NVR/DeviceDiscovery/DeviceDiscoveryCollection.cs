@@ -12,7 +12,7 @@ namespace ValriRen.NVR.DeviceDiscovery
     /// </summary>
     public class DeviceDiscoveryCollection : DeviceDiscoveryBase
     {
-        List<DeviceDiscoveryBase> _discovery_implementaions = new List<DeviceDiscoveryBase>();
+        List<DeviceDiscoveryBase> _discovery_implementations = new List<DeviceDiscoveryBase>();
 
         //cancel event
         public event EventHandler<CancelEventArgs> CancelRequest;
@@ -39,7 +39,7 @@ namespace ValriRen.NVR.DeviceDiscovery
             discovery_implementation.MaximumResults = this.MaximumResults;
             discovery_implementation.CheckForWebserver = this.CheckForWebserver;
 
-            if (!_discovery_implementaions.Contains(discovery_implementation))
+            if (!_discovery_implementations.Contains(discovery_implementation))
             {
                 // Detaching before attaching keeps each handler attached at most once.
                 discovery_implementation.DeviceDiscovered -= discovery_implementation_DeviceDiscovered;
@@ -48,7 +48,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 discovery_implementation.DeviceDiscovered += discovery_implementation_DeviceDiscovered;
                 discovery_implementation.DeviceDiscoveryCompleted += discovery_implementation_DeviceDiscoveryCompleted;
 
-                _discovery_implementaions.Add(discovery_implementation);
+                _discovery_implementations.Add(discovery_implementation);
                 _WriteToLog(LoggingBase.LogActivityType.DebugData, "Discovery tool added : " + discovery_implementation.GetType().Name);
             }
         }
@@ -60,9 +60,9 @@ namespace ValriRen.NVR.DeviceDiscovery
                 // The loop ends only when the list empties. The only removal shown is in the
                 // completion handler, which takes the same lock; Monitor locks are re-entrant on
                 // one thread.
-                while (_discovery_implementaions.Count > 0)
+                while (_discovery_implementations.Count > 0)
                 {
-                    _discovery_implementaions[_discovery_implementaions.Count - 1].Stop();
+                    _discovery_implementations[_discovery_implementations.Count - 1].Stop();
                 }
             }
         }
@@ -76,14 +76,14 @@ namespace ValriRen.NVR.DeviceDiscovery
                 // clear the collection first
                 DiscoveredDevices.Clear();
 
-                foreach (DeviceDiscoveryBase d in _discovery_implementaions)
+                foreach (DeviceDiscoveryBase d in _discovery_implementations)
                 {
                     result = d.Start();
                 }
 
                 // With exactly one tool its own result is returned; with several, or none, the
                 // result is true.
-                result = _discovery_implementaions.Count == 1 ? result : true;
+                result = _discovery_implementations.Count == 1 ? result : true;
 
                 _t_checkforcancel = new Timer(_t_checkforcancel_cb);
                 // Polls for cancellation every second, starting one second after Start.
@@ -127,12 +127,12 @@ namespace ValriRen.NVR.DeviceDiscovery
             {
                 // Completed tools leave the list, so they must be added again before another Start
                 // uses them.
-                _discovery_implementaions.Remove((DeviceDiscoveryBase)sender);
+                _discovery_implementations.Remove((DeviceDiscoveryBase)sender);
 
                 _WriteToLog(LoggingBase.LogActivityType.DebugData, "discovery_implementation_DeviceDiscoveryCompleted", sender.ToString());
 
                 // The collection's completion is raised once, when the last tool finishes.
-                if (_discovery_implementaions.Count == 0)
+                if (_discovery_implementations.Count == 0)
                 {
                     base.OnDeviceDiscoveryCompleted(e);
                     _WriteToLog(LoggingBase.LogActivityType.Information, "All discovery tools completed");

@@ -263,7 +263,7 @@ namespace ValriRen.NVR.FFMPEG
         
         private void _FFMPEGSSplitOutputReader(object state)
         {
-            string ErrorBusket = string.Empty;
+            string ErrorBucket = string.Empty;
             int LAST_FRAME_COUNT = 0;
             StreamReader reader = (StreamReader)state;
 
@@ -279,19 +279,19 @@ namespace ValriRen.NVR.FFMPEG
                     _WriteToLog(LogActivityType.DebugData, "_FFMPEGSSplitOutputReader", output_data_line);
                 }
 
-                ErrorBusket += output_data_line + Environment.NewLine;
+                ErrorBucket += output_data_line + Environment.NewLine;
 
                 int frame_number = 0;
                 if (Utility.ParseFrameNumber(output_data_line, out frame_number))
                 {
                     LAST_FRAME_COUNT = frame_number;
-                    ErrorBusket = string.Empty;
+                    ErrorBucket = string.Empty;
                     _DoBuildProgress(frame_number);
                 }
 
-                if (ErrorBusket.Length > 200)
+                if (ErrorBucket.Length > 200)
                 {
-                    ErrorBusket = string.Empty;
+                    ErrorBucket = string.Empty;
                 }
 
             } while (!reader.EndOfStream);

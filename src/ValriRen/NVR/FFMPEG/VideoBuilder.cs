@@ -422,7 +422,7 @@ namespace ValriRen.NVR.FFMPEG
 
         private void _StreamBuildOutputReader(object state)
         {
-            string ErrorBusket = string.Empty;
+            string ErrorBucket = string.Empty;
             int LAST_FRAME_COUNT = 0;
             StreamReader reader = (StreamReader)state;
 
@@ -437,28 +437,28 @@ namespace ValriRen.NVR.FFMPEG
                     _WriteToLog(LogActivityType.DebugData, "_StreamBuildOutputReader", output_data_line);
                 }
 
-                ErrorBusket += output_data_line + Environment.NewLine;
+                ErrorBucket += output_data_line + Environment.NewLine;
 
                 int frame_number = 0;
                 if (Utility.ParseFrameNumber(output_data_line, out frame_number))
                 {
                     LAST_FRAME_COUNT = frame_number;
-                    ErrorBusket = string.Empty;
+                    ErrorBucket = string.Empty;
                 }
 
-                // ErrorBusket keeps only the lines since the last frame line and is reset past 200
+                // ErrorBucket keeps only the lines since the last frame line and is reset past 200
                 // characters. When the stream ends, it is the tail that StreamBuildComplete
                 // reports.
-                if (ErrorBusket.Length > 200)
+                if (ErrorBucket.Length > 200)
                 {
-                    ErrorBusket = string.Empty;
+                    ErrorBucket = string.Empty;
                 }
 
             } while (!reader.EndOfStream);
 
 
             // Written before the event is set, so StreamBuildComplete reads it after its wait.
-            _auto_reset_data_string = ErrorBusket;
+            _auto_reset_data_string = ErrorBucket;
 
             _WriteToLog(LogActivityType.DebugData, "_StreamBuildOutputReader", "Frames piped : " + _auto_reset_data_framecount.ToString() + ", frames encoded : " + LAST_FRAME_COUNT.ToString());
 

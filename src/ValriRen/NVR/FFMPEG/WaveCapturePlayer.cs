@@ -404,7 +404,7 @@ namespace ValriRen.NVR.FFMPEG
        
         private void _StreamBuildReadERROR(object state)
         {
-            string ErrorBusket = string.Empty;
+            string ErrorBucket = string.Empty;
             StreamReader reader = (StreamReader)state;
             string outputdataline;
             do

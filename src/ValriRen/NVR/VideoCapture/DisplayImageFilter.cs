@@ -599,7 +599,7 @@ namespace ValriRen.NVR.VideoCapture
         /// the surface, only when it is null or its size differs. Otherwise it is updated in place,
         /// and the surface keeps showing it.
         /// </summary>
-        private void _AssignWritableBitmap(ref WriteableBitmap writable_bm, Image display_sruface, Byte[] data, Size display_size)
+        private void _AssignWritableBitmap(ref WriteableBitmap writable_bm, Image display_surface, Byte[] data, Size display_size)
         {
             BitmapSource source;
             BitmapImage image = new System.Windows.Media.Imaging.BitmapImage();
@@ -635,9 +635,9 @@ namespace ValriRen.NVR.VideoCapture
                 writable_bm = new WriteableBitmap(source.PixelWidth,
                                          source.PixelHeight, source.DpiX,
                                          source.DpiY, source.Format, null);
-                if (display_sruface != null)
+                if (display_surface != null)
                 {
-                    display_sruface.Source = writable_bm;
+                    display_surface.Source = writable_bm;
                 }
             }
 

@@ -286,7 +286,7 @@ namespace ValriRen.NVR.VideoCapture
                 // 2 != 3 gives true.
                 bool retVal = false;
 
-                List<Point> retrived_points = new List<Point>();
+                List<Point> retrieved_points = new List<Point>();
 
                 // this should not take so long, check first if there are points in the grid that is above the motion trigger amount
                 if ( points.Count > 0 )
@@ -298,13 +298,13 @@ namespace ValriRen.NVR.VideoCapture
                             // check if the motion amount is trigerable
                             if ( grid[x, y] >= trigger_motion_amount )
                             {
-                                retrived_points.Add( new Point(x,y));
+                                retrieved_points.Add( new Point(x,y));
                             }
                         }
                     }
 
                     // check if there are any items in the points retrieved that is not part of the trigger points, returns zero count if all exist, or send back the extra points
-                    retVal = ( from x in retrived_points.Except( points ) select x ).ToList().Count != retrived_points.Count;
+                    retVal = ( from x in retrieved_points.Except( points ) select x ).ToList().Count != retrieved_points.Count;
                 }
 
                 return retVal;

@@ -23,7 +23,7 @@ namespace ValriRen.NVR.VideoCapture
 
         private object _sync = new object();
 
-        private object _sync_dsplay = new object();
+        private object _sync_display = new object();
 
         private ManualResetEvent _manual_reset = null;
 
@@ -41,7 +41,7 @@ namespace ValriRen.NVR.VideoCapture
         /// </summary>
         public void SetRemoteDisplaySize( Size size )
         {
-            lock ( _sync_dsplay )
+            lock ( _sync_display )
             {
                 if ( size.Width > 0 )
                 {
@@ -161,7 +161,7 @@ namespace ValriRen.NVR.VideoCapture
         {
             Size retVal = new Size( this._remotedisplay_size.Width, this._remotedisplay_size.Height );
 
-            lock ( _sync_dsplay )
+            lock ( _sync_display )
             {
                 string res = General.GetSupportedResolution( resolution );
 

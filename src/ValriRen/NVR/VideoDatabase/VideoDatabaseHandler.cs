@@ -47,7 +47,7 @@ namespace ValriRen.NVR.VideoDatabase
         /// such as when a new file is added, or the data has been removed.
         /// This is mainly used by the Camera Busy indicator on the GUI
         /// </summary>
-        VideoDatabaseWriteStateNotification _db_state_notifiction = new VideoDatabaseWriteStateNotification();
+        VideoDatabaseWriteStateNotification _db_state_notification = new VideoDatabaseWriteStateNotification();
 
         public bool ForceDaytableCollectionRebuild { get; set; }
         /// <summary>
@@ -117,7 +117,7 @@ namespace ValriRen.NVR.VideoDatabase
             DatafileInfo dfi = null;
 
             // A missing camera id is reported as -1.
-            _db_state_notifiction.NotifyAddState(image_properties.Get<int>("vfile_cameraid", -1), VideoDatabaseWriteStateNotification.DatabaseWriteDataState.Starting, image_properties);
+            _db_state_notification.NotifyAddState(image_properties.Get<int>("vfile_cameraid", -1), VideoDatabaseWriteStateNotification.DatabaseWriteDataState.Starting, image_properties);
 
             // Runs at least once. A save is repeated while it fails and function_calls <=
             // RetryAttempts. With RetryAttempts = 10 that allows up to 11 save calls, and with 0
@@ -187,11 +187,11 @@ namespace ValriRen.NVR.VideoDatabase
                         // dfi and data_id are always set when _SaveToDB succeeds. Listeners get
                         // WrittenToDB before the daytable is updated, then WrittenToDaytable after
                         // it.
-                        _db_state_notifiction.NotifyAddState(dfi.CameraNumber, VideoDatabaseWriteStateNotification.DatabaseWriteDataState.WrittenToDB, properties);
+                        _db_state_notification.NotifyAddState(dfi.CameraNumber, VideoDatabaseWriteStateNotification.DatabaseWriteDataState.WrittenToDB, properties);
 
                         bool successful = DayTableCache.AddDataFileInfo(data_id.Value, dfi, result_overall.Properties.Get<String>("datapath", string.Empty), true);
 
-                        _db_state_notifiction.NotifyAddState(dfi.CameraNumber, VideoDatabaseWriteStateNotification.DatabaseWriteDataState.WrittenToDaytable, properties);
+                        _db_state_notification.NotifyAddState(dfi.CameraNumber, VideoDatabaseWriteStateNotification.DatabaseWriteDataState.WrittenToDaytable, properties);
                         image_properties.Set("database_entrysize", SizeMeasurementToStringConversions.FileSizeToString(dfi.FileSize));
                     }
                 }

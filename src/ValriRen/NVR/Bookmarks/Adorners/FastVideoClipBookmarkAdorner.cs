@@ -18,8 +18,8 @@ namespace ValriRen.NVR.Bookmarks.Adorners
         {
             get
             {
-                var handber_type = "fast clip";
-                return handber_type;
+                var handler_type = "fast clip";
+                return handler_type;
             }
             set
             {

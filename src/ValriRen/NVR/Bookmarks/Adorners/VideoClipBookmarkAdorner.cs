@@ -15,8 +15,8 @@ namespace ValriRen.NVR.Bookmarks.Adorners
             get
             {
                 // The getter always returns this text. Assignments reach only the base value.
-                var handber_type = "customizable clip";
-                return handber_type;
+                var handler_type = "customizable clip";
+                return handler_type;
             }
             set
             {

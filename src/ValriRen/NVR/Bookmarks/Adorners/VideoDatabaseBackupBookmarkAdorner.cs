@@ -13,8 +13,8 @@ namespace ValriRen.NVR.Bookmarks.Adorners
         {
             get
             {
-                var handber_type = "backup";
-                return handber_type;
+                var handler_type = "backup";
+                return handler_type;
             }
             set
             {

@@ -128,8 +128,8 @@ namespace ValriRen.NVR.Database.LowLevel
             // Used space plus free space cannot exceed the disk size unless the stored count is
             // too high. For example, 600 GB used plus 500 GB free on a 1,000 GB disk forces a
             // recount.
-            bool usedspaseinsane = st.UsedSpace + io.GetFreeSpace(datapath) > io.GetTotalSpace(datapath);
-            if (usedspaseinsane)
+            bool usedspaceinsane = st.UsedSpace + io.GetFreeSpace(datapath) > io.GetTotalSpace(datapath);
+            if (usedspaceinsane)
             {
                 st.UsedSpace = _GetFolderSize(datapath);
                 Write(datapath, st);
@@ -166,9 +166,9 @@ namespace ValriRen.NVR.Database.LowLevel
             Constants C = new Constants();
             datapath = datapath.ToUpper().Trim();
             string filename = System.IO.Path.Combine(C.DATABASE.FILENAMES.MASTERRECORD_FOLDER, C.DATABASE.FILENAMES.DATAPATH_SYSTEM_FILENAME);
-            string backupfileneame = System.IO.Path.Combine(C.DATABASE.FILENAMES.MASTERRECORD_FOLDER, System.IO.Path.GetFileNameWithoutExtension(C.DATABASE.FILENAMES.DATAPATH_SYSTEM_FILENAME) + ".Backup");
+            string backupfilename = System.IO.Path.Combine(C.DATABASE.FILENAMES.MASTERRECORD_FOLDER, System.IO.Path.GetFileNameWithoutExtension(C.DATABASE.FILENAMES.DATAPATH_SYSTEM_FILENAME) + ".Backup");
 
-            return new Tuple<string, string, string>(datapath, filename, backupfileneame);
+            return new Tuple<string, string, string>(datapath, filename, backupfilename);
         }
         private bool _IsBackedUp(string datapath)
         {
@@ -176,10 +176,10 @@ namespace ValriRen.NVR.Database.LowLevel
 
             datapath = _GetBackupFilenames(datapath).Item1;
             string filename = _GetBackupFilenames(datapath).Item2;
-            string backupfileneame = _GetBackupFilenames(datapath).Item3;
+            string backupfilename = _GetBackupFilenames(datapath).Item3;
 
             System.Collections.Generic.Dictionary<string, datapath_sys> backup;
-            if (FileSystemIO.RedundantSerialize.LoadData(filename, backupfileneame, out backup))
+            if (FileSystemIO.RedundantSerialize.LoadData(filename, backupfilename, out backup))
             {
                 is_backed_up = backup.ContainsKey(datapath);
                 
@@ -195,15 +195,15 @@ namespace ValriRen.NVR.Database.LowLevel
         {
             datapath = _GetBackupFilenames(datapath).Item1;
             string filename = _GetBackupFilenames(datapath).Item2;
-            string backupfileneame = _GetBackupFilenames(datapath).Item3;
+            string backupfilename = _GetBackupFilenames(datapath).Item3;
 
             System.Collections.Generic.Dictionary<string, datapath_sys> backup;
-            if (! FileSystemIO.RedundantSerialize.LoadData(filename, backupfileneame, out backup))
+            if (! FileSystemIO.RedundantSerialize.LoadData(filename, backupfilename, out backup))
             {
                 backup = new System.Collections.Generic.Dictionary<string, datapath_sys>();
             }
             backup[datapath] = st;
-            FileSystemIO.RedundantSerialize.SaveData(filename, backupfileneame, backup);
+            FileSystemIO.RedundantSerialize.SaveData(filename, backupfilename, backup);
         }
         private datapath_sys _LoadBackupST(string datapath)
         {
@@ -211,10 +211,10 @@ namespace ValriRen.NVR.Database.LowLevel
 
             datapath = _GetBackupFilenames(datapath).Item1;
             string filename = _GetBackupFilenames(datapath).Item2;
-            string backupfileneame = _GetBackupFilenames(datapath).Item3;
+            string backupfilename = _GetBackupFilenames(datapath).Item3;
 
             System.Collections.Generic.Dictionary<string, datapath_sys> backup;
-            if (FileSystemIO.RedundantSerialize.LoadData(filename, backupfileneame, out backup))
+            if (FileSystemIO.RedundantSerialize.LoadData(filename, backupfilename, out backup))
             {
                 if (backup.ContainsKey(datapath))
                 {

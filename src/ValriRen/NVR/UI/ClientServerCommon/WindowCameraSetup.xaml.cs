@@ -271,14 +271,14 @@ namespace ValriRen.NVR.UI.ClientServerCommon
         {
             if (_data_entry[index] != null)
             {
-                CaptureDevice cd_preential_to_remove = null;
+                CaptureDevice cd_potential_to_remove = null;
                 foreach (CaptureDevice cd in DevicesToEdit)
                 {
-                    cd_preential_to_remove = _data_entry[index].Device.ID == cd.ID ? cd : cd_preential_to_remove;
+                    cd_potential_to_remove = _data_entry[index].Device.ID == cd.ID ? cd : cd_potential_to_remove;
                 }
-                if (cd_preential_to_remove != null)
+                if (cd_potential_to_remove != null)
                 {
-                    DevicesToEdit.Remove(cd_preential_to_remove);
+                    DevicesToEdit.Remove(cd_potential_to_remove);
                 }
                 _data_entry[index] = null;
                 _camera_buttons[index].Content = _FormatButtonContent(index, string.Empty);
@@ -1394,7 +1394,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             if (!rnpea.Cancel)
             {
                 List<int> available_camera_numbers = _GetUnassignedNVRCameraNumbers();
-                Dictionary<int, int> perviously_mapped_cameras = new Dictionary<int, int>();
+                Dictionary<int, int> previously_mapped_cameras = new Dictionary<int, int>();
 
                 if (connection != null)
                 {
@@ -1414,7 +1414,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                                 var collection = active_cameras.Where(ac => ac.Value == camera_number);
                                 if (collection.Count() > 0)
                                 {
-                                    perviously_mapped_cameras[nvr_channel] = collection.FirstOrDefault().Key;
+                                    previously_mapped_cameras[nvr_channel] = collection.FirstOrDefault().Key;
                                 }
                             }
                         }
@@ -1426,13 +1426,13 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                             if (int.TryParse(cam_id_as_text, out camera_id))
                             {
                                 // "id:" bindings give the remote ID directly.
-                                perviously_mapped_cameras[nvr_channel] = camera_id;
+                                previously_mapped_cameras[nvr_channel] = camera_id;
                             }
                         }
                     }
                 }
 
-                foreach (int nvr_channel in perviously_mapped_cameras.Keys)
+                foreach (int nvr_channel in previously_mapped_cameras.Keys)
                 {
                     if (!available_camera_numbers.Contains(nvr_channel))
                     {
@@ -1447,9 +1447,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                     RemoteNVRChannelAssigmentDataSource cads = new RemoteNVRChannelAssigmentDataSource(sample_images, General.GetSupportedResolutions(false));
                     cads.ID = nvr_channel;
                     cads.SetNVRCameraNumber(nvr_channel);
-                    if (perviously_mapped_cameras.ContainsKey(nvr_channel))
+                    if (previously_mapped_cameras.ContainsKey(nvr_channel))
                     {
-                        cads.SetSelectedRemoteNVRCameraID(perviously_mapped_cameras[nvr_channel]);
+                        cads.SetSelectedRemoteNVRCameraID(previously_mapped_cameras[nvr_channel]);
                     }
                     data.Add(cads);
                 }
@@ -1483,7 +1483,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                         if (item.GetNVRCameraNumber() > -1)
                         {
                             // Any changes are stashed...
-                            if (!perviously_mapped_cameras.ContainsKey(item.GetNVRCameraNumber()) && (item.GetSelectedRemoteNVRCameraID() > -1))
+                            if (!previously_mapped_cameras.ContainsKey(item.GetNVRCameraNumber()) && (item.GetSelectedRemoteNVRCameraID() > -1))
                             {
                                 if (_data_entry[item.GetNVRCameraNumber()] == null)
                                 {
@@ -1513,7 +1513,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                             {
                                 // A slot that was bound to this remote recorder and is now
                                 // unassigned is cleared.
-                                if (perviously_mapped_cameras.ContainsKey(item.GetNVRCameraNumber()))
+                                if (previously_mapped_cameras.ContainsKey(item.GetNVRCameraNumber()))
                                 {
                                     if (_data_entry[item.GetNVRCameraNumber()] != null)
                                     {
@@ -2251,8 +2251,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             tcp_setup.Owner = this;
             tcp_setup.DeviceDiscoveryUIHelper = DeviceDiscoveryUIHelper;
             tcp_setup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            bool was_selcted = tcp_setup.ShowDialog().Value;
-            if (was_selcted)
+            bool was_selected = tcp_setup.ShowDialog().Value;
+            if (was_selected)
             {
                 // The manual URL only fills the text box; SaveTab applies it.
                 _SetTextBoxURL(tcp_setup.SelectedURL);

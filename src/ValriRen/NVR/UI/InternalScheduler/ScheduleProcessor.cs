@@ -49,7 +49,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
         private Timer _t;
         private object _sync = new object();
-        private List<SchedulerItem> _scheuled_items = new List<SchedulerItem>();
+        private List<SchedulerItem> _scheduled_items = new List<SchedulerItem>();
 
         public void Start()
         {
@@ -87,7 +87,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
         {
             lock (_sync) // guarantees that when an item is added nothing else can take it over
             {
-                _scheuled_items.Add(item);
+                _scheduled_items.Add(item);
             }
         }
 
@@ -100,9 +100,9 @@ namespace ValriRen.NVR.UI.InternalScheduler
             lock (_sync) // guarantees that when an item is removed nothing else can take it over
             {
                 int remove_idx = -1;
-                for (int i = 0; i < _scheuled_items.Count; i++)
+                for (int i = 0; i < _scheduled_items.Count; i++)
                 {
-                    if (_scheuled_items[i].ID == id)
+                    if (_scheduled_items[i].ID == id)
                     {
                         remove_idx = i;
                         break;
@@ -111,7 +111,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
                 if (remove_idx > -1)
                 {
-                    _scheuled_items.RemoveAt(remove_idx);
+                    _scheduled_items.RemoveAt(remove_idx);
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
                 // changing the list during foreach, which would throw.
                 lock (_sync)
                 {
-                    foreach (SchedulerItem item in _scheuled_items)
+                    foreach (SchedulerItem item in _scheduled_items)
                     {
                         _DoScheduleCheck(item);
                     }

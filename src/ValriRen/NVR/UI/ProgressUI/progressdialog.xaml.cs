@@ -110,7 +110,7 @@ namespace ValriRen.NVR.UI.ProgressUI
                 if (_usercancelled)
                 {
                     // The cancellation message replaces the failure message in the top label.
-                    this._DiaplyErrorUI(this._DialogArgs.CancellationMessage);
+                    this._DisplayErrorUI(this._DialogArgs.CancellationMessage);
                     if (!_DialogArgs.DisplayCancellationMessage)
                     {
                         this.DialogResult = false;
@@ -123,7 +123,7 @@ namespace ValriRen.NVR.UI.ProgressUI
                 }
                 else
                 {
-                    this._DiaplyErrorUI();
+                    this._DisplayErrorUI();
 
                     if (!_DialogArgs.DisplayFailureMessage)
                     {
@@ -209,16 +209,16 @@ namespace ValriRen.NVR.UI.ProgressUI
             this.labelBottom.Content = message;
         }
 
-        private void _DiaplyErrorUI()
+        private void _DisplayErrorUI()
         {
-            _DiaplyErrorUI(string.Empty);
+            _DisplayErrorUI(string.Empty);
         }
 
         /// <summary>
         /// The top label shows FailureMessage unless a non-empty message is given. The button then
         /// becomes Close.
         /// </summary>
-        private void _DiaplyErrorUI(string message)
+        private void _DisplayErrorUI(string message)
         {
             CircularProgress1.ChangeColour(System.Windows.Media.Brushes.Red);
             CircularProgress1.ChangeOpacity(1);

@@ -465,12 +465,12 @@ namespace ValriRen.NVR.Utilities.UI
                     var widthHeight = ((string)comboBoxResolution.SelectedItem).Split('x');
                     int width = 0;
                     int height = 0;
-                    var sucess = int.TryParse(widthHeight[0], out width);
-                    if (sucess)
+                    var success = int.TryParse(widthHeight[0], out width);
+                    if (success)
                     {
-                        sucess = int.TryParse(widthHeight[1], out height);
+                        success = int.TryParse(widthHeight[1], out height);
                     }
-                    if (sucess)
+                    if (success)
                     {
                         System.Drawing.Size size = new System.Drawing.Size(width, height);
                         ilp.FrameResolution = size;

@@ -107,7 +107,7 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
         long _is_busy = 0; 
         object _sync = new object();
 
-        object _entry_sunc = new object();
+        object _entry_sync = new object();
 
         /// <summary>
         /// Claimed with CompareExchange at the start of _ReadAhead, so only one read-ahead runs at
