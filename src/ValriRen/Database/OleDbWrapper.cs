@@ -782,8 +782,7 @@ namespace ValriRen.Database
 
                                 // The search parameter is added last because its placeholder comes
                                 // last and parameters bind by position.
-                                OleDbParameter search_parameter = command.Parameters.Add(new OleDbParameter("@" + search_field, schema[search_field]));
-                                search_parameter.Value = search_value;
+                                command.Parameters.Add(new OleDbParameter("@" + search_field, schema[search_field])).Value = search_value;
 
                                 command.ExecuteNonQuery();
                                 command.Dispose();

@@ -241,7 +241,7 @@ namespace ValriRen.NVR.Database
         {
             DatafileInfo dfi = new DatafileInfo();
             dfi.CameraNumber = 1;
-            dfi.Codec = 0;
+            dfi.Codec = DatafileCodecs.MPEG4;
             dfi.DBRecordID = 1;
             dfi.EndTime = DateTime.Now;
             dfi.FileType = DatafileTypes.Video;

@@ -46,8 +46,7 @@ namespace ValriRen.NVR.VideoDatabase
 
         public static bool GetIndexFromFile(string filename, out VideoFileFrameIndexTable index)
         {
-            VideoFileIndexer vfi = new VideoFileIndexer();
-            return vfi.ExtractIndex(filename, out index);
+            return new VideoFileIndexer().ExtractIndex(filename, out index);
         }
 
         public bool IsRunning()
@@ -186,8 +185,7 @@ namespace ValriRen.NVR.VideoDatabase
             {
                 dt.DataID = daytable_id++;
             }
-            DayTableFileManager filemanager = new DayTableFileManager(destination);
-            filemanager.SaveDayTable(daytables.Values.ToList());
+            new DayTableFileManager(destination).SaveDayTable(daytables.Values.ToList());
             message = "Backup Completed";
             return true;
         }

@@ -469,7 +469,7 @@ namespace ValriRen.NVR.VideoDatabase
             if (does_exist == true)
             {
                 String codec = properties.Get<String>(constants.DATABASE.VIDEO_BUFFERING.CODEC, string.Empty);
-                dfi.Codec = 0;
+                dfi.Codec = DatafileCodecs.MPEG4;
                 // The match is case-insensitive and by substring: "h264" gives 1, while "MJPEG" or
                 // an empty string gives 0. If there is no codec key at all, Codec keeps its
                 // default.

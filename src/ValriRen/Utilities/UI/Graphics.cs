@@ -30,7 +30,7 @@ namespace ValriRen.Utilities.UI
             using (EncoderParameters parameters = new EncoderParameters(1))
             using (MemoryStream ms = new MemoryStream())
             {
-                parameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
+                parameters.Param[0] = new EncoderParameter(Encoder.Quality, quality);
                 bitmap.Save(ms, jpeg, parameters);
                 return ms.ToArray();
             }

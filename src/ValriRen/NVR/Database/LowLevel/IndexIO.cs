@@ -47,7 +47,7 @@ namespace ValriRen.NVR.Database.LowLevel
                 info["End Time"] = EndTime.ToString(new Constants().APPLICATION.DATETIMEDISPLAY.DATELONGANDTIME_WITH_MILLISECONDS_DISPLAYFORMATSTRING);
                 info["Total Frames"] = TotalFrames.ToString();
                 // 0 is shown as MPEG4; any other value is shown as H264.
-                info["Codec"] = Codec == 0 ? "MPEG4" : "H264";
+                info["Codec"] = Codec == DatafileCodecs.MPEG4 ? "MPEG4" : "H264";
                 info["Frame Size"] = FrameSize;
                 info["File Name"] = Datafilename;
                 return info;
@@ -307,7 +307,7 @@ namespace ValriRen.NVR.Database.LowLevel
                         // Only the field names and value types of this sample record matter to
                         // BuildAddQuery; "NA" and the 1900 dates are filler values.
                         DatafileInfo d = new DatafileInfo();
-                        d.Codec = 0;
+                        d.Codec = DatafileCodecs.MPEG4;
                         d.Datafilename = "NA";
                         d.StartTime = new DateTime(1900, 1, 1, 0, 0, 1);
                         d.FileSize = _constants.DATABASE.DATA_FILESIZE;
