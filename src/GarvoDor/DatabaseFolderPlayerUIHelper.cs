@@ -195,25 +195,25 @@ namespace GarvoDor
         /// </summary>
         public void ExtractClip(Window owner_window, VideoBookmark bookmark)
         {
-            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams _p = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
+            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams extraction_params = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
             DayTableCollection collection;
             Dictionary<long, DayTable> records;
             Dictionary<long, DataFileReference> references;
             DatabaseFolderClipTables.Load(_access, bookmark.CameraID, bookmark.StartDate, bookmark.EndDate, out collection, out records, out references);
-            _p.Bookmark = bookmark;
-            _p.DaytableCollection = collection;
-            _p.DayTableRecords = records;
-            _p.DataFileReferences = references;
-            _p.OwnerWindow = owner_window;
+            extraction_params.Bookmark = bookmark;
+            extraction_params.DaytableCollection = collection;
+            extraction_params.DayTableRecords = records;
+            extraction_params.DataFileReferences = references;
+            extraction_params.OwnerWindow = owner_window;
 
-            PlayerClipExtractionHelper h = new PlayerClipExtractionHelper();
+            PlayerClipExtractionHelper clip_helper = new PlayerClipExtractionHelper();
             if (bookmark.Properties.Get<bool>("fastclip", false))
             {
-                h.ExtractClipFast(_p);
+                clip_helper.ExtractClipFast(extraction_params);
             }
             else
             {
-                h.ExtractClip(_p);
+                clip_helper.ExtractClip(extraction_params);
             }
         }
 

@@ -600,16 +600,16 @@ namespace GarvoDor
 
             _IndexForClipExtration(out daytable_collection, out daytable_record, out datafile_references);
 
-            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams _p = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
+            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams extraction_params = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
 
-            _p.Bookmark = bookmark;
-            _p.DataFileReferences = datafile_references;
-            _p.DaytableCollection = daytable_collection;
-            _p.DayTableRecords = daytable_record;
-            _p.OwnerWindow = owner_window;
+            extraction_params.Bookmark = bookmark;
+            extraction_params.DataFileReferences = datafile_references;
+            extraction_params.DaytableCollection = daytable_collection;
+            extraction_params.DayTableRecords = daytable_record;
+            extraction_params.OwnerWindow = owner_window;
 
-            PlayerClipExtractionHelper h = new PlayerClipExtractionHelper();
-            h.ExtractClip(_p);
+            PlayerClipExtractionHelper clip_helper = new PlayerClipExtractionHelper();
+            clip_helper.ExtractClip(extraction_params);
         }
 
         public void SetExtendedData(string key, string data)

@@ -476,27 +476,27 @@ namespace GarvoDor
 
         public void ExtractClip(System.Windows.Window owner_window, VideoBookmark bookmark)
         {
-            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams _p = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
+            PlayerClipExtractionHelper.PlayerClipExtractionHelperParams extraction_params = new PlayerClipExtractionHelper.PlayerClipExtractionHelperParams();
 
-            _p.Bookmark = bookmark;
+            extraction_params.Bookmark = bookmark;
             // Uses the player's own tables directly, whereas single-file mode has to build them
             // first.
-            _p.DataFileReferences = _player.DataFileReferences;
-            _p.DaytableCollection = _player.DayTableCollection;
-            _p.DayTableRecords = _player.DayTableRecords;
-            _p.OwnerWindow = owner_window;
+            extraction_params.DataFileReferences = _player.DataFileReferences;
+            extraction_params.DaytableCollection = _player.DayTableCollection;
+            extraction_params.DayTableRecords = _player.DayTableRecords;
+            extraction_params.OwnerWindow = owner_window;
 
-            PlayerClipExtractionHelper h = new PlayerClipExtractionHelper();
+            PlayerClipExtractionHelper clip_helper = new PlayerClipExtractionHelper();
 
             // The fast path is used only when the bookmark carries "fastclip" set to true. When
             // the property is absent it defaults to the full extraction.
             if (bookmark.Properties.Get<bool>("fastclip", false))
             {
-                h.ExtractClipFast(_p);
+                clip_helper.ExtractClipFast(extraction_params);
             }
             else
             {
-                h.ExtractClip(_p);
+                clip_helper.ExtractClip(extraction_params);
             }
         }
 

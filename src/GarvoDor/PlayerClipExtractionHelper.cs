@@ -64,14 +64,14 @@ namespace GarvoDor
         private bool _AsyncExtractClip(object state, ProgressUIUpdateCallbackDelegate async_cb)
         {
             _catalog_async_cb = async_cb;
-            PlayerClipExtractionHelperParams extionparams = (PlayerClipExtractionHelperParams)state;
+            PlayerClipExtractionHelperParams extraction_params = (PlayerClipExtractionHelperParams)state;
 
             string[] locations = new String[] { "na" };
             CatalogBuilder AccessRecordCatalogBuilder = new CatalogBuilder(locations);
             AccessRecordCatalogBuilder.CatalogProgress += cb_CatalogProgress;
 
             Dictionary<long, CameraRecordCatalog> cameraCatalog;
-            bool success = AccessRecordCatalogBuilder.CreateCatalogIndex(extionparams.Bookmark.CameraID, extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate, out cameraCatalog, extionparams.DaytableCollection, extionparams.DayTableRecords, extionparams.DataFileReferences);
+            bool success = AccessRecordCatalogBuilder.CreateCatalogIndex(extraction_params.Bookmark.CameraID, extraction_params.Bookmark.StartDate, extraction_params.Bookmark.EndDate, out cameraCatalog, extraction_params.DaytableCollection, extraction_params.DayTableRecords, extraction_params.DataFileReferences);
 
 
             if (success)
@@ -83,11 +83,11 @@ namespace GarvoDor
 
 
                 // Modifies the caller's bookmark object.
-                extionparams.Bookmark.CreatedbyUsername = "ValriRen Player";
-                VideoSegmentExtractor vse = new VideoSegmentExtractor(cameraCatalog, extionparams.Bookmark);
+                extraction_params.Bookmark.CreatedbyUsername = "ValriRen Player";
+                VideoSegmentExtractor vse = new VideoSegmentExtractor(cameraCatalog, extraction_params.Bookmark);
                 vse.ExtractionProgress += vse_ExtractionProgress;
                 
-                success = vse.Start(extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate);
+                success = vse.Start(extraction_params.Bookmark.StartDate, extraction_params.Bookmark.EndDate);
 
                 // When Start began, blocks the worker until the progress event reports Completed.
                 // The result returned is Start's, not the event's Success flag.
@@ -187,21 +187,21 @@ namespace GarvoDor
         private bool _AsyncExtractClipFast(object state, ProgressUIUpdateCallbackDelegate async_cb)
         {
             _catalog_async_cb = async_cb;
-            PlayerClipExtractionHelperParams extionparams = (PlayerClipExtractionHelperParams)state;
+            PlayerClipExtractionHelperParams extraction_params = (PlayerClipExtractionHelperParams)state;
 
             string[] locations = new String[] { "na" };
             CatalogBuilder AccessRecordCatalogBuilder = new CatalogBuilder(locations);
             AccessRecordCatalogBuilder.CatalogProgress += cb_CatalogProgress;
 
             Dictionary<long, CameraRecordCatalog> cameraCatalog;
-            bool success = AccessRecordCatalogBuilder.CreateCatalogIndex(extionparams.Bookmark.CameraID, extionparams.Bookmark.StartDate, extionparams.Bookmark.EndDate, out cameraCatalog, extionparams.DaytableCollection, extionparams.DayTableRecords, extionparams.DataFileReferences);
+            bool success = AccessRecordCatalogBuilder.CreateCatalogIndex(extraction_params.Bookmark.CameraID, extraction_params.Bookmark.StartDate, extraction_params.Bookmark.EndDate, out cameraCatalog, extraction_params.DaytableCollection, extraction_params.DayTableRecords, extraction_params.DataFileReferences);
             if (success == true)
             {
-                extionparams.Bookmark.CreatedbyUsername = "ValriRen Player";
+                extraction_params.Bookmark.CreatedbyUsername = "ValriRen Player";
                 VideoDatabaseFastClipExtractor vse = new VideoDatabaseFastClipExtractor("player", null);
                 vse.VideoDatabaseFastClipExtractorProgress += vdfse_VideoDatabaseFastClipExtractorProgress;
 
-                success = vse.Start(extionparams.Bookmark, cameraCatalog);
+                success = vse.Start(extraction_params.Bookmark, cameraCatalog);
 
             }
 
