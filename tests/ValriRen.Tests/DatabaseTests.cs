@@ -71,6 +71,12 @@ namespace ValriRen.Tests
             Assert.True(db.FindData(data_id, out found).IsSuccess);
             Assert.Equal(1000, found.FileSize);
             Assert.Equal(T0, found.StartTime);
+            // A list of ids with one that has no record fails wherever that id stands
+            int datapath_id, record_id;
+            General.ConvertFromDataID(data_id, out datapath_id, out record_id);
+            List<DatafileInfo> several;
+            Assert.False(db.FindData(datapath_id, new[] { record_id, record_id + 1000 }, out several).IsSuccess);
+            Assert.False(db.FindData(datapath_id, new[] { record_id + 1000, record_id }, out several).IsSuccess);
 
             long total, free;
             db.GetDatabaseSpaceInformation(out total, out free);
@@ -89,6 +95,22 @@ namespace ValriRen.Tests
             Assert.True(db.DeleteData(data_id, true).IsSuccess);
             Assert.False(File.Exists(Path.Combine(datapath, found.Datafilename)));
             Assert.False(db.FindData(data_id, out found).IsSuccess);
+
+            // With two placeholders the long validation passes, and fails once one other than the last checked is not blank
+            var io = new FileSystemIO();
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(io.CreateEmptyDataFile(Path.Combine(datapath, io.GetNextDataFileName(datapath, Info(0, DatafileTypes.Placeholder, new DateTime(1900, 1, 1), 0)))));
+            }
+            IOResult valid = db.LongDataPathValidation(datapath);
+            Assert.True(valid.IsSuccess, valid.Message);
+            DatafileInfo[] placeholders;
+            Assert.True(db.FindPlaceholders(datapath, out placeholders).IsSuccess);
+            using (var f = File.OpenWrite(Path.Combine(datapath, placeholders[0].Datafilename)))
+            {
+                f.WriteByte(7);
+            }
+            Assert.False(db.LongDataPathValidation(datapath).IsSuccess);
         }
 
         [Fact]

@@ -977,6 +977,7 @@ namespace ValriRen.NVR.Database
                                 if (!result.IsSuccess)
                                 {
                                     result.Message = "Index describes file as a placeholder, but file failed placeholder verification, " + pl.FullName;
+                                    break;
                                 }
                             }
                         }

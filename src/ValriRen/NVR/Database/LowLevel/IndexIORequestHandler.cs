@@ -248,9 +248,9 @@ namespace ValriRen.NVR.Database.LowLevel
                             l_result.Result = IOResult.DatabaseResult.Success;
                             break;
                         // State must be an int[]; an empty array gives success with an empty list.
-                        // A lookup error stops the loop, and an id with no record is left out of
-                        // the list. sentinela_empty records whether the last lookup returned no
-                        // record.
+                        // A lookup error or an id with no record stops the loop and fails the
+                        // request, wherever the id stands. sentinela_empty records whether the last
+                        // lookup returned no record.
                         case RequestAction.FindDataFile:
                             bool sentinela_empty = false;
                             l_result = this._IsAvailable(l_requests[i].DataPath);
@@ -265,10 +265,10 @@ namespace ValriRen.NVR.Database.LowLevel
                                     sentinela_empty = l_info == null;
                                     if (l_result.IsSuccess == true)
                                         l_result.Set((l_info != null));
-                                    else
-                                        break;
                                     if (l_result.IsSuccess == true)
                                         l_fileinfos.Add(l_info);
+                                    else
+                                        break;
                                 }
                                 if (l_result.IsSuccess == true)
                                     l_result.Properties.Set(this._constants.DATABASE.BASIC_ATTACHED_PROPERTIES.RESULT.DATA, l_fileinfos);
