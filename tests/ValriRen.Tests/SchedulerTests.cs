@@ -164,6 +164,10 @@ namespace ValriRen.Tests
             Assert.Equal(0, Fired(From(Now.AddHours(-2), Now.AddHours(-1))));
             Assert.Equal(0, Fired(From(Now.AddHours(1))));
             Assert.Equal(1, Fired(From(Now.AddMinutes(-1), Now.AddHours(1))));
+            // A schedule that triggers on its end fires once the switch trips into Ended, not on every pass before
+            var on_end = From(Now.AddHours(1));
+            on_end.TriggerOn = ScheduleStateSwitch.Ended;
+            Assert.Equal(0, Fired(on_end));
         }
 
         [Fact]

@@ -163,7 +163,8 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
         /// <summary>
         /// Evaluates every schedule of one SchedulerItem and moves each one's state. The item's
-        /// callback is queued whenever a schedule's state equals its TriggerOn.
+        /// callback is queued when a schedule's state equals its TriggerOn: on the switch into
+        /// Started or Ended, and on every pass while Running.
         /// </summary>
         private void _DoScheduleCheck(object state)
         {
@@ -302,11 +303,11 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
                 // .Started is the default action for when the Interval, EndTime, WithinRecurring are not required
                 // which is the case for now.
-                if (schedule.TriggerOn == schedule.CurrentScheduleState)
+                if (schedule.TriggerOn == schedule.CurrentScheduleState &&
+                    (switchHappened || schedule.CurrentScheduleState == ScheduleStateSwitch.Running))
                 {
-                    // This fires on every pass where the state equals TriggerOn. Started matches
-                    // for one pass per start, while Running or Ended match on each pass for as
-                    // long as that state holds.
+                    // Started and Ended fire once, on the pass whose switch trips into them.
+                    // Running is ongoing and matches on each pass for as long as it holds.
                     if (schedule.Interval != null)
                     {
                         // Firing restarts the interval wait, so the next interval is measured from
