@@ -54,6 +54,8 @@ namespace ValriRen.Tests
                 Assert.Equal(DeviceStandard.Encoder, device.Standard);
                 Assert.Equal("Acme 4CH", device.Properties.Get<string>("name", null));
                 Assert.Equal("rtsp://127.0.0.37/ch2", device.Properties.Get<AnalogEncoder.EncoderTemplate>("encoder", null).GetURL(2));
+                // A finished discovery starts again
+                Assert.True(RunToCompletion(encoder, 30));
             }
         }
 

@@ -102,10 +102,8 @@ namespace ValriRen.NVR.DeviceDiscovery
         private void ping_DeviceDiscoveryCompleted(object sender, EventArgs e)
         {
             System.Diagnostics.Debug.WriteLine("ping complete, waiting for threads..." + _pending_states.Count.ToString());
-            if (_pending_states.Count > 0)
-            {
-                _t = new Timer(_t_cb, null, 1000, 1000);
-            }
+            // Started also when no check is pending, so its first tick reports completion.
+            _t = new Timer(_t_cb, null, 1000, 1000);
         }
 
         private void ping_DeviceDiscovered(object sender, DeviceDiscoveredEventArgs e)
@@ -150,6 +148,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                         _t_timerout.Change(-1, -1);
                         if (_GetIsRunning())
                         {
+                            _SetIsRunning(false);
                             base.OnDeviceDiscoveryCompleted(new EventArgs());
                         }
                     }

@@ -154,12 +154,13 @@ namespace ValriRen.NVR.DeviceDiscovery
                                             }
                                         }
                                         d.Standard = DeviceStandard.Encoder;
-                                        // The shared template object is changed and stored in the
-                                        // properties. Devices matching the same template hold one
-                                        // object, and the last device's MAC and IP win.
-                                        this.EncoderTemplates[template_index].MACAddress = d.Properties.Get<string>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS, string.Empty);
-                                        this.EncoderTemplates[template_index].IPAddress = d.DeviceURI.Host;
-                                        d.Properties.Set("encoder", this.EncoderTemplates[template_index]);
+                                        // Each device stores its own copy of the template, so
+                                        // devices matching the same template keep their own MAC
+                                        // and IP.
+                                        AnalogEncoder.EncoderTemplate encoder = new ValriRen.Utilities.XML.Serialize().CloneObject(this.EncoderTemplates[template_index]);
+                                        encoder.MACAddress = d.Properties.Get<string>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS, string.Empty);
+                                        encoder.IPAddress = d.DeviceURI.Host;
+                                        d.Properties.Set("encoder", encoder);
                                     }
                                 }
 
