@@ -78,6 +78,12 @@ namespace ValriRen.Tests
             cancelled.CopyProgress += (int percent, long size, long copied, byte[] buffer, ref bool cancel) => cancel = true;
             Assert.False(cancelled.CopyFile(source, Path.Combine(folder, "c.bin"), true));
             Assert.True(new FileInfo(Path.Combine(folder, "c.bin")).Length < data.Length);
+            // A Cancel during one copy leaves the next copy on the same object whole
+            bool stop = true;
+            ValriRen.Utilities.File.BinaryFile reused = new ValriRen.Utilities.File.BinaryFile();
+            reused.CopyProgress += (int percent, long size, long copied, byte[] buffer, ref bool cancel) => { if (stop) reused.Cancel(); stop = false; };
+            Assert.False(reused.CopyFile(source, target, true));
+            Assert.True(reused.CopyFile(source, target, true));
             Assert.Equal("195 KB", ((long)data.Length).FileSizeToString());
         }
     }

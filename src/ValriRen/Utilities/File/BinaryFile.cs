@@ -447,6 +447,8 @@ namespace ValriRen.Utilities.File
         {
             _Name = source_file;
             _ErrorMessage = string.Empty;
+            // A Cancel from an earlier copy does not stop this one.
+            _cancel = false;
             bool status = StartRead();
             long file_offset = 0;
             bool cancel = false;
