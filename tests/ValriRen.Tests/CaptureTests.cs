@@ -437,6 +437,8 @@ namespace ValriRen.Tests
             Assert.Equal(audio.SampleRate, sample.Length);
             Assert.Contains(sample, b => b != 0);
             Assert.Equal(16, audio.GetWavePlayerSpecifications().Bits);
+            // An ffmpeg that cannot be started is reported
+            Assert.False(new WaveCapturePlayer().Start("-f lavfi -i sine", Path.Combine(_folder, "missing.exe")));
         }
 
         // Rules

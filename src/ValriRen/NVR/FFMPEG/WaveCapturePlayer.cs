@@ -119,7 +119,10 @@ namespace ValriRen.NVR.FFMPEG
                             {
 
 
-                                inside = _buffer.Dequeue();
+                                // Counted again under the lock: Stop may have cleared the queue
+                                // since the check above.
+                                if (_buffer.Count > 0)
+                                    inside = _buffer.Dequeue();
 
                             }
                             bufferedWaveProvider.AddSamples(inside, 0, inside.Length);
@@ -290,7 +293,7 @@ namespace ValriRen.NVR.FFMPEG
                 }
                 catch (Exception ex)
                 {
-                                        
+                    result = false;
                     ErrorMessage = ex.Message;
                     _WriteToLog(LogActivityType.Error, ErrorMessage);
                 }
