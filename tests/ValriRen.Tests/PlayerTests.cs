@@ -284,6 +284,34 @@ namespace ValriRen.Tests
             Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
             Assert.Equal(40, index.TotalFrames);
             Assert.Equal(T0, index.TimeIndex[0]);
+
+            // Trimmed: a span within one file is cut at both ends, and an end past the last file's last frame keeps
+            // that file and its index whole
+            foreach (var span in new[] { Tuple.Create(T0.AddSeconds(0.5), T0.AddSeconds(1), 6), Tuple.Create(T0.AddSeconds(1), T0.AddSeconds(5), 30) })
+            {
+                bookmark = Bookmark(span.Item1, span.Item2, Path.Combine(TestFolders.NewFolder(), "trimmed.mp4"));
+                Assert.True(new CatalogBuilder(new[] { "na" }).CreateCatalogIndex(CAM, bookmark.StartDate, bookmark.EndDate, out catalog, player.DayTableCollection, player.DayTableRecords, player.DataFileReferences));
+                Assert.True(new VideoDatabaseFastClipExtractor("player", null) { TrimVideo = true }.Start(bookmark, catalog));
+                Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
+                Assert.Equal(span.Item3, index.TotalFrames);
+                Assert.Equal(span.Item1, index.TimeIndex[0]);
+            }
+
+            // Trimmed, a last file that repeats earlier times is dropped with its end cut: the file before it is joined
+            // whole, up to the last frame its index names
+            folder = TestFolders.NewFolder();
+            Record(folder, 1, T0, 20);
+            Record(folder, 2, T0.AddSeconds(1), 20);
+            player = new LocalFolderPlayer();
+            Assert.True(player.LoadFolder(folder, m => false));
+            bookmark = Bookmark(T0, T0.AddSeconds(2.5), Path.Combine(TestFolders.NewFolder(), "overlap.mp4"));
+            Assert.True(new CatalogBuilder(new[] { "na" }).CreateCatalogIndex(CAM, bookmark.StartDate, bookmark.EndDate, out catalog, player.DayTableCollection, player.DayTableRecords, player.DataFileReferences));
+            Assert.Equal(2, catalog.Count);
+            Assert.True(new VideoDatabaseFastClipExtractor("player", null) { TrimVideo = true }.Start(bookmark, catalog));
+            Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
+            Assert.Equal(20, index.TotalFrames);
+            Assert.True(new ValriRen.NVR.FFMPEG.FFMPEGResource().ExtractFFMPEG(out string ffmpeg));
+            Assert.True(ValriRen.NVR.FFMPEG.FrameExtractor.ExtractFrames(ffmpeg, bookmark.OutputFilename, "mpeg4", ValriRen.NVR.FFMPEG.FrameExtractor.ConvertPositionToSeconds(index.FPS, 19), 0, 0, 1, out byte[] last, out string log), log);
         }
 
         // VideoBookmark's constructor sets its WPF Snapshot, which cannot run under Mono: its data is set directly.

@@ -159,7 +159,9 @@ namespace ValriRen.NVR.VideoDatabase
                             // for progress.
                             first_file_total_frames = index.TimeIndex.Count;
                         }
-                        else if (i == catalog.Count - 1)
+                        // A lone file is both the first and the last, so it may be trimmed at
+                        // both ends.
+                        if (i == catalog.Count - 1)
                         {
                             //Find End Position
                             if (!index.GetEqualOrLessThanPosition(bookmark.EndDate, out split_endframe) )
@@ -168,13 +170,14 @@ namespace ValriRen.NVR.VideoDatabase
                             }
 
                             // If the end position is already the last frame, nothing would be cut,
-                            // so 0 marks "no end split".
+                            // so 0 marks "no end split", and the file and its index stay whole.
                             if( split_endframe == index.TimeIndex.Count - 1)
                             {
                                 split_endframe = 0;
                             }
 
-                            index.RemoveAfterIndexToEnd(split_endframe);
+                            if (split_endframe > 0)
+                                index.RemoveAfterIndexToEnd(split_endframe);
                         }
                     }
                     //If We Haven't Already (or its a duplicate), Let's Add The New Time Index To The Array
@@ -187,6 +190,10 @@ namespace ValriRen.NVR.VideoDatabase
                     {
                         //Remove File From Catalog So We Don't Wind Up With Duplicate Recordings (Sequences With Like Times).
                         duplicate_timeindex.Add(catalog[i]);
+                        // A dropped last file takes its end split with it; the file then last is
+                        // joined whole, as its frames were added above.
+                        if (i == catalog.Count - 1)
+                            split_endframe = 0;
                     }
 
                     //Calculate Percent Done And Report.
