@@ -277,9 +277,9 @@ namespace GarvoDor
 
             string message;
 
-            // The frame is found by its position in the index. 10 is the frame rate handed to the
-            // extractor, along with the last play direction.
-            bool success = _frame_extractor.GetFrame("internal_frameextractor", _current_camera_id, _ffmpeg_exe, _player.FrameIndextableSourceFile, vindex, ((FramePlayer)sender).LastPlayDirection(), 10, codec, e.Frame.Position, 0, 0, out filedata, out message);
+            // The frame is found by its position in the index. The index's frame rate is handed to
+            // the extractor, along with the last play direction.
+            bool success = _frame_extractor.GetFrame("internal_frameextractor", _current_camera_id, _ffmpeg_exe, _player.FrameIndextableSourceFile, vindex, ((FramePlayer)sender).LastPlayDirection(), vindex.FPS, codec, e.Frame.Position, 0, 0, out filedata, out message);
             sw.Stop();
             SearchImage image_data = new SearchImage();
             if (success)

@@ -431,7 +431,6 @@ namespace GarvoDor
 
             decimal framerateperiod = (decimal)framerate;
             decimal frametime = decimal.One / framerateperiod;
-            frametime = Math.Round(frametime, 1);//1/15 == 0.067 , 1/25 == 0.04 only track 1 decimal places
 
             // This is the seek time in seconds. At frame rate 10, frametime is 0.1, so position 25
             // seeks to 2.5.
@@ -452,11 +451,11 @@ namespace GarvoDor
                 codec = vindex.ExtendedData[_constants.PLAYER.EXTENDEDDATAKEYS.CODEC];
             }
 
-            // The frame position becomes a seek time at 10 frames per second.
+            // The frame position becomes a seek time at the index's frame rate.
             bool success = GetFrame(_ffmpeg_exe,
                                     _player.FrameIndextableSourceFile,
                                     codec,
-                                    10,
+                                    vindex.FPS,
                                     e.Frame.Position,
                                     out filedata);
             SearchImage image_data = new SearchImage();

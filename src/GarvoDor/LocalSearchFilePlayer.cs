@@ -106,8 +106,7 @@ namespace GarvoDor
 
         /// <summary>
         /// Converts a frame position to a seek time in seconds. At 10 fps, 1/10 = 0.1 s per frame,
-        /// so position 25 seeks to 2.5 s. The period is rounded to one decimal, so 15 fps (0.0667)
-        /// also steps 0.1 s per frame.
+        /// so position 25 seeks to 2.5 s; at 15 fps it seeks to 1.667 s.
         /// </summary>
         private bool GetFrame(string ffmpeg_exe, string video_file, string codec, int framerate, int position, out byte[] image_data)
         {
@@ -116,8 +115,6 @@ namespace GarvoDor
 
             decimal fr = framerate;
             decimal secs_per_frame = Decimal.One / fr;
-
-            secs_per_frame = Math.Round(secs_per_frame, 1);
 
             decimal position_secs = position * secs_per_frame;
 
@@ -274,8 +271,8 @@ namespace GarvoDor
         }
 
         /// <summary>
-        /// Raised by the player for each frame position. The image is fetched at a fixed 10 fps,
-        /// which gives 0.1 s per position. The codec comes from the index's "codec" entry and is
+        /// Raised by the player for each frame position. The image is fetched at the index's frame
+        /// rate, 0.1 s per position at 10 fps. The codec comes from the index's "codec" entry and is
         /// empty when that entry is absent.
         /// </summary>
         private void _player_GotFrame(Object sender, ValriRen.NVR.VideoDatabase.FramePlayer.FrameInformationEventArgs e)
@@ -289,7 +286,7 @@ namespace GarvoDor
             {
                 codec = vindex.ExtendedData["codec"];
             }
-            bool success = GetFrame(_ffmpeg_exe, _player.FrameIndextableSourceFile, codec, 10, e.Frame.Position, out r);
+            bool success = GetFrame(_ffmpeg_exe, _player.FrameIndextableSourceFile, codec, vindex.FPS, e.Frame.Position, out r);
             
             SearchImage img = new SearchImage();
             

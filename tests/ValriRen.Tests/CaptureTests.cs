@@ -367,6 +367,8 @@ namespace ValriRen.Tests
             {
                 Assert.Equal(160, bm.Width);
             }
+            // A frame's position is sought at its recording's own rate
+            Assert.Equal(2m, FrameExtractor.ConvertPositionToSeconds(25, 50));
         }
 
         [Fact]

@@ -254,6 +254,32 @@ namespace ValriRen.Tests
             VideoFileFrameIndexTable index;
             Assert.True(new VideoFileIndexer().ExtractIndex(extractor.VideoOutputFile, out index));
             Assert.Equal(start, index.TimeIndex[0]);
+
+            // A recording of 25 frames a second (built as the README's example builds one) is sought at its own rate:
+            // every frame of its second is found
+            string file = Path.Combine(TestFolders.NewFolder(), "25fps.mp4");
+            ValriRen.NVR.FFMPEG.VideoBuilder builder = new ValriRen.NVR.FFMPEG.VideoBuilder { VideoOutputFile = file, FrameRate = 25 };
+            Assert.True(builder.BeginStreamBuild(out string request));
+            index = new VideoFileFrameIndexTable { FPS = 25, CameraID = CAM, TotalFrames = 25, DurationInSeconds = 1 };
+            for (int i = 0; i < 25; i++)
+            {
+                builder.StreamBuildImagesAdd(VideoDatabaseTests.Jpeg(i), out int count);
+                index.TimeIndex.Add(T0.AddMilliseconds(40 * i));
+            }
+            Assert.True(builder.StreamBuildComplete(out string message), message);
+            index.ExtendedData["resolution"] = "160x120";
+            Assert.True(new VideoFileIndexer().AppendIndex(file, index));
+            DatafileInfo info = new DatafileInfo { CameraNumber = CAM, StartTime = T0, EndTime = index.TimeIndex[24], TotalFrames = 25 };
+            Dictionary<long, CameraRecordCatalog> catalog = new Dictionary<long, CameraRecordCatalog> { { 1, new CameraRecordCatalog(1, new DayTable.CameraRecord { CameraID = CAM, StartTime = T0, EndTime = info.EndTime }) { DataFilePath = file, DataFileInformation = info } } };
+            VideoSegmentExtractor at_rate = new VideoSegmentExtractor(catalog, null) { ID = "fps", OutputFolder = TestFolders.NewFolder() };
+            VideoSegmentExtractor.ExtractionProgressEventArgs at_rate_done = null;
+            at_rate.ExtractionProgress += (s, e) => { if (e.Completed) at_rate_done = e; };
+            Assert.True(at_rate.Start(T0, info.EndTime));
+            sw.Restart();
+            while (at_rate_done == null && sw.ElapsedMilliseconds < 60000) Thread.Sleep(20);
+            Assert.True(at_rate_done != null && at_rate_done.Success, at_rate_done == null ? "no completion" : at_rate_done.Message);
+            Assert.True(new VideoFileIndexer().ExtractIndex(at_rate.VideoOutputFile, out index));
+            Assert.Equal(25, index.TotalFrames);
         }
 
         // A database folder's span catalogued as DatabaseFolderPlayerUIHelper.ExtractClip hands it to PlayerClipExtractionHelper.

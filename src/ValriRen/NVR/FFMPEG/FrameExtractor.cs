@@ -256,15 +256,13 @@ namespace ValriRen.NVR.FFMPEG
         }
 
         /// <summary>
-        /// Seconds for a frame index. The per-frame interval is rounded to one decimal: 10 fps
-        /// gives 0.1, so position 25 is 2.5 s; 3 fps gives 0.3 rather than 0.333. A framerate of 0
-        /// throws DivideByZeroException.
+        /// Seconds for a frame index: 10 fps gives 0.1 s a frame, so position 25 is 2.5 s; at 25
+        /// fps position 50 is 2 s. A framerate of 0 throws DivideByZeroException.
         /// </summary>
         public static decimal ConvertPositionToSeconds(int framerate, int position)
         {
             decimal fps = (decimal)framerate;
             decimal interval = decimal.One / fps;
-            interval = Math.Round(interval, 1);
 
              decimal seconds =  ((decimal)(position) * interval);
              

@@ -179,7 +179,6 @@ namespace ValriRen.NVR.VideoDatabase
 
                     //last, do the actual play back to extract the frames from the span video file
                     _player.FrameIndextable = vindex;
-                    _player.Play(CameraID, FramePlayer.PlayDirection.Forward);
                     ok = _videocreator.Start(
                         this.CameraID,
                         _GetOutputResolution(vindex),
@@ -187,11 +186,11 @@ namespace ValriRen.NVR.VideoDatabase
                         this.OutputFolder,
                         "");
 
-                    // The build did not begin, so playback is stopped and no frames reach a writer
-                    // that was never started.
-                    if (!ok)
+                    // Playback begins only once the build has begun, so no frames reach a writer
+                    // that is not started.
+                    if (ok)
                     {
-                        _player.Play(CameraID, FramePlayer.PlayDirection.Stop);
+                        _player.Play(CameraID, FramePlayer.PlayDirection.Forward);
                     }
                 }
             }
@@ -271,8 +270,8 @@ namespace ValriRen.NVR.VideoDatabase
                     codec = index.ExtendedData["codec"];
                 }
 
-                // The frame rate is fixed at 10 here, whatever the file's own rate.
-                bool ok = GetFrame(_ffmpeg_exe, _catalog[_current_catalog_index].DataFilePath, codec, 10, e.Frame.Position, out image_data);
+                // The frame is sought at the file's own frame rate.
+                bool ok = GetFrame(_ffmpeg_exe, _catalog[_current_catalog_index].DataFilePath, codec, index.FPS, e.Frame.Position, out image_data);
                 if (ok)
                 {
                     if (_bookmark != null)
@@ -287,12 +286,17 @@ namespace ValriRen.NVR.VideoDatabase
                     ok = _videocreator.AddFrameToVideoBuild(image_data, e.Frame.Time, out _buffered_frames);
 
                     // A failed write ends extraction without a user cancel, and no progress is
-                    // reported for this frame.
+                    // reported for this frame. The build is completed here, unless the end time
+                    // check below completes it.
                     if (!ok)
                     {
                         _player.Play(CameraID, FramePlayer.PlayDirection.Stop);
                         this.SignalStopExtraction(false);
                         _WriteToLog(LoggingBase.LogActivityType.Error, "AddFrameToVideoBuild ERROR");
+                        if (e.Frame.Time < EndTime)
+                        {
+                            _DoProgressCompleted(e);
+                        }
                     }
                     else
                     {
@@ -456,8 +460,8 @@ namespace ValriRen.NVR.VideoDatabase
         }
 
         /// <summary>
-        /// Maps a frame position to a seek time. 1/framerate is rounded to one decimal place, so at
-        /// framerate 10, position 25 becomes 0.1 × 25 = 2.5 seconds.
+        /// Maps a frame position to a seek time: at framerate 10, position 25 becomes 0.1 × 25 =
+        /// 2.5 seconds, and at 25, 1 second.
         /// </summary>
         private bool GetFrame(string ffmpeg_exe, string video_file, string codec, int framerate, int position, out byte[] image_data)
         {
@@ -467,7 +471,6 @@ namespace ValriRen.NVR.VideoDatabase
 
             decimal decimal_framerate = (decimal)framerate;
             decimal framespeed = decimal.One / decimal_framerate;
-            framespeed = Math.Round(framespeed, 1);
             decimal seconds = (decimal)position * framespeed;
 
             string ffmpeg_message = string.Empty;
