@@ -56,6 +56,7 @@ namespace GarvoDor
         /// </summary>
         private ProgressUIUpdateCallbackDelegate _catalog_async_cb;
         private AutoResetEvent _autoreset;
+        private bool _clip_created = false;
 
         /// <summary>
         /// Builds a catalog for the bookmark's camera and range first. Extraction runs only if that
@@ -89,11 +90,12 @@ namespace GarvoDor
                 
                 success = vse.Start(extraction_params.Bookmark.StartDate, extraction_params.Bookmark.EndDate);
 
-                // When Start began, blocks the worker until the progress event reports Completed.
-                // The result returned is Start's, not the event's Success flag.
+                // When Start began, blocks the worker until the progress event reports Completed,
+                // then returns whether the clip was created and moved to its target.
                 if (success)
                 {
                     _autoreset.WaitOne();
+                    success = _clip_created;
                 }
                 
             }
@@ -117,9 +119,7 @@ namespace GarvoDor
           
             if (e.Completed)
             {
-                // Signalled before the file move, so the worker may return while the output is
-                // still being renamed.
-                _autoreset.Set();
+                _clip_created = e.Success;
 
                 if (e.Success)
                 {
@@ -129,7 +129,7 @@ namespace GarvoDor
                     {
 
                         // Replaces any existing target, then moves the extractor's output there.
-                        // IO errors are caught here and do not change the dialog's result.
+                        // An IO error here makes the dialog report failure.
                         try
                         {
                             if (File.Exists(bookmark.OutputFilename))
@@ -146,10 +146,13 @@ namespace GarvoDor
                         }
                         catch(Exception ex)
                         {
-
+                            _clip_created = false;
                         }
                     }
                 }
+
+                // Signalled after the file move, so the worker returns its result.
+                _autoreset.Set();
             }
         }
 
