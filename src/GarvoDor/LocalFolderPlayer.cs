@@ -429,12 +429,8 @@ namespace GarvoDor
         {
             image_data = new byte[0];
 
-            decimal framerateperiod = (decimal)framerate;
-            decimal frametime = decimal.One / framerateperiod;
-
-            // This is the seek time in seconds. At frame rate 10, frametime is 0.1, so position 25
-            // seeks to 2.5.
-            decimal stepPostponed = ((decimal)position * frametime);
+            // This is the seek time in seconds. At frame rate 10, position 25 seeks to 2.5.
+            decimal stepPostponed = FrameExtractor.ConvertPositionToSeconds(framerate, position);
             string message = string.Empty;
             return FrameExtractor.ExtractOneFrame(ffmpeg_exe, video_file, codec, stepPostponed, 0, 0, out image_data, out message);
         }

@@ -113,10 +113,7 @@ namespace GarvoDor
             image_data = new byte[0];
 
 
-            decimal fr = framerate;
-            decimal secs_per_frame = Decimal.One / fr;
-
-            decimal position_secs = position * secs_per_frame;
+            decimal position_secs = ValriRen.NVR.FFMPEG.FrameExtractor.ConvertPositionToSeconds(framerate, position);
 
             String error = String.Empty;
             return ValriRen.NVR.FFMPEG.FrameExtractor.ExtractOneFrame(ffmpeg_exe, video_file, codec, position_secs, 0, 0, out image_data, out error);

@@ -469,9 +469,7 @@ namespace ValriRen.NVR.VideoDatabase
 
             image_data = new byte[0];
 
-            decimal decimal_framerate = (decimal)framerate;
-            decimal framespeed = decimal.One / decimal_framerate;
-            decimal seconds = (decimal)position * framespeed;
+            decimal seconds = FrameExtractor.ConvertPositionToSeconds(framerate, position);
 
             string ffmpeg_message = string.Empty;
             ok = FrameExtractor.ExtractOneFrame(ffmpeg_exe, video_file, codec, seconds, Convert.ToInt32(this.OutputResolution.Width), Convert.ToInt32(this.OutputResolution.Height), out image_data, out ffmpeg_message);
