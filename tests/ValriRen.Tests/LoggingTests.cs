@@ -85,7 +85,8 @@ namespace ValriRen.Tests
             Assert.Equal(new object[] { "a", "b", "c", "d" }, parsing.Parse(splits, "a;b,c;d").ToArray());
             // An empty start marker ends the extraction
             DataParsingCriteria[] extract = { new DataParsingCriteria { Enabled = true, ParseAction = DataParseActions.ExtractWithEndWith, Value1 = "", Value2 = "x" } };
-            Assert.True(Task.Run(() => parsing.Parse(extract, "xabc")).Wait(5000));
+            // Its own thread, as the pool may be held by other tests
+            Assert.True(Task.Factory.StartNew(() => parsing.Parse(extract, "xabc"), TaskCreationOptions.LongRunning).Wait(5000));
         }
 
         [Fact]

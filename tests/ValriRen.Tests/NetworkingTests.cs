@@ -208,7 +208,7 @@ namespace ValriRen.Tests
             try
             {
                 string path = null, body = null;
-                var served = Task.Run(() =>
+                var served = Task.Factory.StartNew(() =>
                 {
                     var ctx = listener.GetContext();
                     path = ctx.Request.Url.AbsolutePath;
@@ -217,7 +217,7 @@ namespace ValriRen.Tests
                     ctx.Response.ContentType = "application/json";
                     ctx.Response.OutputStream.Write(reply, 0, reply.Length);
                     ctx.Response.Close();
-                });
+                }, TaskCreationOptions.LongRunning);
                 var result = Monitor.UpdateDeviceInformation(new Monitor.DeviceInformation { SerialNumber = "SN1", InternalIP = "127.0.0.1" });
                 Assert.True(served.Wait(5000));
                 Assert.Equal("/api/devices/postdevice", path);

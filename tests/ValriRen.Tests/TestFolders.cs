@@ -27,6 +27,8 @@ namespace ValriRen.Tests
             c.APPLICATION.FOLDERS.SYSTEM_CONFIG_FOLDER = Path.Combine(Root, "config");
             c.DATABASE.FILENAMES.MASTERRECORD_FOLDER = Path.Combine(Root, "master");
             c.DATABASE.FILENAMES.VIDEO_DATABASE_FOLDER = Path.Combine(Root, "video");
+            // Tests run side by side and hold pool threads; Mono adds more only slowly
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
         }
 
         public static string NewFolder()

@@ -295,7 +295,7 @@ namespace ValriRen.Tests
             DayTableFileManager files = new DayTableFileManager(Path.Combine(new ValriRen.NVR.Constants().DATABASE.FILENAMES.VIDEO_DATABASE_FOLDER, io.DatabaseID));
             DayTableCollection collection = null;
             Assert.True(Wait(() => files.LoadDayTableCollection(out collection) && collection.HasDayTableID(day.Date)), "no day-table file for the new day");
-            Assert.True(System.Threading.Tasks.Task.Run(() => DayTableCache.Commit()).Wait(10000), "a second Commit never returned");
+            Assert.True(System.Threading.Tasks.Task.Factory.StartNew(() => DayTableCache.Commit(), System.Threading.Tasks.TaskCreationOptions.LongRunning).Wait(10000), "a second Commit never returned");
         }
 
         // L14: a database backed up to a folder by the backup bookmark handler; the player opens that folder
