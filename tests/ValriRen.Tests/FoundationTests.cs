@@ -84,6 +84,10 @@ namespace ValriRen.Tests
             reused.CopyProgress += (int percent, long size, long copied, byte[] buffer, ref bool cancel) => { if (stop) reused.Cancel(); stop = false; };
             Assert.False(reused.CopyFile(source, target, true));
             Assert.True(reused.CopyFile(source, target, true));
+            // An empty source is copied to an empty target
+            File.WriteAllBytes(source, new byte[0]);
+            Assert.True(reused.CopyFile(source, Path.Combine(folder, "d.bin"), true));
+            Assert.Empty(File.ReadAllBytes(Path.Combine(folder, "d.bin")));
             Assert.Equal("195 KB", ((long)data.Length).FileSizeToString());
         }
     }

@@ -310,6 +310,13 @@ namespace ValriRen.Tests
             Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
             Assert.Equal(40, index.TotalFrames);
             Assert.Equal(T0, index.TimeIndex[0]);
+            // A first file whose index cannot be read is joined, and the clip's index starts at the next file
+            CameraRecordCatalog first = catalog.Values.OrderBy(c => c.CameraRecord.StartTime).First();
+            File.Copy(first.DataFilePath, first.DataFilePath = Path.Combine(TestFolders.NewFolder(), "bare.data"));
+            Assert.True(new VideoFileIndexer().RemoveIndex(first.DataFilePath));
+            Assert.True(new VideoDatabaseFastClipExtractor("player", null).Start(bookmark, catalog));
+            Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
+            Assert.Equal(T0.AddSeconds(2), index.TimeIndex[0]);
 
             // Trimmed: a span within one file is cut at both ends, and an end past the last file's last frame keeps
             // that file and its index whole
@@ -321,6 +328,8 @@ namespace ValriRen.Tests
                 Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
                 Assert.Equal(span.Item3, index.TotalFrames);
                 Assert.Equal(span.Item1, index.TimeIndex[0]);
+                // The trimmed copies that the join read are deleted
+                Assert.All(catalog.Values, c => Assert.Equal(c.DataFilePath.StartsWith(folder), File.Exists(c.DataFilePath)));
             }
 
             // Trimmed, a last file that repeats earlier times is dropped with its end cut: the file before it is joined

@@ -298,6 +298,24 @@ namespace ValriRen.Tests
             Assert.True(System.Threading.Tasks.Task.Factory.StartNew(() => DayTableCache.Commit(), System.Threading.Tasks.TaskCreationOptions.LongRunning).Wait(10000), "a second Commit never returned");
         }
 
+        // Rule (DayTableCache merges each queued recording on its own): one whose day has a registered table that
+        // cannot be loaded, queued with table creation off, is passed over, and the next in the batch reaches its table
+        [Fact]
+        public void DayTableCachePassesOverARecordingWhoseDayTableCannotLoad()
+        {
+            Assert.NotNull(ServerDatabase.Value);
+            DateTime lost = T0.AddDays(-30), next = T0.AddDays(-29);
+            DayTableCollection collection;
+            Assert.True(DayTableCache.GetDayTableCollection(out collection));
+            collection.Add(DayTableCache.GetNewDayTableID(), new DayTable { Date = lost });
+            DayTableCache.SetDayTableCollection(collection);
+            DayTableCache.AddDataFileInfo(1, new DatafileInfo { CameraNumber = CAM, StartTime = lost, EndTime = lost.AddSeconds(1) }, string.Empty, false);
+            DayTableCache.AddDataFileInfo(2, new DatafileInfo { CameraNumber = CAM, StartTime = next, EndTime = next.AddSeconds(1) });
+            DayTableCache.Commit();
+            DayTable dt;
+            Assert.True(DayTableCache.GetDayTable(next, out dt));
+        }
+
         // L14: a database backed up to a folder by the backup bookmark handler; the player opens that folder
         [Fact]
         public void L14_BackupHandlerCopiesTheSpanToADatabaseFolder()

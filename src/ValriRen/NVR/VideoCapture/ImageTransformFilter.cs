@@ -398,7 +398,8 @@ namespace ValriRen.NVR.VideoCapture
                                 var source_size = new size ( 1 , 1 ) ; 
                                 var crop_rect = new rect ( 1 , 1 , 1 , 1 ) ; 
 
-                                General.TryParseResolution ( virtual_props [ KEY_SOURCESIZE] , out source_size ) ;
+                                if ( virtual_props.ContainsKey ( KEY_SOURCESIZE ) )
+                                    General.TryParseResolution ( virtual_props [ KEY_SOURCESIZE] , out source_size ) ;
                                 
                                 try
                                 {
@@ -441,7 +442,8 @@ namespace ValriRen.NVR.VideoCapture
 
                                 var source_size = new size ( 1 , 1 ) ;
                                                         
-                                General.TryParseResolution( virtual_props [ KEY_SOURCESIZE ] , out source_size ) ;
+                                if ( virtual_props.ContainsKey ( KEY_SOURCESIZE ) )
+                                    General.TryParseResolution( virtual_props [ KEY_SOURCESIZE ] , out source_size ) ;
 
                                 List<int> camera_ids = new List<int> ( ) ; 
                                 

@@ -521,7 +521,9 @@ namespace ValriRen.NVR.VideoDatabase
                             }
                             else
                             {
-                                daytable_id = -1;                                
+                                daytable_id = -1;
+                                // Without a loaded table, the pack goes on only to a new one.
+                                basis_daytable_exist = create_new_daytable_if_not_exist;
                             }
                         }
                         if( _daytables.ContainsKey(daytable_id))

@@ -135,11 +135,11 @@ namespace ValriRen.NVR.VideoDatabase
             {
                 if( idx.ExtractIndex(catalog[i].DataFilePath, out index) )
                 {
-                    if( i == 0 )
+                    if( combined_index == null )
                     {
-                        // The first file's index table becomes the header for the output clip. Its
-                        // FPS drives the subtitle timing and the duration, and its TimeIndex is
-                        // replaced once joining is done.
+                        // The first index table that can be read becomes the header for the output
+                        // clip. Its FPS drives the subtitle timing and the duration, and its TimeIndex
+                        // is replaced once joining is done.
                         combined_index = index;
                     }
                     //If We Need To Trim This File
@@ -216,6 +216,7 @@ namespace ValriRen.NVR.VideoDatabase
             }
 
             //Now Split Clip, Only If We're Supposed To.
+            List<string> trimmed_files = new List<string>();
             if (result && TrimVideo)
             {
                 result = !_DoProgress(true, false, 60, 40, "Trimming Video Files...");
@@ -228,6 +229,7 @@ namespace ValriRen.NVR.VideoDatabase
                         result = _SplitFile(catalog[0].DataFilePath, split_startframe, 0, first_file_total_frames, out output_file);
                         if (result)
                         {
+                            trimmed_files.Add(output_file);
                             // The first file with a read index is never dropped as a duplicate, so
                             // catalog[0] is still the file the start frame came from.
                             catalog[0].DataFilePath = output_file;
@@ -239,6 +241,7 @@ namespace ValriRen.NVR.VideoDatabase
                         result = _SplitFile(catalog[catalog.Count - 1].DataFilePath, 0, split_endframe, 0, out output_file);
                         if (result)
                         {
+                            trimmed_files.Add(output_file);
                             catalog[catalog.Count - 1].DataFilePath = output_file;
                         }
                     }
@@ -293,11 +296,11 @@ namespace ValriRen.NVR.VideoDatabase
                                 }
                             }
                             //Delete If Exists
-                            if (File.Exists(bookmark.OutputFilename))
+                            if (File.Exists(final_output_file))
                             {
                                 try
                                 {
-                                    File.Delete(bookmark.OutputFilename);
+                                    File.Delete(final_output_file);
                                 }
                                 catch (Exception)
                                 { }
@@ -349,6 +352,17 @@ namespace ValriRen.NVR.VideoDatabase
             else
             {
                 error += "Video File Split Failed ";
+            }
+
+            //Delete The Trimmed Temporary Files, Only The Join Reads Them.
+            foreach (string trimmed_file in trimmed_files)
+            {
+                try
+                {
+                    File.Delete(trimmed_file);
+                }
+                catch (Exception)
+                { }
             }
 
             //DONE

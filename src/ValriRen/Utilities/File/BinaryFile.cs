@@ -456,14 +456,14 @@ namespace ValriRen.Utilities.File
             int percent = 0;
             if (status)
             {
-                byte[] buffer;
-                // The first chunk is read before the target is opened. An empty source gives an
-                // empty chunk, so the loop never runs and no target file is created.
-                status = ReadNext(out buffer);
+                byte[] buffer = null;
+                // The target is opened before the first chunk is read. An empty source gives an
+                // empty chunk, so the loop never runs and the target stays empty.
+                status = StartWrite(target_file, overwrite);
 
                 if (status)
                 {
-                    status = StartWrite(target_file, overwrite);
+                    status = ReadNext(out buffer);
                 }
 
                 // The loop ends when a read returns no bytes (end of file), a read or write fails,
